@@ -1,0 +1,3 @@
+namespace DRAVANIX.Client.View.Utilities
+{
+}

@@ -1,0 +1,10 @@
+namespace LiveCharts.Events
+{
+    /// <summary>
+    /// Invoked when a point is clicked on a chart, this delegate feeds the sender object and the ChartPoint. 
+    /// <para>Note: you need to set a LiveCharts.DataClick property from a Series, to take advantage of this event.</para>
+    /// </summary>
+    /// <param name="sender">The sender.</param>
+    /// <param name="chartPoint">The chart point.</param>
+    public delegate void DataClickHandler(object sender, ChartPoint chartPoint);
+}

@@ -1,0 +1,14 @@
+namespace DRAVANIX.Core.ResponseModel
+{
+    /// <summary>
+    /// Error is kept separate from ConnectionError, so callers can tell a failed reach from a
+    /// failed operation.
+    /// </summary>
+    public enum ServiceOperationResult
+    {
+        Failure,
+        Success,
+        Error,
+        ConnectionError,
+    }
+}
