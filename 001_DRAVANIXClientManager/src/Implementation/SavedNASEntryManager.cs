@@ -550,7 +550,7 @@ namespace DRAVANIX.Client.Manager.Implementation
                     nasEntryProp.StaySignedIn = nasEntryModel.NASEntryProperties.StaySignedIn == true ? 1 : 0;
                     nasEntryProp.Qtoken = nasEntryModel.NASEntryProperties.Qtoken;
                 }
-                else if (type == UpdateNASEntryType.Security)
+                else if (type == UpdateNASEntryType.ConnectionPorts)
                 {
                     nasEntryProp.SecureSignIn = nasEntryModel.NASEntryProperties.SecureSignIn == true ? 1 : 0;
                     nasEntryProp.LANSecurePort = nasEntryModel.NASEntryProperties.LANSecurePort;

@@ -127,7 +127,7 @@ namespace DRAVANIX.Client.Manager.Implementation
                 sid,
                 filePath);
 
-            if(vyprVPNSettings.ServiceOperationResult == ServiceOperationResult.Successful)
+            if(vyprVPNSettings.ServiceOperationResult == ServiceOperationResult.Success)
             {
                 OpenVPNClientRequestEntity vyprVPNClientEntity = new OpenVPNClientRequestEntity();
                 vyprVPNClientEntity.OpenVPNSettings = vyprVPNSettings.Data;
@@ -148,7 +148,7 @@ namespace DRAVANIX.Client.Manager.Implementation
                     filePath,
                     true);
 
-                if(openVPNProfileCreate.ServiceOperationResult == ServiceOperationResult.Successful)
+                if(openVPNProfileCreate.ServiceOperationResult == ServiceOperationResult.Success)
                 {
                     // The first argument is the VPN type string for OpenVPN tunnels, while the
                     // PPTP path passes "256". Whatever EnableTunnel returns becomes this method's
@@ -162,7 +162,7 @@ namespace DRAVANIX.Client.Manager.Implementation
                     newProfile = vyprVPNResponse;
                 }
             } else if(vyprVPNSettings.ErrorCode == (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration) {
-                newProfile = new ResponseModel<NASEntryModel>() {ServiceOperationResult = ServiceOperationResult.Failed, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration};
+                newProfile = new ResponseModel<NASEntryModel>() {ServiceOperationResult = ServiceOperationResult.Failure, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration};
 
                 return newProfile;
             }
@@ -189,7 +189,7 @@ namespace DRAVANIX.Client.Manager.Implementation
 
             // Unlike CreateAndConnectVyprVPN, this requires both a Successful result and a Success
             // error code before it creates the profile.
-            if(openVPNSettings.ServiceOperationResult == ServiceOperationResult.Successful && openVPNSettings.ErrorCode == (int) CommonV1ResponseCodes.Success)
+            if(openVPNSettings.ServiceOperationResult == ServiceOperationResult.Success && openVPNSettings.ErrorCode == (int) CommonV1ResponseCodes.Success)
             {
                 OpenVPNClientRequestEntity openVPNClientEntity = new OpenVPNClientRequestEntity();
                 openVPNClientEntity.OpenVPNSettings = openVPNSettings.Data;
@@ -205,27 +205,27 @@ namespace DRAVANIX.Client.Manager.Implementation
                     filePath,
                     false);
 
-                if(openVPNProfileCreate.ServiceOperationResult == ServiceOperationResult.Successful)
+                if(openVPNProfileCreate.ServiceOperationResult == ServiceOperationResult.Success)
                 {
                     if(openVPNProfileCreate.ErrorCode == (int) CommonV1ResponseCodes.Success)
                     {
                         newTunnelIndex = openVPNProfileCreate.Data.data.index;
                     }
-                } else if(openVPNProfileCreate.ServiceOperationResult == ServiceOperationResult.Failed && openVPNProfileCreate.ErrorCode == (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration)
+                } else if(openVPNProfileCreate.ServiceOperationResult == ServiceOperationResult.Failure && openVPNProfileCreate.ErrorCode == (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration)
                 {
                     // Profile creation failed because of the OpenVPN process or its configuration.
                     // The error is returned as a Failed response instead of the Successful, -1
                     // result used for other failures.
-                    return new ResponseModel<Int32>() { Data = -1, ServiceOperationResult = ServiceOperationResult.Failed, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration };
+                    return new ResponseModel<Int32>() { Data = -1, ServiceOperationResult = ServiceOperationResult.Failure, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration };
                 }
-            } else if(openVPNSettings.ServiceOperationResult == ServiceOperationResult.Failed && openVPNSettings.ErrorCode == (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration)
+            } else if(openVPNSettings.ServiceOperationResult == ServiceOperationResult.Failure && openVPNSettings.ErrorCode == (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration)
             {
                  // The upload failed for the same reason, so nothing was created and the failure
                  // is reported directly.
-                 return new ResponseModel<Int32>() { Data = -1, ServiceOperationResult = ServiceOperationResult.Failed, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration };
+                 return new ResponseModel<Int32>() { Data = -1, ServiceOperationResult = ServiceOperationResult.Failure, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration };
             }
 
-            return new ResponseModel<Int32>() {Data =  newTunnelIndex, ServiceOperationResult = ServiceOperationResult.Successful, ErrorCode = (int) CommonV1ResponseCodes.Success };
+            return new ResponseModel<Int32>() {Data =  newTunnelIndex, ServiceOperationResult = ServiceOperationResult.Success, ErrorCode = (int) CommonV1ResponseCodes.Success };
         }
 
         public async Task<ResponseModel<String>>  GetLatencyForVyprVPNServer(
@@ -312,7 +312,7 @@ namespace DRAVANIX.Client.Manager.Implementation
                 sid,
                 hostAddress);
 
-            if(newProfileResponse.ServiceOperationResult == ServiceOperationResult.Successful)
+            if(newProfileResponse.ServiceOperationResult == ServiceOperationResult.Success)
             {
                 // The returned index identifies the new tunnel. A Successful response is assumed
                 // to carry non-null Data.

@@ -1164,8 +1164,8 @@ namespace DRAVANIX.Client.Services.Implementation
             // Authentication has a value.
             switch (configType)
             {
-                case NASAPIConfigType.OpenVPN:
-                case NASAPIConfigType.Wireguard:
+                case NASAPIConfigType.OpenVPN_Client:
+                case NASAPIConfigType.Wireguard_Client:
                     break;
                 default:
                     if (tunnel.NASEntryProperties.Authentication.HasValue)
@@ -1177,15 +1177,15 @@ namespace DRAVANIX.Client.Services.Implementation
 
             // Each type adds its own extra fields. PPTP sends "enc" only when Encryption is set.
             // L2TPIPSEC sends "psk". Wireguard sends "psk" plus "port".
-            if (configType == NASAPIConfigType.PPTP && tunnel.NASEntryProperties.Encryption.HasValue)
+            if (configType == NASAPIConfigType.PPTPClient && tunnel.NASEntryProperties.Encryption.HasValue)
             {
                 requestParameteres.Add("enc", tunnel.NASEntryProperties.Encryption.Value.ToString());
             }
-            else if (configType == NASAPIConfigType.L2TPIPSEC)
+            else if (configType == NASAPIConfigType.L2TP_IPSecClient)
             {
                 requestParameteres.Add("psk", tunnel.NASEntryProperties.PreSharedKey);
             }
-            else if (configType == NASAPIConfigType.Wireguard)
+            else if (configType == NASAPIConfigType.Wireguard_Client)
             {
                 requestParameteres.Add("psk", tunnel.NASEntryProperties.PreSharedKey);
                 requestParameteres.Add("port", tunnel.NASEntryProperties.VPNPortUser.ToString());

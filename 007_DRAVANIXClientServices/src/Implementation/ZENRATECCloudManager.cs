@@ -54,7 +54,7 @@ namespace DRAVANIX.Client.Services.Implementation
             // There are three outcomes. On success the caller gets the mapped list, which can be
             // empty. On an invalid token it gets a list holding one marker entry with
             // IsAccessTokenInvalid set. On any other failure it gets null.
-            if (response.ServiceOperationResult == ServiceOperationResult.SUCCESS && response.Data != null && response.Data.result != null)
+            if (response.ServiceOperationResult == ServiceOperationResult.Success && response.Data != null && response.Data.result != null)
             {
                 response.Data.result.ToList().ForEach(r =>
                 {
@@ -63,7 +63,7 @@ namespace DRAVANIX.Client.Services.Implementation
                     ((Tier2Model)nasEntry).IconPath = NASIconHelper.GetDBImagePath(r.model_info.name, r.model_info.fw_model_name);
                     nasEntry.IPAddress = r.domain_name;
                     nasEntry.Name = r.info.host_name;
-                    nasEntry.NASEntryType = (long)NowIpNASEntryType.ZENRATECCloud;
+                    nasEntry.NASEntryType = (long)NASEntryTypeEnum.ImportedFromQID;
                     // VPN and QBelt start as disabled. They are filled in later from
                     // GetDeviceVPNStatus.
                     nasEntry.IsQBeltEnabled = false;
@@ -117,7 +117,7 @@ namespace DRAVANIX.Client.Services.Implementation
             var encodedParameters = URIHelper.EncodeRequestParameters(urlParams);
             path = path + encodedParameters;
             var response = await this.restClient.Execute<ZENRATECCloudDevicesPackagesResponseEntity>(baseUri, path).ConfigureAwait(false);
-            if (response.ServiceOperationResult == ServiceOperationResult.SUCCESS && response.Data != null && response.Data.result != null)
+            if (response.ServiceOperationResult == ServiceOperationResult.Success && response.Data != null && response.Data.result != null)
             {
                 var responseData = response.Data;
                 // The package name is compared without regard to case, but the status must be
@@ -222,7 +222,7 @@ namespace DRAVANIX.Client.Services.Implementation
             // Only the invalid-token error code 1013001 triggers a retry. The retry happens once,
             // with a forced refresh of the shared utility token, and the query is rebuilt with the
             // new token.
-            if (response.ServiceOperationResult != ServiceOperationResult.SUCCESS && response.Data != null && response.Data.code == errcode_invalid_access_token)
+            if (response.ServiceOperationResult != ServiceOperationResult.Success && response.Data != null && response.Data.code == errcode_invalid_access_token)
             {
                 await this.GetUtilityAccessToken(true);
 
@@ -232,7 +232,7 @@ namespace DRAVANIX.Client.Services.Implementation
                 response = await this.restClient.Execute<ZENRATECCloudDevicesResponseEntity>(baseUri, path).ConfigureAwait(false);
             }
             string domain_name = string.Empty;
-            if (response.ServiceOperationResult == ServiceOperationResult.SUCCESS && response.Data != null)
+            if (response.ServiceOperationResult == ServiceOperationResult.Success && response.Data != null)
             {
                 // Each entry overwrites the previous values, so the last matching entry sets the
                 // domain and ports. Unlike the device list, the service names here must match
@@ -262,7 +262,7 @@ namespace DRAVANIX.Client.Services.Implementation
         {
             // The full address is passed as the base URI, so the path is left empty.
             var response = await this.restClient.Execute<ZENRATECCloudTokenInfoResponseEntity>(tokenInfoURI, string.Empty).ConfigureAwait(false);
-            if (response.ServiceOperationResult == ServiceOperationResult.SUCCESS && response.Data != null)
+            if (response.ServiceOperationResult == ServiceOperationResult.Success && response.Data != null)
             {
                 return response.Data.user.email;
             }
@@ -275,7 +275,7 @@ namespace DRAVANIX.Client.Services.Implementation
         public async Task<Tuple<string, string>> GetZENRATECCloudAccountInfo(string accountInfoURI)
         {
             var response = await this.restClient.Execute<ZENRATECCloudAccountInfoResponseEntity>(accountInfoURI, string.Empty).ConfigureAwait(false);
-            if (response.ServiceOperationResult == ServiceOperationResult.SUCCESS && response.Data != null)
+            if (response.ServiceOperationResult == ServiceOperationResult.Success && response.Data != null)
             {
                 return new Tuple<string, string>(response.Data.result.first_name, response.Data.result.last_name);
             }
@@ -295,7 +295,7 @@ namespace DRAVANIX.Client.Services.Implementation
             var response = await this.restClient.Execute<ZENRATECCloudSignOutResponseEntity>(requestContent, baseUri, path).ConfigureAwait(false);
             // The method returns false only when the call succeeded and the response carries an
             // error. Every other outcome, including a failed request, counts as signed out.
-            if (response.ServiceOperationResult == ServiceOperationResult.SUCCESS && (response.Data != null && response.Data.error != null))
+            if (response.ServiceOperationResult == ServiceOperationResult.Success && (response.Data != null && response.Data.error != null))
             {
                 return false;
             }

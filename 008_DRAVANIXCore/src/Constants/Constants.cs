@@ -59,6 +59,7 @@ namespace DRAVANIX.Core.Constants
 
         AllVPNServer = PPTPServer | L2TP_IPSecServer | OpenVPNServer,
 
+        [Description("OpenVPN (profile file)")]
         OpenVPNClient = 32,
 
         /// <summary>
@@ -78,7 +79,12 @@ namespace DRAVANIX.Core.Constants
         OpenVPN_Client = 1024,
 
         [Description("QBelt")]
-        QBelt_Client = 4096
+        QBelt_Client = 4096,
+
+        /// <summary>
+        /// A second-hop tunnel type of the NAS that the screens do not offer (no Description).
+        /// </summary>
+        Wireguard_Client = 8192
     }
 
     public enum NASAPIEncResponseTypeOVPN

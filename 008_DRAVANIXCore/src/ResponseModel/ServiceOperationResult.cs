@@ -10,5 +10,7 @@ namespace DRAVANIX.Core.ResponseModel
         Success,
         Error,
         ConnectionError,
+        /// <summary>The cloud refused the access token: it has expired or was revoked.</summary>
+        INVALID_ACCESS_TOKEN,
     }
 }

@@ -75,7 +75,7 @@ namespace DRAVANIX.Client.APIHelper
 
             // Only this result with error code 39 leads to re-authentication. Any other failure is
             // returned as it is.
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 // All tunnel calls refresh the tier-1 session, whatever hostAddress points to.
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
@@ -101,7 +101,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.EditTunnel(tunnel, sid, hostAddress);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -123,7 +123,7 @@ namespace DRAVANIX.Client.APIHelper
             // this request or its retry.
             var response = await this.tier2Manager.EnableTunnel(vpnType, index, sid, GenericHelper.GetNASUriWithPortNumber(this.tier1NASEntry));
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -143,7 +143,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.DisableTunnel(vpnType, index, sid, hostAddress);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -163,7 +163,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.DeleteTunnel(vpnType, index, sid, hostAddress);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -183,7 +183,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.GetAllInterfaces(hostAddress, sid);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -203,7 +203,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.FetchAvailableTunnels(sid, hostAddress);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -223,7 +223,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.GetVyprVPNServers(hostAddress, sid, vyprVPNUsername, vyprVPNPassword);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -243,7 +243,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.CreateAndConnectVyprVPN(sid, hostAddress, vyprVPNUsername, vyprVPNPassword, vyprVPNIPAddress, vyprVPNPort, isProtocolPPTP, connectAutomatically, latitude, longitude, countryCode);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -270,7 +270,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.CreateOpenVPNConnection(sid, hostAddress, filePath, tunnel);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.UnSuccessful && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -292,7 +292,7 @@ namespace DRAVANIX.Client.APIHelper
         public async Task<ResponseModel<List<NASEntryModel>>> GetSurroundingNASList(string sid, string hostAddress, bool isTier1NAS = true)
         {
             var discoverResult = await this.dashboardManager.GetSurroundingNASList(sid, hostAddress);
-            if (discoverResult.ServiceOperationResult == ServiceOperationResult.UnSuccessful && discoverResult.ErrorCode == 39)
+            if (discoverResult.ServiceOperationResult == ServiceOperationResult.Failure && discoverResult.ErrorCode == 39)
             {
                 // The default isTier1NAS value refreshes the tier-1 session. Passing false
                 // refreshes the tier-1 surrounding NAS, which always goes through the login view
@@ -325,7 +325,7 @@ namespace DRAVANIX.Client.APIHelper
 
             // Here the failure is detected from a successful response whose AuthPassed is "0", not
             // from error code 39. A null Data is returned as it is, without a refresh.
-            if (authenticateSIDResponse.ServiceOperationResult == ServiceOperationResult.Successful && authenticateSIDResponse.Data != null && authenticateSIDResponse.Data.AuthPassed == "0")
+            if (authenticateSIDResponse.ServiceOperationResult == ServiceOperationResult.Success && authenticateSIDResponse.Data != null && authenticateSIDResponse.Data.AuthPassed == "0")
             {
                 var refreshedSessionId = await this.GetRefreshedSessionId(nasType);
 
@@ -360,7 +360,7 @@ namespace DRAVANIX.Client.APIHelper
             {
                 var authResponse = await this.AuthenticateNAS(nasToAuthenticate);
 
-                if (authResponse.ServiceOperationResult == ServiceOperationResult.Successful)
+                if (authResponse.ServiceOperationResult == ServiceOperationResult.Success)
                 {
                     if (authResponse.Data.AuthenticationPassed == "1")
                     {
@@ -384,7 +384,7 @@ namespace DRAVANIX.Client.APIHelper
             {
                 var authResponse = await this.AuthenticateNAS(nasToAuthenticate);
 
-                if (authResponse.ServiceOperationResult == ServiceOperationResult.Successful)
+                if (authResponse.ServiceOperationResult == ServiceOperationResult.Success)
                 {
                     if (authResponse.Data.AuthenticationPassed == "1")
                     {

@@ -210,7 +210,7 @@ namespace DRAVANIX.Client.ViewModels
 		public void ShowAdditionalSettings()
 		{
 			// Needs a selected protocol. Any other protocol value leaves the flags as they were.
-			if (selectedVPNProtocol.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_OPENVPN.ToString())
+			if (selectedVPNProtocol.EnumValue == NASAPIConfigType.OpenVPN_Client.ToString())
 			{
 				ShowAuthType = true;
 				ShowEncrypt = true;
@@ -218,7 +218,7 @@ namespace DRAVANIX.Client.ViewModels
 				ShowVPNPort = false;
 				ShowOpenVPN = false;
 			}
-			else if (selectedVPNProtocol.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_LT2P.ToString())
+			else if (selectedVPNProtocol.EnumValue == NASAPIConfigType.L2TP_IPSecClient.ToString())
 			{
 				ShowAuthType = true;
 				ShowEncrypt = false;
@@ -227,7 +227,7 @@ namespace DRAVANIX.Client.ViewModels
 				ShowVPNPort = false;
 				ShowOpenVPN = false;
 			}
-			else if (selectedVPNProtocol.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_QBELT.ToString())
+			else if (selectedVPNProtocol.EnumValue == NASAPIConfigType.QBelt_Client.ToString())
 			{
 				ShowAuthType = false;
 				ShowEncrypt = false;
@@ -237,7 +237,7 @@ namespace DRAVANIX.Client.ViewModels
 				ShowOpenVPN = false;
 			}
 
-			else if (selectedVPNProtocol.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_OPENVPN_QBELT.ToString())
+			else if (selectedVPNProtocol.EnumValue == NASAPIConfigType.OpenVPNClient.ToString())
 			{
 				ShowAuthType = false;
 				ShowEncrypt = false;
@@ -352,7 +352,7 @@ namespace DRAVANIX.Client.ViewModels
 			{
 				// value must not be null here. The OpenVPN hint is shown, but the selection still
 				// goes through.
-				if (value.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_OPENVPN_QBELT.ToString() && string.IsNullOrEmpty(DRAVANIXUserSettings.Default.OpenVPNConfigPath))
+				if (value.EnumValue == NASAPIConfigType.OpenVPNClient.ToString() && string.IsNullOrEmpty(DRAVANIXUserSettings.Default.OpenVPNConfigPath))
 				{
 					if (!ShellViewModel.CheckOpenVPNPath())
 					{
@@ -375,7 +375,7 @@ namespace DRAVANIX.Client.ViewModels
 					// QBelt or L2TP shows a hint but is still accepted.
 					if (modelName.StartsWith("qhora-"))
 					{
-						if (value!=null && value.EnumValue != NASAPIConfigType.NAS_VPN_SETTING_QBELT.ToString()&& value.EnumValue != NASAPIConfigType.NAS_VPN_SETTING_LT2P.ToString())
+						if (value!=null && value.EnumValue != NASAPIConfigType.QBelt_Client.ToString()&& value.EnumValue != NASAPIConfigType.L2TP_IPSecClient.ToString())
 						{
 							Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 							{
@@ -396,9 +396,9 @@ namespace DRAVANIX.Client.ViewModels
 					SelectedNASEntry.NASEntryProperties.VPNType = (long)(NASAPIConfigType)value.EnumValue.ToEnum<NASAPIConfigType>();
 					// Username length limit per protocol: 127 for OPENVPN_QBELT, 64 for QBELT, and
 					// 255 otherwise.
-					if (value.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_OPENVPN_QBELT.ToString())
+					if (value.EnumValue == NASAPIConfigType.OpenVPNClient.ToString())
 						MaxUsernameSize = 127;
-					else if (value.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_QBELT.ToString())
+					else if (value.EnumValue == NASAPIConfigType.QBelt_Client.ToString())
 						MaxUsernameSize = 64;
 					else
 						MaxUsernameSize = 255;
@@ -602,7 +602,7 @@ namespace DRAVANIX.Client.ViewModels
 					{
 						// The old name is kept so the OpenVPN files saved under it can be renamed
 						// or removed on save.
-						if(SelectedNASEntry.NASEntryProperties.VPNType== (long)NASAPIConfigType.NAS_VPN_SETTING_OPENVPN_QBELT)
+						if(SelectedNASEntry.NASEntryProperties.VPNType== (long)NASAPIConfigType.OpenVPNClient)
 							oldEntryName = SelectedNASEntry.Name;
 					}
 
@@ -647,10 +647,10 @@ namespace DRAVANIX.Client.ViewModels
 			{
 				foreach (var enumValue in EnumsHelper.GetEnumAndDescriptionValues(typeof(NASAPIConfigType)))
 				{
-					if ((enumValue.Key != NASAPIConfigType.NAS_VPN_SETTING_OPENVPN.ToString())
-						&& (enumValue.Key != NASAPIConfigType.NAS_VPN_SETTING_LT2P.ToString())
-						&& (enumValue.Key != NASAPIConfigType.NAS_VPN_SETTING_QBELT.ToString())
-						&& (enumValue.Key != NASAPIConfigType.NAS_VPN_SETTING_OPENVPN_QBELT.ToString()))
+					if ((enumValue.Key != NASAPIConfigType.OpenVPN_Client.ToString())
+						&& (enumValue.Key != NASAPIConfigType.L2TP_IPSecClient.ToString())
+						&& (enumValue.Key != NASAPIConfigType.QBelt_Client.ToString())
+						&& (enumValue.Key != NASAPIConfigType.OpenVPNClient.ToString()))
 					{
 						continue;
 					}
@@ -694,7 +694,7 @@ namespace DRAVANIX.Client.ViewModels
 					// If not set, set to Default as QBelt
 					foreach (var item in VPNTypes)
 					{
-						if (NASAPIConfigType.NAS_VPN_SETTING_QBELT.ToString() == item.EnumValue)
+						if (NASAPIConfigType.QBelt_Client.ToString() == item.EnumValue)
 						{
 							SelectedVPNProtocol = item;
 							break;
@@ -721,7 +721,7 @@ namespace DRAVANIX.Client.ViewModels
 			if (IsEditMode)
 			{
 				//Set selected entry for Auth Type
-				if (SelectedVPNProtocol.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_OPENVPN.ToString() || SelectedVPNProtocol.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_LT2P.ToString())
+				if (SelectedVPNProtocol.EnumValue == NASAPIConfigType.OpenVPN_Client.ToString() || SelectedVPNProtocol.EnumValue == NASAPIConfigType.L2TP_IPSecClient.ToString())
 				{
 					var authType = ((AuthenticationType)SelectedNASEntry.NASEntryProperties.Authentication).ToString();
 					if (authType != string.Empty)
@@ -737,7 +737,7 @@ namespace DRAVANIX.Client.ViewModels
 					}
 
 					//Set selected entry for Encrypt
-					if (SelectedVPNProtocol.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_OPENVPN.ToString())
+					if (SelectedVPNProtocol.EnumValue == NASAPIConfigType.OpenVPN_Client.ToString())
 					{
 						var encryptType = ((EncryptionLevel)SelectedNASEntry.NASEntryProperties.Encryption).ToString();
 						if (encryptType != string.Empty)
@@ -868,7 +868,7 @@ namespace DRAVANIX.Client.ViewModels
 					SelectedNASEntry.NASEntryProperties.Password = passwordEncoded;
 					SelectedNASEntry.NASEntryProperties.StaySignedIn = StaySignedIn;
 
-					if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.NAS_VPN_SETTING_LT2P)
+					if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.L2TP_IPSecClient)
 					{
 						// A pre-shared key is required only while editing the protocol of a
 						// connection.
@@ -883,7 +883,7 @@ namespace DRAVANIX.Client.ViewModels
 							SelectedNASEntry.NASEntryProperties.Encryption = 2;
 						}
 					}
-					else if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.NAS_VPN_SETTING_OPENVPN_QBELT)
+					else if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.OpenVPNClient)
 					{
 						// The config files must be in place before the profile is stored. A
 						// failure switches the page to manual entry.
@@ -1248,7 +1248,7 @@ namespace DRAVANIX.Client.ViewModels
 					{
 						if (taskCompletion.IsCompleted)
 						{
-							if (taskCompletion.Result.ServiceOperationResult == ServiceOperationResult.OPERATION_SUCCESS)
+							if (taskCompletion.Result.ServiceOperationResult == ServiceOperationResult.Success)
 							{
 								var authResult = taskCompletion.Result;
 								if (authResult.Data.AuthenticationPassed == "1")
@@ -1383,7 +1383,7 @@ namespace DRAVANIX.Client.ViewModels
 											SelectedNASEntry.NASEntryProperties.InternetPortUser =
 												SelectedNASEntry.NASEntryProperties.LANPortUser = exception.redirectLocation.Port;
 										}
-										savedNASManager.UpdateNASEntry(SelectedNASEntry, UpdateNASEntryType.EditDetectPortAutomaticallyOnly);
+										savedNASManager.UpdateNASEntry(SelectedNASEntry, UpdateNASEntryType.ConnectionPorts);
 										bNeedRedirect = true;
 									}
 								}
@@ -1394,7 +1394,7 @@ namespace DRAVANIX.Client.ViewModels
 				}
 				else if (taskCompletion.IsCompleted)
 				{
-					if (taskCompletion.Result.ServiceOperationResult == ServiceOperationResult.OPERATION_SUCCESS)
+					if (taskCompletion.Result.ServiceOperationResult == ServiceOperationResult.Success)
 					{
 						var authResult = taskCompletion.Result;
 						if (authResult.Data.AuthenticationPassed == "1")
@@ -1414,7 +1414,7 @@ namespace DRAVANIX.Client.ViewModels
 							noMoreRetry = retryTimes >= retryLimit;
 						}
 					}
-					else if (taskCompletion.Result.ServiceOperationResult == ServiceOperationResult.OPERATION_FAILED_PORT_UPDATED)
+					else if (taskCompletion.Result.ServiceOperationResult == ServiceOperationResult.ConnectionError)
 					{
 						// auto detect failed
 						if (SelectedNASEntry.NASEntryProperties.DetectPortAutomatically)
@@ -1765,7 +1765,7 @@ namespace DRAVANIX.Client.ViewModels
 				}
 			}
 			//not dravanix  version not support
-			if (dravanixStatus.IsInstalled&&!isVersionSupport&&SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.NAS_VPN_SETTING_QBELT)
+			if (dravanixStatus.IsInstalled&&!isVersionSupport&&SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.QBelt_Client)
 			{
 				// An installed service below major version 2 blocks only the QBelt protocol; other
 				// protocols continue.
@@ -1877,7 +1877,7 @@ namespace DRAVANIX.Client.ViewModels
 
 				if (settings != null)
 				{
-					if (clientType == (long)NASAPIConfigType.NAS_VPN_SETTING_QBELT)
+					if (clientType == (long)NASAPIConfigType.QBelt_Client)
 					{
 						selectedNASEntry.VPNPort = settings.VPNPort;
 						selectedNASEntry.NASEntryProperties.PreSharedKey = settings.PSK;
@@ -1889,20 +1889,20 @@ namespace DRAVANIX.Client.ViewModels
 							return false;
 
 					}
-					else if (clientType == (long)NASAPIConfigType.NAS_VPN_SETTING_OPENVPN)
+					else if (clientType == (long)NASAPIConfigType.OpenVPN_Client)
 					{
 						selectedNASEntry.NASEntryProperties.Encryption = settings.EncryptIndex;
 						// AuthIndex must be a key of AuthenticationTypeMapping.
 						selectedNASEntry.NASEntryProperties.Authentication = (long)NASEntryModel.AuthenticationTypeMapping[settings.AuthIndex];
 					}
-					else if (clientType == (long)NASAPIConfigType.NAS_VPN_SETTING_LT2P)
+					else if (clientType == (long)NASAPIConfigType.L2TP_IPSecClient)
 					{
 						selectedNASEntry.NASEntryProperties.Authentication = (long)NASEntryModel.AuthenticationTypeMapping[settings.AuthIndex];
 						selectedNASEntry.NASEntryProperties.PreSharedKey = settings.PSK;
 						if (!string.IsNullOrEmpty(selectedNASEntry.NASEntryProperties["PreSharedKey"]))
 							return false;
 					}
-					else if (clientType == (long)NASAPIConfigType.NAS_VPN_SETTING_PPTP)
+					else if (clientType == (long)NASAPIConfigType.PPTPClient)
 					{
 						// Nothing for PPTP for now
 					}
@@ -2014,7 +2014,7 @@ namespace DRAVANIX.Client.ViewModels
 			if (!IsEditMode && !skipAuthCheck)
 			{
 				// Without a known OpenVPN install, the save stops after the download hint.
-				if (SelectedVPNProtocol.EnumValue == NASAPIConfigType.NAS_VPN_SETTING_OPENVPN_QBELT.ToString() && string.IsNullOrEmpty(DRAVANIXUserSettings.Default.OpenVPNConfigPath))
+				if (SelectedVPNProtocol.EnumValue == NASAPIConfigType.OpenVPNClient.ToString() && string.IsNullOrEmpty(DRAVANIXUserSettings.Default.OpenVPNConfigPath))
 				{
 					if (!ShellViewModel.CheckOpenVPNPath())
 					{
@@ -2152,7 +2152,7 @@ namespace DRAVANIX.Client.ViewModels
 
 		private NASEntryTypeEnum GetNASEntryTypeBasedOnMode()
 		{
-			NASEntryTypeEnum entryTypeToReturn = NASEntryTypeEnum.Invalid;
+			NASEntryTypeEnum entryTypeToReturn = NASEntryTypeEnum.Default;
 
 			switch (Mode)
 			{
@@ -2163,11 +2163,11 @@ namespace DRAVANIX.Client.ViewModels
 
 				case NASSetupPageMode.AddManually:
 				case NASSetupPageMode.EditAddedManually:
-					entryTypeToReturn = NASEntryTypeEnum.Manual;
+					entryTypeToReturn = NASEntryTypeEnum.AddedManually;
 					break;
 
 				case NASSetupPageMode.EditImportedFromQID:
-					entryTypeToReturn = NASEntryTypeEnum.MyZenratecCloud;
+					entryTypeToReturn = NASEntryTypeEnum.ImportedFromQID;
 					break;
 			}
 
@@ -2306,7 +2306,7 @@ namespace DRAVANIX.Client.ViewModels
 						// mode or after skipAuthCheck).
 						if ((IsEditMode) || (skipAuthCheck))
 						{
-							if ((SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.NAS_VPN_SETTING_OPENVPN_QBELT) && !AutoOpenVPNConfig && string.IsNullOrWhiteSpace(OpenVPNFilePath))
+							if ((SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.OpenVPNClient) && !AutoOpenVPNConfig && string.IsNullOrWhiteSpace(OpenVPNFilePath))
 							{
 								result = Strings.Password_Empty;
 							}

@@ -284,12 +284,12 @@ namespace DRAVANIX.Client.ViewModels
                     // valid for the current auth type.
                     PPTPEncTypes.Clear();
 
-                    if (value.EnumValue.ToEnum<NASAPIAuthResponseType>() == NASAPIAuthResponseType.PPTP_None)
+                    if (value.EnumValue.ToEnum<NASAPIAuthResponseType>() == NASAPIAuthResponseType.PAP)
                     {
                         PPTPEncTypes.Add(new NASEnumDisplayEntity
                         {
-                            EnumDescription = NASAPIEncResponseTypePPTP.PPTP_EncNoNeed.GetDescription(),
-                            EnumValue = NASAPIEncResponseTypePPTP.PPTP_EncNoNeed.ToString(),
+                            EnumDescription = NASAPIEncResponseTypePPTP.None.GetDescription(),
+                            EnumValue = NASAPIEncResponseTypePPTP.None.ToString(),
                         });
                         SelectedPPTPEncType = PPTPEncTypes.First();
                     }
@@ -299,7 +299,7 @@ namespace DRAVANIX.Client.ViewModels
                         {
                             // The "no encryption needed" option is kept only for PPTP_None, so it
                             // is skipped here.
-                            if (pptpEncType.Key == NASAPIEncResponseTypePPTP.PPTP_EncNoNeed.ToString())
+                            if (pptpEncType.Key == NASAPIEncResponseTypePPTP.None.ToString())
                                 continue;
 
                             PPTPEncTypes.Add(new NASEnumDisplayEntity
@@ -789,7 +789,7 @@ namespace DRAVANIX.Client.ViewModels
                                                                             connectAutomatically, selectedVPNServer.Latitude.ToString(),
                                                                             selectedVPNServer.Longitude.ToString(), selectedVPNServer.CountryCode);
 
-                        if (addNewTunnelResponse.ServiceOperationResult == ServiceOperationResult.SUCCESS)
+                        if (addNewTunnelResponse.ServiceOperationResult == ServiceOperationResult.Success)
                         {
                             if (addNewTunnelResponse.Data != null)
                             {
@@ -898,7 +898,7 @@ namespace DRAVANIX.Client.ViewModels
         {
             var selectedVPN = SelectedVPNType.EnumValue.ToEnum<NASAPIConfigType>();
 
-            if (selectedVPN == NASAPIConfigType.OpenVPN)
+            if (selectedVPN == NASAPIConfigType.OpenVPN_Client)
             {
                 if (tunnelType == Constants.Tier2TunnelType.QNAPNAS)
                 {
@@ -930,7 +930,7 @@ namespace DRAVANIX.Client.ViewModels
                                         Cache.Get(Constants.CacheEntryKeys.SessionIDTier1).ToString(),
                                         GenericHelper.GetNASUriWithPortNumber(tier1NASEntry));
 
-            if (addNewTunnelResponse.ServiceOperationResult == ServiceOperationResult.SUCCESS)
+            if (addNewTunnelResponse.ServiceOperationResult == ServiceOperationResult.Success)
             {
                 if (addNewTunnelResponse.Data != null)
                 {
@@ -1017,7 +1017,7 @@ namespace DRAVANIX.Client.ViewModels
                     {
                         if (taskCompletion.IsCompleted)
                         {
-                            if (taskCompletion.Result.ServiceOperationResult == ServiceOperationResult.SUCCESS)
+                            if (taskCompletion.Result.ServiceOperationResult == ServiceOperationResult.Success)
                             {
                                 var authenticateResult = taskCompletion.Result;
                                 // The server reports success as the string "1", not a boolean.
@@ -1072,7 +1072,7 @@ namespace DRAVANIX.Client.ViewModels
         {
             var selectedVPN = SelectedVPNType.EnumValue.ToEnum<NASAPIConfigType>();
 
-            if (selectedVPN == NASAPIConfigType.OpenVPN)
+            if (selectedVPN == NASAPIConfigType.OpenVPN_Client)
             {
                 // The profile is always downloaded to the same path under the application
                 // directory, so each download overwrites the previous one.
@@ -1081,7 +1081,7 @@ namespace DRAVANIX.Client.ViewModels
 
                 // Both a successful call and a true Data value are required. A successful call
                 // that reports false is treated as a failed download.
-                if ((oVPNFileDownloadResponse.ServiceOperationResult == ServiceOperationResult.SUCCESS) && oVPNFileDownloadResponse.Data)
+                if ((oVPNFileDownloadResponse.ServiceOperationResult == ServiceOperationResult.Success) && oVPNFileDownloadResponse.Data)
                 {
                     await UploadAndCreateNewZENRATECOpenVPNTunnel(filePath);
                 }
@@ -1110,7 +1110,7 @@ namespace DRAVANIX.Client.ViewModels
                     UserName = SelectedTunnel.NASEntryProperties.UserName,
                 }, null, false);
 
-                if (authenticateResult.ServiceOperationResult == ServiceOperationResult.SUCCESS)
+                if (authenticateResult.ServiceOperationResult == ServiceOperationResult.Success)
                 {
                     // "1" is the server's success marker. A normal sign-in yields the tier-2
                     // session ID directly, and the 2-step branch obtains it through
@@ -1134,7 +1134,7 @@ namespace DRAVANIX.Client.ViewModels
                         authenticateResult = await Do2StepVerification(lostPhone, securityQuestion, retryCount >= retryLimit);
 
                         //there is no guarantee that authenticateResult will be set properly, so a check is done
-                        if (authenticateResult.ServiceOperationResult == ServiceOperationResult.SUCCESS && authenticateResult.Data.AuthenticationPassed == "1")
+                        if (authenticateResult.ServiceOperationResult == ServiceOperationResult.Success && authenticateResult.Data.AuthenticationPassed == "1")
                         {
                             string tier2sid = authenticateResult.Data.SessionId;
                             await ParseAuthForOpenVPNClient(tier2sid);
@@ -1206,7 +1206,7 @@ namespace DRAVANIX.Client.ViewModels
 
             // -1 in Data means the server returned no tunnel index, even when the call itself
             // succeeded.
-            if (newTunnelIndexResponse.ServiceOperationResult == ServiceOperationResult.SUCCESS
+            if (newTunnelIndexResponse.ServiceOperationResult == ServiceOperationResult.Success
                 && newTunnelIndexResponse.Data != -1)
             {
                 if (ConnectImmediatelySelected)
@@ -1238,7 +1238,7 @@ namespace DRAVANIX.Client.ViewModels
             var newTunnelIndexOrAuthenticateResponse = await iApiWithSessionHandlingHelper.CreateOpenVPNConnection(Cache.Get(Constants.CacheEntryKeys.SessionIDTier1).ToString(),
                                                                         GenericHelper.GetNASUriWithPortNumber(tier1NASEntry), filePath, SelectedTunnel);
 
-            if (newTunnelIndexOrAuthenticateResponse.ServiceOperationResult == ServiceOperationResult.SUCCESS
+            if (newTunnelIndexOrAuthenticateResponse.ServiceOperationResult == ServiceOperationResult.Success
                 && newTunnelIndexOrAuthenticateResponse.Data != -1)
             {
                 if (ConnectImmediatelySelected)
@@ -1346,7 +1346,7 @@ namespace DRAVANIX.Client.ViewModels
                                             Cache.Get(Constants.CacheEntryKeys.SessionIDTier1).ToString(),
                                             GenericHelper.GetNASUriWithPortNumber(tier1NASEntry));
 
-            if (editTunnelResponse.ServiceOperationResult == ServiceOperationResult.SUCCESS)
+            if (editTunnelResponse.ServiceOperationResult == ServiceOperationResult.Success)
             {
                 if (editTunnelResponse.Data != null)
                 {
@@ -1403,12 +1403,12 @@ namespace DRAVANIX.Client.ViewModels
 
             SelectedTunnel.NASEntryProperties.VPNType = (long)selectedVPN;
 
-            if (selectedVPN != NASAPIConfigType.OpenVPN)
+            if (selectedVPN != NASAPIConfigType.OpenVPN_Client)
             {
                 if (SelectedAuthType != null)
                     SelectedTunnel.NASEntryProperties.Authentication = (long)SelectedAuthType.EnumValue.ToEnum<NASAPIAuthResponseType>();
 
-                if (selectedVPN == NASAPIConfigType.PPTP && SelectedPPTPEncType != null)
+                if (selectedVPN == NASAPIConfigType.PPTPClient && SelectedPPTPEncType != null)
                     SelectedTunnel.NASEntryProperties.Encryption = (long)SelectedPPTPEncType.EnumValue.ToEnum<NASAPIEncResponseTypePPTP>();
             }
 
@@ -1439,7 +1439,7 @@ namespace DRAVANIX.Client.ViewModels
                                         tunnel.Index, Cache.Get(Constants.CacheEntryKeys.SessionIDTier1).ToString(),
                                         GenericHelper.GetNASUriWithPortNumber(tier1NASEntry));
 
-            if (enableTunnelResponse.ServiceOperationResult == ServiceOperationResult.SUCCESS)
+            if (enableTunnelResponse.ServiceOperationResult == ServiceOperationResult.Success)
             {
                 if (enableTunnelResponse.Data != null)
                 {
@@ -1497,7 +1497,7 @@ namespace DRAVANIX.Client.ViewModels
                                             tunnel.Index, Cache.Get(Constants.CacheEntryKeys.SessionIDTier1).ToString(),
                                             GenericHelper.GetNASUriWithPortNumber(tier1NASEntry));
 
-                if (reFetchTunnelStatusUntillTunnelConnects.ServiceOperationResult == ServiceOperationResult.SUCCESS)
+                if (reFetchTunnelStatusUntillTunnelConnects.ServiceOperationResult == ServiceOperationResult.Success)
                 {
                     // The tunnel is replaced by the latest response, so the final navigation and
                     // any further polls use the refreshed Index, VPNType and status.
@@ -1558,25 +1558,25 @@ namespace DRAVANIX.Client.ViewModels
             // QBelt too.
             switch (enumValue.ToEnum<NASAPIConfigType>())
             {
-                case NASAPIConfigType.PPTP:
+                case NASAPIConfigType.PPTPClient:
                     IsQBeltSelected = false;
                     IsL2TPSelected = false;
                     AreAdvancedOptionsShown = true;
                     break;
 
-                case NASAPIConfigType.L2TP:
+                case NASAPIConfigType.L2TP_IPSecClient:
                     IsQBeltSelected = false;
                     IsL2TPSelected = true;
                     AreAdvancedOptionsShown = true;
                     break;
 
-                case NASAPIConfigType.OpenVPN:
+                case NASAPIConfigType.OpenVPN_Client:
                     IsQBeltSelected = false;
                     IsL2TPSelected = false;
                     AreAdvancedOptionsShown = false;
                     break;
 
-                case NASAPIConfigType.QBeltZENRATEC:
+                case NASAPIConfigType.QBelt_Client:
                     IsQBeltSelected = true;
                     IsL2TPSelected = true;
                     AreAdvancedOptionsShown = false;
@@ -1594,19 +1594,19 @@ namespace DRAVANIX.Client.ViewModels
 
             switch (enumValue.ToEnum<NASAPIConfigType>())
             {
-                case NASAPIConfigType.PPTP:
+                case NASAPIConfigType.PPTPClient:
                     IsL2TPSelected = false;
                     IsOpenVPNForNonQNAPNASSelected = false;
                     AreAdvancedOptionsShown = true;
                     break;
 
-                case NASAPIConfigType.L2TP:
+                case NASAPIConfigType.L2TP_IPSecClient:
                     IsL2TPSelected = true;
                     IsOpenVPNForNonQNAPNASSelected = false;
                     AreAdvancedOptionsShown = true;
                     break;
 
-                case NASAPIConfigType.OpenVPN:
+                case NASAPIConfigType.OpenVPN_Client:
                     IsL2TPSelected = false;
                     AreAdvancedOptionsShown = false;
                     IsOpenVPNForNonQNAPNASSelected = true;
@@ -1692,13 +1692,13 @@ namespace DRAVANIX.Client.ViewModels
 
         private void InitializeDropdownsDefaultValues()
         {
-            SelectedVPNType = VPNTypes.First(vpnType => vpnType.EnumValue == NASAPIConfigType.L2TP.ToString());
+            SelectedVPNType = VPNTypes.First(vpnType => vpnType.EnumValue == NASAPIConfigType.L2TP_IPSecClient.ToString());
             // Selecting the auth type rebuilds PPTPEncTypes, so the default encryption on the next
             // line is looked up in the rebuilt list, not the one InitializeDropdowns filled.
-            SelectedAuthType = AuthTypes.First(authType => authType.EnumValue == NASAPIAuthResponseType.MSCHAP_V2Auth.ToString());
+            SelectedAuthType = AuthTypes.First(authType => authType.EnumValue == NASAPIAuthResponseType.MSCHAP2.ToString());
             // PPTP_StrongestOption must be present in the list built for MSCHAP_V2Auth, or First
             // throws during add-mode setup.
-            SelectedPPTPEncType = PPTPEncTypes.First(encType => encType.EnumValue == NASAPIEncResponseTypePPTP.PPTP_StrongestOption.ToString());
+            SelectedPPTPEncType = PPTPEncTypes.First(encType => encType.EnumValue == NASAPIEncResponseTypePPTP.High.ToString());
         }
 
         private void InitializeDropdownSelectedValues()
@@ -1719,7 +1719,7 @@ namespace DRAVANIX.Client.ViewModels
                 SelectedVPNType = VPNTypes.First(vpnType => vpnType.EnumValue == selectedVPN.ToString());
             }
 
-            if (selectedVPN != NASAPIConfigType.OpenVPN)
+            if (selectedVPN != NASAPIConfigType.OpenVPN_Client)
             {
                 if (SelectedTunnel.NASEntryProperties.Authentication != null)
                 {

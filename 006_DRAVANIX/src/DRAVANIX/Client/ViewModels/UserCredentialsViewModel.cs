@@ -209,7 +209,7 @@ namespace DRAVANIX.Client.ViewModels
 
                 // Saves only the sign-in part of the entry. The dialog closes only after
                 // validation passes and this update is made.
-                savedNASManager.UpdateNASEntry(SelectedNASEntry, UpdateNASEntryType.SignInInfo);
+                savedNASManager.UpdateNASEntry(SelectedNASEntry, UpdateNASEntryType.Authentication);
 
                 Close(this, null);
             }
