@@ -44,9 +44,9 @@ namespace DRAVANIX.Core
                     string directoryPathOfExecutable = GetDirectoryLocation();
                     if (directoryPathOfExecutable != null)
                     {
-                        // A match needs the exact string executable folder + "\\DebugLog", which
-                        // is the form Directory.GetDirectories returns.
-                        if (Directory.GetDirectories(directoryPathOfExecutable).Any(x => x.Equals(directoryPathOfExecutable + "\\" + LogFolderName)))
+                        // A match needs the executable folder joined with "DebugLog" by the
+                        // platform's separator, which is the form Directory.GetDirectories returns.
+                        if (Directory.GetDirectories(directoryPathOfExecutable).Any(x => x.Equals(Path.Combine(directoryPathOfExecutable, LogFolderName))))
                         {
                             List<FileInfo> filesInDirectory = Directory.GetFiles(directoryPathOfExecutable + "\\" + LogFolderName, FileExtension).Select(logFile => new FileInfo(logFile)).ToList();
                             // Newest first. The pruning below removes from the end of the list, so
@@ -246,7 +246,7 @@ namespace DRAVANIX.Core
         public static List<FileInfo> GetFilesFromOfDirectory(string logFolderName)
         {
             string directoryPathOfExecutable = GetDirectoryLocation();
-            if (directoryPathOfExecutable != null && Directory.GetDirectories(directoryPathOfExecutable).Any(x => x.Equals(directoryPathOfExecutable + "\\" + logFolderName)))
+            if (directoryPathOfExecutable != null && Directory.GetDirectories(directoryPathOfExecutable).Any(x => x.Equals(Path.Combine(directoryPathOfExecutable, logFolderName))))
             {
                 // Only *.log files are listed, so feedback zips and folders are never pruned or
                 // merged.
