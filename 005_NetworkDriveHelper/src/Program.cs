@@ -18,7 +18,8 @@ namespace NetworkDriveHelper
 
         static void Main(string[] args)
         {
-            IntPtr consoleWindow = GetConsoleWindow();
+            // kernel32/user32 are Windows only: elsewhere (Mono) there is no console window to hide.
+            IntPtr consoleWindow = Environment.OSVersion.Platform == PlatformID.Win32NT ? GetConsoleWindow() : IntPtr.Zero;
             if (consoleWindow != IntPtr.Zero)
             {
                 // 0 is SW_HIDE. The process keeps running with no visible console.
