@@ -1,7 +1,7 @@
 namespace DRAVANIX.Client.Services.Helpers
 {
     using RestSharp;
-    using RestSharp.Extensions.MonoHttp;
+    using System.Web;
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;

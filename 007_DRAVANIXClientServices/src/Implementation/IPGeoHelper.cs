@@ -1,13 +1,10 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using DRAVANIX.Client.Model.Entities;
-using DRAVANIX.Client.Model.Entities.Common;
 using DRAVANIX.Client.Services.Contracts;
 using DRAVANIX.Client.Services.Entities;
 using DRAVANIX.Core;
 using DRAVANIX.Core.Logger;
 using DRAVANIX.Core.ResponseModel;
-using DRAVANIX.Core.Utilities;
 using RestSharp;
 using System;
 using System.Collections.Generic;
@@ -128,7 +125,7 @@ namespace DRAVANIX.Client.Services.Implementation
     /// Returns the cached token unless refresh is true or none is held; on a failed token request
     /// the previous value, possibly "", is returned.
     /// </summary>
-    public static async Task<string> getAccessToken(IRestClient restClient, bool refresh)
+    public static async Task<string> getAccessToken(DRAVANIX.Client.Services.Contracts.IRestClient restClient, bool refresh)
     {
       // Initial
       if ((!refresh) && (AccessToken == ""))
@@ -165,13 +162,13 @@ namespace DRAVANIX.Client.Services.Implementation
       return AccessToken;
     }
 
-    private static async Task<Tuple<string, string, double, double>> QueryGeoInfoFromWebAPI(IRestClient restClient, ILogger logger, string ipAddress, bool isDiscoveredNAS = false)
+    private static async Task<Tuple<string, string, double, double>> QueryGeoInfoFromWebAPI(DRAVANIX.Client.Services.Contracts.IRestClient restClient, ILogger logger, string ipAddress, bool isDiscoveredNAS = false)
     {
       try
       {
         // Region selection must match the login endpoint, since a token from one region is not
         // assumed valid in the other.
-        var baseUri = (DRAVANIXUserSettings.Default.SelectedRegion == 0) ? @"https://core.api.geoservice.example/" : @"https://core.api.geoservice-cn.example/";
+        var baseUri = (DRAVANIXUserSettings.Default.SelectedRegion == 0) ? ConfigurationManager.AppSettings["GeoEndpoint"] ?? @"https://core.api.geoservice.example/" : ConfigurationManager.AppSettings["GeoEndpointCN"] ?? @"https://core.api.geoservice-cn.example/";
         var requestUri = @"v1.1/utility/geo/search";
         var keyValues = new List<KeyValuePair<string, string>>();
         if(AccessToken == "")
@@ -230,7 +227,7 @@ namespace DRAVANIX.Client.Services.Implementation
         return new Tuple<string, string, double, double>(string.Empty, string.Empty, 0, 0);
       }
     }
-    public static async Task<Tuple<string, string, double, double>> GetCountryForNASIPAddress(IRestClient restClient, ILogger logger, string ipAddress, bool isDiscoveredNAS = false)
+    public static async Task<Tuple<string, string, double, double>> GetCountryForNASIPAddress(DRAVANIX.Client.Services.Contracts.IRestClient restClient, ILogger logger, string ipAddress, bool isDiscoveredNAS = false)
     {
       try
       {

@@ -154,7 +154,7 @@ namespace DRAVANIX.Client.Services.Implementation
                                          {
                                              fileStream.Close();
                                              fileStream = null;
-                                         }); ;
+                                         }).Wait();
 
                                          responseObj.ServiceOperationResult = ServiceOperationResult.Success;
                                          responseObj.Data = true;
@@ -399,6 +399,15 @@ namespace DRAVANIX.Client.Services.Implementation
                     case HttpStatusCode.InternalServerError:
                         responseObj.ServiceOperationResult = ServiceOperationResult.Error;
                         responseObj.Data = default(T);
+                        break;
+
+                    case HttpStatusCode.Unauthorized:
+                        // The cloud API rejects an expired or invalid access token with 401 and an error body.
+                        responseObj.ServiceOperationResult = ServiceOperationResult.INVALID_ACCESS_TOKEN;
+                        if (response.Content.Headers.ContentType?.MediaType == "application/json")
+                        {
+                            await ParseAsJson(responseObj, response);
+                        }
                         break;
                 }
             }

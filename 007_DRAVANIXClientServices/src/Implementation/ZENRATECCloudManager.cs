@@ -6,6 +6,7 @@ using DRAVANIX.Client.Services.Entities;
 using DRAVANIX.Core.ResponseModel;
 using DRAVANIX.Core;
 using DRAVANIX.Core.Common;
+using DRAVANIX.Core.Constants;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -35,6 +36,18 @@ namespace DRAVANIX.Client.Services.Implementation
         /// </summary>
         private long errcode_invalid_access_token = 1013001L;
 
+        /// <summary>
+        /// Cloud API host of the selected region; appSettings CloudEndpoint and CloudEndpointCN
+        /// override the built-in hosts.
+        /// </summary>
+        private static string CloudBaseUri
+        {
+            get
+            {
+                return DRAVANIXUserSettings.Default.SelectedRegion == 0 ? ConfigurationManager.AppSettings["CloudEndpoint"] ?? "https://core.api.nascloud.example" : ConfigurationManager.AppSettings["CloudEndpointCN"] ?? "https://core.api.nascloud-cn.example";
+            }
+        }
+
         public ZENRATECCloudManager(IRestClient restClient)
         {
             this.restClient = restClient;
@@ -44,7 +57,7 @@ namespace DRAVANIX.Client.Services.Implementation
         {
             // Region 0 uses the global endpoint, and any other value uses the alternate regional
             // endpoint.
-            var baseUri = DRAVANIXUserSettings.Default.SelectedRegion == 0 ? "https://core.api.nascloud.example" : "https://core.api.nascloud-cn.example";
+            var baseUri = CloudBaseUri;
             var urlParams = new Dictionary<string, string> { { "access_token", accessToken }, { "limit", limit.ToString() }, { "offset", offset.ToString() } };
             var encodedParameters = URIHelper.EncodeRequestParameters(urlParams);
             var path = "/v1.1/device?" + encodedParameters;
@@ -111,7 +124,7 @@ namespace DRAVANIX.Client.Services.Implementation
             // valid Disable status rather than throwing.
             int IsVPNEnabled = (int)ZENRATECCloudVPNStatus.Disable;
 
-            var baseUri = DRAVANIXUserSettings.Default.SelectedRegion == 0 ? "https://core.api.nascloud.example" : "https://core.api.nascloud-cn.example";
+            var baseUri = CloudBaseUri;
             var path = string.Format("/v1.1/device/{0}/package?", deviceId);
             var urlParams = new Dictionary<string, string> { { "access_token", accessToken } };
             var encodedParameters = URIHelper.EncodeRequestParameters(urlParams);
@@ -160,7 +173,7 @@ namespace DRAVANIX.Client.Services.Implementation
         public async Task<Tuple<string, string>> RefreshZENRATECCloudAccountToken(string refreshtoken)
         {
             var configurationAppSetting = ConfigurationManager.AppSettings;
-            var baseUri = DRAVANIXUserSettings.Default.SelectedRegion == 0 ? "https://core.api.nascloud.example" : "https://core.api.nascloud-cn.example";
+            var baseUri = CloudBaseUri;
 
             var requestContent = new FormUrlEncodedContent(new[]
             {
@@ -198,7 +211,7 @@ namespace DRAVANIX.Client.Services.Implementation
         /// </summary>
         public async Task<Tuple<string, long, long>> GetDeviceInternetPort(string deviceName, bool bSecurity)
         {
-            var baseUri = DRAVANIXUserSettings.Default.SelectedRegion == 0 ? "https://core.api.nascloud.example" : "https://core.api.nascloud-cn.example";
+            var baseUri = CloudBaseUri;
             // The utility token is fetched lazily on first use, without forcing a refresh.
             if (app_access_token == "")
                 await this.GetUtilityAccessToken(false);
@@ -284,7 +297,7 @@ namespace DRAVANIX.Client.Services.Implementation
 
         public async Task<bool> LogoutQID(string accessToken)
         {
-            var baseUri = DRAVANIXUserSettings.Default.SelectedRegion == 0 ? "https://core.api.nascloud.example" : "https://core.api.nascloud-cn.example";
+            var baseUri = CloudBaseUri;
             var path = "oauth/signout";
 
             var requestContent = new FormUrlEncodedContent(new[]
