@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -100,7 +101,7 @@ namespace DRAVANIX.Protocol.Discovery
                     udpClient.Client.Bind(localEndPoint);
                 }
 
-                var endPoint = new IPEndPoint(IPAddress.Broadcast, UDPConstants.DEVICE_BCCLIENT_PORT);
+                var endPoint = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["DiscoveryBroadcastAddress"] ?? IPAddress.Broadcast.ToString()), UDPConstants.DEVICE_BCCLIENT_PORT);
 
                 // The profile is disposed as soon as the broadcast has been sent, so each send
                 // uses a short-lived socket.

@@ -1,6 +1,5 @@
 using System;
 using DRAVANIX.Protocol.Core.Common;
-using DRAVANIX.Protocol.Core.EventArgs;
 using System.Timers;
 
 namespace DRAVANIX.Protocol.Contracts.Discovery

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Timers;
 using System.IO;
 using System.Threading.Tasks;
-using DRAVANIX.Protocol.Core.EventArgs;
 using System.Text;
 using DRAVANIX.Client.Model;
 
@@ -82,9 +81,9 @@ namespace DRAVANIX.Protocol.Implementation.Discovery
 
             // UDP may drop datagrams, so the same request is sent three times; a device may
             // therefore reply more than once.
-            this.udpClient.SendAsync(broadcastBytes, broadcastBytes.Length, remoteEP);
-            this.udpClient.SendAsync(broadcastBytes, broadcastBytes.Length, remoteEP);
-            this.udpClient.SendAsync(broadcastBytes, broadcastBytes.Length, remoteEP);
+            this.udpClient.Send(broadcastBytes, broadcastBytes.Length, remoteEP);
+            this.udpClient.Send(broadcastBytes, broadcastBytes.Length, remoteEP);
+            this.udpClient.Send(broadcastBytes, broadcastBytes.Length, remoteEP);
         }
 
         /// <summary>

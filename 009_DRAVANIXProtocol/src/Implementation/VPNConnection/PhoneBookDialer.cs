@@ -6,8 +6,8 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
     using DRAVANIX.Protocol.Core.Common;
     using DRAVANIX.Protocol.Core.Constants;
     using DRAVANIX.Protocol.Implementation.VPNConnection.Native;
-    using DRAVANIX.Protocol.Implementation.VPNConnection.Native.NativeEnums;
-    using DRAVANIX.Protocol.Implementation.VPNConnection.Native.NativeStructs;
+    using static DRAVANIX.Protocol.Implementation.VPNConnection.Native.NativeEnums;
+    using static DRAVANIX.Protocol.Implementation.VPNConnection.Native.NativeStructs;
 
     /// <summary>
     /// The class PhoneBookDiler
@@ -87,7 +87,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
             if (phoneBook.VPNProtocol == VPNProtocol.L2TP)
             {
                 // L2TP always gets optional encryption whatever authentication is chosen. Under
-                // PPTP, an authentication type that is neither PAP nor MSCHAP keeps the zero
+                // PPTP, an authentication type that is neither PAP nor MSCHAP2 keeps the zero
                 // default.
                 entryInfo.encryptionType = RasEncryptionType.Optional;
             }
@@ -98,7 +98,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
                 case AuthenticationType.PAP:
                     entryInfo.encryptionType = RasEncryptionType.Optional;
                     break;
-                case AuthenticationType.MSCHAP:
+                case AuthenticationType.MSCHAP2:
                     entryInfo.encryptionType = Utilities.GetEncryptionType(phoneBook.EncryptionType);
                     break;
                 default:

@@ -5,7 +5,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
     using System.Runtime.InteropServices;
     using DRAVANIX.Protocol.Core.Common;
     using DRAVANIX.Protocol.Core.Constants;
-    using DRAVANIX.Protocol.Implementation.VPNConnection.Native.NativeEnums;
+    using static DRAVANIX.Protocol.Implementation.VPNConnection.Native.NativeEnums;
 
     /// <summary>
     /// Utility.
@@ -30,17 +30,17 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
         /// <returns>return corresponding ras encryption type.</returns>
         public static RasEncryptionType GetEncryptionType(EncryptionLevel phoneBookEncType)
         {
-            // Basic maps to optional encryption and Medium to required. NoEncryption and any
+            // Optional maps to optional encryption and Medium to required. None and any
             // unknown level both give no encryption.
             switch (phoneBookEncType)
             {
-                case EncryptionLevel.NoEncryption:
+                case EncryptionLevel.None:
                     return RasEncryptionType.None;
                 case EncryptionLevel.Medium:
                     return RasEncryptionType.Require;
-                case EncryptionLevel.Maximum:
+                case EncryptionLevel.High:
                     return RasEncryptionType.RequireMax;
-                case EncryptionLevel.Basic:
+                case EncryptionLevel.Optional:
                     return RasEncryptionType.Optional;
                 default:
                     return RasEncryptionType.None;
@@ -100,7 +100,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
                                        RASEO.RequireChap |
                                        RASEO.RequireMSChap) |
                                        SetFlag(phoneBook.AuthenticationType == AuthenticationType.PAP, RASEO.RequirePap) |
-                                       SetFlag(phoneBook.AuthenticationType == AuthenticationType.MSCHAP, RASEO.RequireMSChap2) |
+                                       SetFlag(phoneBook.AuthenticationType == AuthenticationType.MSCHAP2, RASEO.RequireMSChap2) |
                                        SetFlag(phoneBook.GatewayRedirect, RASEO.RemoteDefaultGateway));
             return options;
         }

@@ -232,5 +232,18 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection.Native
             IkeV2Only   = 7,
             IkeV2First  = 8
         }
+
+        // Projection type asked of RasGetProjectionInfo.
+        public enum RASPROJECTION
+        {
+        }
+
+        public static class RASPROJECTIONCONSTANTS
+        {
+            /// <summary>
+            /// PPP IP projection (RASP_PppIp in ras.h), read into RASPPPIP.
+            /// </summary>
+            public const int RASP_PppIp = 0x8021;
+        }
     }
 }
