@@ -10,7 +10,6 @@ using DRAVANIX.Core.EventArgs;
 using DRAVANIX.Core.ExceptionHandling;
 using DRAVANIX.Core.Logger;
 using DRAVANIX.Data;
-using DRAVANIX.IQueryableExtensions;
 using DRAVANIX.Protocol.Contracts.Discovery;
 using System;
 using System.Collections.Generic;
@@ -535,7 +534,7 @@ namespace DRAVANIX.Client.Manager.Implementation
         /// Function to update NAS device Properties
         /// </summary>
         /// <param name="nasEntryModel"></param>
-        public bool UpdateNASEntry(NASEntryModel nasEntryModel, Core.Constants.UpdateNASEntryType type)
+        public bool UpdateNASEntry(NASEntryModel nasEntryModel, UpdateNASEntryType type)
         {
             try
             {

@@ -1,6 +1,5 @@
 using AutoMapper;
 using DRAVANIX.Client.Model;
-using DRAVANIX.Client.ViewModels;
 using DRAVANIX.Data;
 using System.Collections.ObjectModel;
 using System.Linq;
