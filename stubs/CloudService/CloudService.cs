@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
-using System.Web;
 
 namespace CloudService
 {
@@ -79,7 +78,7 @@ namespace CloudService
                         Redirect(context, q["redirect_uri"] + "#access_token=" + tokens.Item1 + "&refresh_token=" + tokens.Item2 + "&token_type=bearer");
                     else
                         Reply(context, 200, "text/html", "<html><body><form method=\"post\">" + (post ? "<p>Wrong e-mail or password.</p>" : "") +
-                            "<input name=\"email\"/><input name=\"password\" type=\"password\"/><input type=\"hidden\" name=\"redirect_uri\" value=\"" + HttpUtility.HtmlAttributeEncode(q["redirect_uri"]) + "\"/><button>Sign in</button></form></body></html>");
+                            "<input name=\"email\"/><input name=\"password\" type=\"password\"/><input type=\"hidden\" name=\"redirect_uri\" value=\"" + WebUtility.HtmlEncode(q["redirect_uri"]) + "\"/><button>Sign in</button></form></body></html>");
                     return;
                 case "/oauth/token":
                     Token(context, q);

@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
-using System.Web;
 
 namespace Stubs.Hosting
 {
@@ -54,11 +53,11 @@ namespace Stubs.Hosting
                 int mark = raw.IndexOf('?');
                 // Paths are matched without doubled or trailing slashes.
                 var path = "/" + string.Join("/", (mark < 0 ? raw : raw.Substring(0, mark)).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
-                var query = HttpUtility.ParseQueryString(mark < 0 ? string.Empty : raw.Substring(mark + 1));
+                var query = ParseQuery(mark < 0 ? string.Empty : raw.Substring(mark + 1));
                 var body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
                 if (request.ContentType != null && request.ContentType.StartsWith("application/x-www-form-urlencoded"))
                 {
-                    query.Add(HttpUtility.ParseQueryString(body));
+                    query.Add(ParseQuery(body));
                 }
                 try
                 {
@@ -72,6 +71,22 @@ namespace Stubs.Hosting
                     Reply(context, 500, "text/plain", ex.Message);
                 }
             }
+        }
+
+        /// <summary>
+        /// Decodes key=value pairs joined by '&amp;' ('+' is a space). System.Web's parser is not
+        /// used: under Mono it puts its web configuration in place of the program's appSettings.
+        /// </summary>
+        private static NameValueCollection ParseQuery(string text)
+        {
+            var result = new NameValueCollection();
+            foreach (var pair in text.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int equals = pair.IndexOf('=');
+                Func<string, string> decode = part => Uri.UnescapeDataString(part.Replace('+', ' '));
+                result.Add(decode(equals < 0 ? pair : pair.Substring(0, equals)), equals < 0 ? string.Empty : decode(pair.Substring(equals + 1)));
+            }
+            return result;
         }
 
         /// <summary>Answers one request; query holds the query string and any form fields.</summary>

@@ -265,7 +265,7 @@ namespace NasDevice
                     if (server != null)
                     {
                         server["enable"] = q["enable"] == "1";
-                        data = server;
+                        data = new JArray(server);
                         return 0;
                     }
                     return SaveTunnel(Tunnels.FirstOrDefault(t => (string)t["index"] == q["index"] && (int)t["type"] == type), q, type, out data);

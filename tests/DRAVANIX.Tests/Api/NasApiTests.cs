@@ -1,0 +1,247 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DRAVANIX.Client.Manager.Implementation;
+using DRAVANIX.Client.Model;
+using DRAVANIX.Client.Services.Contracts;
+using DRAVANIX.Client.Services.Entities;
+using DRAVANIX.Client.Services.Implementation;
+using DRAVANIX.Core.Common;
+using DRAVANIX.Core.Logger;
+using DRAVANIX.Core.ResponseModel;
+using NasDevice;
+using Xunit;
+
+namespace DRAVANIX.Tests.Api
+{
+    // Jobs 4, 13, 14 and 15: the NAS web API through DashboardManager and Tier2Manager, as the
+    // NASSetup, TunnelSetup and ConnectDiscoveredNAS view models call them, against the NAS stand-in.
+    public class NasApiTests : IDisposable
+    {
+        private readonly NasDeviceServer nas = new NasDeviceServer();
+        private readonly DashboardManager dashboard;
+        private readonly Tier2Manager tier2;
+
+        static NasApiTests()
+        {
+            // URIHelper encodes with System.Web's HttpUtility; under Mono its first use loads the
+            // web configuration in place of this program's appSettings, unless an encoder is set.
+            System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder();
+        }
+
+        public NasApiTests()
+        {
+            nas.Accounts["admin"] = new NasAccount { Password = "s3cret", IsAdmin = true };
+            nas.Start();
+            var restClient = new RestClient(Logger.Instance);
+            dashboard = new DashboardManager(new NASCommunicationsManager(restClient, Logger.Instance));
+            tier2 = new Tier2Manager(new Tier2CommunicationManager(restClient, Logger.Instance));
+        }
+
+        public void Dispose()
+        {
+            nas.Stop();
+        }
+
+        private AuthenticationRequestEntity Credentials(string user, string password, string host = null)
+        {
+            return new AuthenticationRequestEntity { UserName = user, EnryptedPassword = password.Base64Encode(), RemoteIP = host ?? nas.BaseUri };
+        }
+
+        private async Task<string> SignIn()
+        {
+            return (await dashboard.AuthenticateUser(Credentials("admin", "s3cret"), null, true)).Data.SessionId;
+        }
+
+        private static NASEntryModel Tunnel(string name, long type)
+        {
+            var tunnel = new NASEntryModel { Name = name, IPAddress = "198.51.100.7", MaskLength = 24, CanReconnect = true };
+            tunnel.NASEntryProperties.VPNType = type;
+            tunnel.NASEntryProperties.UserName = "vpnuser";
+            tunnel.NASEntryProperties.Password = "vpnpass";
+            tunnel.NASEntryProperties.Authentication = 2;
+            tunnel.NASEntryProperties.PreSharedKey = "psk";
+            tunnel.TunnelMetadata = new TunnelMetadataModel { tunnelType = 1, countryCode = "NL" };
+            return tunnel;
+        }
+
+        [Fact]
+        public async Task Job4_SignInWithTwoStepThenInstallAndEnableServiceGrantPrivilegeEnableVpnServerAndDownloadProfile()
+        {
+            nas.Accounts["admin"].TwoStepCode = "123456";
+            var first = await dashboard.AuthenticateUser(Credentials("admin", "s3cret"), null, true);
+            Assert.Equal("1", first.Data.Need2StepVerification);
+            Assert.True(string.IsNullOrEmpty(first.Data.SessionId));
+            var request = Credentials("admin", "s3cret");
+            request.Verify2StepString = "123456";
+            var second = await dashboard.Auth2StepVerify(request);
+            Assert.Equal("1", second.Data.AuthenticationPassed);
+            Assert.False(string.IsNullOrEmpty(second.Data.qToken));
+            var sid = second.Data.SessionId;
+
+            Assert.False((await dashboard.GetIsServiceInstalledOnNAS(sid, nas.BaseUri, "DRAVANIX")).IsInstalled);
+            Assert.True((await dashboard.InstallServiceOnNAS(sid, nas.BaseUri, "DRAVANIX")).IsInstalled);
+            var status = await dashboard.GetIsServiceInstalledOnNAS(sid, nas.BaseUri, "DRAVANIX");
+            Assert.Equal("COMPLETE", status.Status.ToUpper());
+            Assert.False(status.IsEnabled);
+            var enabled = await dashboard.EnableServiceOnNAS(sid, nas.BaseUri, "DRAVANIX", CancellationToken.None);
+            Assert.True(enabled.IsEnabled && !enabled.IsServiceError);
+            Assert.Equal("2.1.0", enabled.Version);
+
+            Assert.False(await dashboard.CheckVPNPrivilege(sid, nas.BaseUri, "admin", 4));
+            Assert.True(await dashboard.UpdateVPNPrivilege(sid, nas.BaseUri, "admin"));
+            Assert.True(await dashboard.CheckVPNPrivilege(sid, nas.BaseUri, "admin", 4));
+
+            Assert.False(await dashboard.CheckVPNServerEnabled(sid, nas.BaseUri, 4));
+            Assert.True(await dashboard.EnableVPNServer(sid, nas.BaseUri, 4));
+            Assert.True(await dashboard.CheckVPNServerEnabled(sid, nas.BaseUri, 4));
+            var settings = await dashboard.GetVPNServiceSettings(sid, nas.BaseUri, 4);
+            Assert.True(settings.IsEnabled);
+            Assert.Equal(1194, settings.VPNPort);
+            Assert.Equal(2, settings.AuthIndex);
+
+            var profile = Path.GetTempFileName();
+            try
+            {
+                Assert.True((await dashboard.DownloadZENRATECOpenVPNFile(profile, nas.BaseUri, sid)).Data);
+                Assert.Contains("remote 127.0.0.1 1194", File.ReadAllText(profile));
+            }
+            finally
+            {
+                File.Delete(profile);
+            }
+        }
+
+        [Fact]
+        public async Task Job13_TunnelsAddListEditEnableDisableDeleteAndVyprVpnServersWithLatency()
+        {
+            var sid = await SignIn();
+            var pptp = await tier2.AddNewTunnel(Tunnel("Office A", 256), sid, nas.BaseUri);
+            var l2tp = await tier2.AddNewTunnel(Tunnel("Office B", 512), sid, nas.BaseUri);
+            Assert.Equal(ServiceOperationResult.Success, l2tp.ServiceOperationResult);
+
+            var list = (await tier2.FetchAvailableTunnels(sid, nas.BaseUri)).Data;
+            Assert.Equal(new[] { "Office A", "Office B" }, list.Select(t => t.Name));
+            Assert.Equal("NL", list[0].CountryCode);
+            Assert.Equal(512L, list[1].NASEntryProperties.VPNType.Value);
+
+            var edited = pptp.Data;
+            edited.Name = "Office C";
+            Assert.Equal("Office C", (await tier2.EditTunnel(edited, sid, nas.BaseUri)).Data.Name);
+            Assert.Equal(1, (await tier2.EnableTunnel("256", edited.Index, sid, nas.BaseUri)).Data.TunnelStatus);
+            Assert.Equal(0, (await tier2.DisableTunnel("256", edited.Index, sid, nas.BaseUri)).Data.TunnelStatus);
+            Assert.Equal(ServiceOperationResult.Success, (await tier2.DeleteTunnel("256", edited.Index, sid, nas.BaseUri)).ServiceOperationResult);
+            Assert.Equal(new[] { "Office B" }, (await tier2.FetchAvailableTunnels(sid, nas.BaseUri)).Data.Select(t => t.Name));
+
+            nas.ProviderUser = "vypr";
+            nas.ProviderPassword = "vyprpass";
+            nas.ProviderServers.Add(new ProviderServer { Hostname = "nl1.vpn.example", Name = "Netherlands", Latitude = 52.4, Longitude = 4.9 });
+            nas.ProviderServers.Add(new ProviderServer { Hostname = "us1.vpn.example", Name = "USA", Latitude = 40.7, Longitude = -74 });
+            var servers = (await tier2.GetVyprVPNServers(nas.BaseUri, sid, "vypr", "vyprpass")).Data;
+            Assert.Equal(new[] { "NL", "us" }, servers.VyprVPNServers.Select(s => s.CountryCode));
+            Assert.Equal(1194, servers.Port[0][0]);
+            var latency = await tier2.GetLatencyForVyprVPNServer(nas.BaseUri, sid, "127.0.0.1");
+            Assert.Equal(ServiceOperationResult.Success, latency.ServiceOperationResult);
+            Assert.True(long.Parse(latency.Data) >= -1);
+        }
+
+        [Fact]
+        public async Task Job14_SurroundingNasListedSignedInAndLoggedOut()
+        {
+            using (var neighbour = new NeighbourNas())
+            {
+                nas.Surrounding.Add(new SurroundingNas { Name = "NAS-B", Ip = "127.0.0.1", Port = neighbour.Server.Port, SecurePort = 443, Model = "TS-B" });
+                var list = await dashboard.GetSurroundingNASList(await SignIn(), nas.BaseUri);
+                var entry = list.Data.Single();
+                Assert.Equal("NAS-B", entry.Name);
+                Assert.Equal(neighbour.Server.Port, (int)entry.NASEntryProperties.LANPort.Value);
+
+                var host = "http://" + entry.IPAddress + ":" + entry.NASEntryProperties.LANPort;
+                var sid = (await dashboard.AuthenticateUser(Credentials("guest", "guest", host))).Data.SessionId;
+                Assert.Equal("1", (await dashboard.LoginWithSID(sid, host)).Data.AuthPassed);
+                Assert.True(await dashboard.LogoutWithSID(sid, host));
+                Assert.Equal("0", (await dashboard.LoginWithSID(sid, host)).Data.AuthPassed);
+            }
+        }
+
+        [Fact]
+        public async Task Job15_ExpiredSessionGivesError39AndSucceedsAfterSigningInAgain()
+        {
+            var sid = await SignIn();
+            nas.ExpireSessions();
+            var expired = await tier2.FetchAvailableTunnels(sid, nas.BaseUri);
+            Assert.Equal(ServiceOperationResult.Failure, expired.ServiceOperationResult);
+            Assert.Equal(39, expired.ErrorCode);
+            Assert.Equal(39, (await dashboard.GetSurroundingNASList(sid, nas.BaseUri)).ErrorCode);
+
+            var retried = await tier2.FetchAvailableTunnels(await SignIn(), nas.BaseUri);
+            Assert.Equal(ServiceOperationResult.Success, retried.ServiceOperationResult);
+        }
+
+        // Faults the sign-in rests on: a wrong password, a wrong or exhausted 2-step code, an
+        // HTTPS redirect and an unreachable NAS (the port fallback reads ConnectionError).
+        [Fact]
+        public async Task SignInFaults()
+        {
+            var wrong = await dashboard.AuthenticateUser(Credentials("admin", "nope"));
+            Assert.Equal(ServiceOperationResult.Success, wrong.ServiceOperationResult);
+            Assert.Equal("0", wrong.Data.AuthenticationPassed);
+            Assert.True(string.IsNullOrEmpty(wrong.Data.SessionId));
+
+            nas.Accounts["admin"].TwoStepCode = "123456";
+            var request = Credentials("admin", "s3cret");
+            request.Verify2StepString = "654321";
+            var badCode = await dashboard.Auth2StepVerify(request);
+            Assert.Equal("0", badCode.Data.AuthenticationPassed);
+            Assert.Equal("1", badCode.Data.RetryCount);
+            Assert.Equal("5", badCode.Data.RetryLimit);
+
+            nas.RedirectTo = "https://127.0.0.1:5001/";
+            var redirect = await Assert.ThrowsAsync<HttpRequireRedirectExpcetion>(() => dashboard.AuthenticateUser(Credentials("admin", "s3cret"), null, true));
+            Assert.Equal("https", redirect.redirectLocation.Scheme);
+            Assert.Equal(5001, redirect.redirectLocation.Port);
+
+            nas.Stop();
+            Assert.Equal(ServiceOperationResult.ConnectionError, (await dashboard.AuthenticateUser(Credentials("admin", "s3cret"))).ServiceOperationResult);
+        }
+
+        // Faults on the device side: a non-admin cannot install the service or enable a VPN
+        // server, a duplicate tunnel name gives the duplicate code, wrong provider credentials fail.
+        [Fact]
+        public async Task DeviceRefusals()
+        {
+            nas.Accounts["user"] = new NasAccount { Password = "pw" };
+            var userSid = (await dashboard.AuthenticateUser(Credentials("user", "pw"))).Data.SessionId;
+            Assert.True((await dashboard.InstallServiceOnNAS(userSid, nas.BaseUri, "DRAVANIX")).IsServiceError);
+            Assert.False(await dashboard.EnableVPNServer(userSid, nas.BaseUri, 4));
+
+            var sid = await SignIn();
+            await tier2.AddNewTunnel(Tunnel("Office", 256), sid, nas.BaseUri);
+            var duplicate = await tier2.AddNewTunnel(Tunnel("Office", 512), sid, nas.BaseUri);
+            Assert.Equal(ServiceOperationResult.Failure, duplicate.ServiceOperationResult);
+            Assert.Equal(6, duplicate.ErrorCode);
+
+            nas.ProviderUser = "vypr";
+            nas.ProviderPassword = "vyprpass";
+            Assert.Equal(17, (await tier2.GetVyprVPNServers(nas.BaseUri, sid, "vypr", "wrong")).ErrorCode);
+        }
+
+        private sealed class NeighbourNas : IDisposable
+        {
+            public readonly NasDeviceServer Server = new NasDeviceServer();
+
+            public NeighbourNas()
+            {
+                Server.Accounts["guest"] = new NasAccount { Password = "guest" };
+                Server.Start();
+            }
+
+            public void Dispose()
+            {
+                Server.Stop();
+            }
+        }
+    }
+}
