@@ -49,7 +49,7 @@ namespace NasDevice
         private const int TunnelTypes = 0xFF00;
 
         public string HostName = "NAS-STANDIN";
-        public string ModelName = "TS-X53";
+        public string ModelName = "DX-100";
         public Dictionary<string, NasAccount> Accounts = new Dictionary<string, NasAccount>();
         /// <summary>Session id to account name; cleared by ExpireSessions.</summary>
         public Dictionary<string, string> Sessions = new Dictionary<string, string>();

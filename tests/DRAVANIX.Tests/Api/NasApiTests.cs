@@ -152,7 +152,7 @@ namespace DRAVANIX.Tests.Api
         {
             using (var neighbour = new NeighbourNas())
             {
-                nas.Surrounding.Add(new SurroundingNas { Name = "NAS-B", Ip = "127.0.0.1", Port = neighbour.Server.Port, SecurePort = 443, Model = "TS-B" });
+                nas.Surrounding.Add(new SurroundingNas { Name = "NAS-B", Ip = "127.0.0.1", Port = neighbour.Server.Port, SecurePort = 443, Model = "DX-200" });
                 var list = await dashboard.GetSurroundingNASList(await SignIn(), nas.BaseUri);
                 var entry = list.Data.Single();
                 Assert.Equal("NAS-B", entry.Name);
