@@ -49,6 +49,24 @@ namespace DRAVANIX.Core.Common
             }
         }
 
+        public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> source)
+        {
+            return new ObservableCollection<T>(source);
+        }
+
+        /// <summary>
+        /// The members of an enum type as name and DescriptionAttribute text (or name), in the
+        /// order their EnumOrderAttribute gives.
+        /// </summary>
+        public static IEnumerable<KeyValuePair<string, string>> GetWithOrder(this Type enumType)
+        {
+            return Enum.GetNames(enumType)
+                .Select(name => enumType.GetField(name))
+                .OrderBy(field => field.GetCustomAttributes(typeof(EnumOrderAttribute), false).Cast<EnumOrderAttribute>().Select(a => a.Order).FirstOrDefault())
+                .Select(field => new KeyValuePair<string, string>(field.Name, ((Enum)field.GetValue(null)).GetDescription()))
+                .ToList();
+        }
+
         /// <summary>
         /// Runs body for every item, at most degreeOfParallelism at a time.
         /// </summary>

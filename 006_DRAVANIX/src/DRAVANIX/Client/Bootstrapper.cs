@@ -4,20 +4,17 @@ using System.IO;
 using System.Reflection;
 
 using Prism.Unity;
-using Microsoft.Practices.Unity;
-using DRAVANIX.Core.Interfaces;
+using Unity;
+using Unity.Lifetime;
 using DRAVANIX.Core.Cache;
 using DRAVANIX.Client.Services.Implementation;
 using DRAVANIX.Client.Services.Contracts;
 using DRAVANIX.Core.Contracts.Repository;
 using DRAVANIX.DataAccess.UnitOfWork;
 using DRAVANIX.Data;
-using DRAVANIX.Client.Services.ETCHelper;
 using DRAVANIX.Core.Logger;
-using DRAVANIX.Core.Log;
 using DRAVANIX.Client.Manager.Implementation;
 using DRAVANIX.Client.Manager.Contracts;
-using DRAVANIX.Core.Monitor;
 using DRAVANIX.Client.APIHelper;
 using DRAVANIX.Protocol.Discovery;
 using DRAVANIX.Protocol.Contracts.Discovery;
@@ -56,7 +53,7 @@ namespace DRAVANIX.Client
 			Container.RegisterType<IDialogService, DialogService>();
 			// The logger is a process-wide singleton handed to the container rather than built by
 			// it.
-			Container.RegisterInstance<ILogger>(Core.Logger.Logger.Instance,new ContainerControlledLifetimeManager());
+			Container.RegisterInstance<ILogger>(DRAVANIX.Core.Logger.Logger.Instance,new ContainerControlledLifetimeManager());
 			Container.RegisterType<ISavedNASEntryManager, SavedNASEntryManager>();
 			Container.RegisterType<IDashboardVPNManager, DashboardVPNManager>();
 			Container.RegisterType<IDashboardManager, DashboardManager>();

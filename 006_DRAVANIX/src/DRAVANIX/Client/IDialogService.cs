@@ -32,7 +32,7 @@ namespace DRAVANIX.Client
         /// <param name="messageToUser">The message to user.</param>
         /// <param name="messageBoxType">Type of the message box.</param>
         /// <param name="callback">The callback.</param>
-        void ShowConfirmationBoxAsDialog(string messageToUser, MessageBoxTypeOptions messageBoxType, Action<IDialogViewModel> callback, string title = null);
+        void ShowConfirmationBoxAsDialog(string messageToUser, MessageBoxTypeOptions messageBoxType = MessageBoxTypeOptions.GenericMessage, Action<IDialogViewModel> callback = null, string title = null);
 
         /// <summary>
         /// Shows the credentials view as dialog.

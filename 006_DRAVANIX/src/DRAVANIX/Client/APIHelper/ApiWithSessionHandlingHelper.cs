@@ -10,21 +10,17 @@ namespace DRAVANIX.Client.APIHelper
     using DRAVANIX.Client.Model;
     using System.Windows.Forms;
     using System.Windows;
-    using Microsoft.Practices.Unity;
-    using Microsoft.Practices.ServiceLocation;
+    using Unity;
+    using CommonServiceLocator;
     using DRAVANIX.Client.Base;
     using DRAVANIX.Client.ViewModels;
-    using DRAVANIX.Client.Discovery;
     using DRAVANIX.Core.Cache;
     using DRAVANIX.Core.Common;
     using DRAVANIX.Client.Helpers;
     using DRAVANIX.Client.Services.Entities;
     using DRAVANIX.Client.Shared.Resources;
     using System.Linq;
-    using RouteManager;
-    using ConfigManager;
     using System.Net.NetworkInformation;
-    using DRAVANIX.Client.Services.SSLCertificateHandler;
 
     /// <summary>
     /// Wraps the tier-2 manager and dashboard calls so that a failed call with error code 39 gets a

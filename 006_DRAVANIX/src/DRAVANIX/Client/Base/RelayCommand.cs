@@ -1,12 +1,10 @@
 using System;
 using System.Windows.Input;
-using Microsoft.Practices.Unity;
 using Prism.Regions;
 using DRAVANIX.Client.Constants;
 using DRAVANIX.Client.EventAggregator;
 using System.Windows.Threading;
 using System.Windows;
-using Microsoft.Practices.ServiceLocation;
 using Prism.Mvvm;
 using DRAVANIX.Core.Cache;
 using DRAVANIX.Core.Logger;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Prism.Mvvm;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Regions;
 using Prism.Events;
 using System.Threading.Tasks;
@@ -11,9 +11,8 @@ using System.Windows.Threading;
 using DRAVANIX.Client.Constants;
 using DRAVANIX.Client.ViewModels;
 using DRAVANIX.Client.EventAggregator;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Linq;
-using DRAVANIX.Client.ViewScriptObject;
 using DRAVANIX.Core.Cache;
 using DRAVANIX.Core.Logger;
 
@@ -159,7 +158,7 @@ namespace DRAVANIX.Client.Base
         /// whatever the callback set by then; if the dialog reports later, or gives no response,
         /// false is returned.
         /// </summary>
-        public async Task<bool> ShowMessageBoxOnUIThread(string messageToUser, Constants.MessageBoxTypeOptions option, string title = null)
+        public async Task<bool> ShowMessageBoxOnUIThread(string messageToUser, Constants.MessageBoxTypeOptions option = Constants.MessageBoxTypeOptions.GenericMessage, string title = null)
         {
             bool userResponse = false;
             await

@@ -6,10 +6,9 @@ namespace DRAVANIX.Client.Constants
     public struct RegionNames
     {
         /// <summary>
-        /// These are static fields, not consts, so they can be reassigned at run time and cannot be
-        /// used as switch labels or attribute arguments.
+        /// A const, so the view attributes can name it.
         /// </summary>
-        public static string MainRegion = "MainRegion";
+        public const string MainRegion = "MainRegion";
     }
 
     /// <summary>
@@ -21,7 +20,7 @@ namespace DRAVANIX.Client.Constants
         /// The string value is the key, not the field name. Several values drop the "View" suffix,
         /// e.g. LoginView is "Login".
         /// </summary>
-        public static string LoginView = "Login";
+        public const string LoginView = "Login";
         public static string SelectNASView = "SelectNAS";
         public static string ImportNASView = "ImportNAS";
         public static string DiscoveredNASView = "DiscoveredNAS";

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using DRAVANIX.Client.Constants;
 
 namespace DRAVANIX.Client.Helpers
 {

@@ -5,7 +5,6 @@ using DRAVANIX.Client.Model;
 using DRAVANIX.Core;
 using DRAVANIX.Core.Logger;
 using DRAVANIX.Protocol.Core.EventArguments;
-using DRAVANIX.Protocol.Core.ServiceDictionary;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;

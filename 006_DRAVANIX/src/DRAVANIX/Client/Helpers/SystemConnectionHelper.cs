@@ -2,7 +2,6 @@ using Prism.Events;
 using DRAVANIX.Client.EventAggregator;
 using DRAVANIX.Client.Model;
 using DRAVANIX.Core.Logger;
-using DRAVANIX.Data.Services;
 using DRAVANIX.Protocol.Core.Common;
 using System.Net;
 using System;

@@ -1,7 +1,7 @@
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using DRAVANIX.Client.Base;
 using DRAVANIX.Client.Constants;
 using DRAVANIX.Client.EventAggregator;

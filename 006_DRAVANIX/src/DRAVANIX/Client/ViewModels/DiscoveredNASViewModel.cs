@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -18,6 +18,7 @@ using DRAVANIX.Client.Manager.Contracts;
 using DRAVANIX.Client.Model;
 using DRAVANIX.Client.Shared.Resources;
 using DRAVANIX.Core.EventArgs;
+using DRAVANIX.Core.Common;
 namespace DRAVANIX.Client.ViewModels
 {
     public class DiscoveredNASViewModel : ViewModelBase

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Regions;
 using DRAVANIX.Client.Base;
@@ -17,8 +17,9 @@ using DRAVANIX.Client.EventAggregator;
 using DRAVANIX.Client.Helpers;
 using DRAVANIX.Client.Manager.Contracts;
 using DRAVANIX.Client.Model;
-using DRAVANIX.Client.Shared.Resources.Strings;
+using DRAVANIX.Client.Shared.Resources;
 using DRAVANIX.Core.Common;
+using DRAVANIX.Core.Constants;
 using DRAVANIX.Core.Logger;
 
 namespace DRAVANIX.Client.ViewModels
@@ -368,7 +369,7 @@ namespace DRAVANIX.Client.ViewModels
                 {
                     r.AssociatedQID = savedQID.ID;
                     r.ZENRATECCloudID = savedQID.ZENRATECCloudID;
-                    r.NASEntryType = (long)GenericHelper.NASEntryTypes.ZENRATECCloud;
+                    r.NASEntryType = (long)NASEntryTypeEnum.ImportedFromQID;
                     r.CanImport = r.IsVPNEnabled > 0 || r.IsQBeltEnabled;
                 });
                 AllNASEntries.AddRange(result);
@@ -388,7 +389,7 @@ namespace DRAVANIX.Client.ViewModels
                     AssociatedQID = savedQID.ID,
                     IsAccessTokenInvalid = true,
                     ZENRATECCloudID = savedQID.ZENRATECCloudID,
-                    NASEntryType = (long)GenericHelper.NASEntryTypes.ZENRATECCloud,
+                    NASEntryType = (long)NASEntryTypeEnum.ImportedFromQID,
                     NASEntryProperties = null
                 };
                 AllNASEntries.Add(emptyNasEntryModel);

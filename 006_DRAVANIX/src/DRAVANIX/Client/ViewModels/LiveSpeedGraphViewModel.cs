@@ -1,10 +1,8 @@
 using LiveCharts.Configurations;
 using Prism.Events;
 using DRAVANIX.Client.Base;
-using DRAVANIX.Client.ChartFormatters;
 using DRAVANIX.Client.EventAggregator;
 using DRAVANIX.Client.Model;
-using DRAVANIX.Client.Services.Connectivity;
 using System;
 using System.Timers;
 using System.Windows;

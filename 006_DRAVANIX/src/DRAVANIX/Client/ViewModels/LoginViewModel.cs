@@ -8,7 +8,6 @@ namespace DRAVANIX.Client.ViewModels
 
     using DRAVANIX.Client.Base;
     using DRAVANIX.Client.EventAggregator;
-    using DRAVANIX.Client.Extensions;
     using DRAVANIX.Client.Helpers;
     using DRAVANIX.Client.Manager.Contracts;
     using DRAVANIX.Client.Model;

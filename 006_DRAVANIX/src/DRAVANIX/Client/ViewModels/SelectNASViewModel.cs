@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Regions;
 using DRAVANIX.Client.Base;

@@ -13,6 +13,8 @@ namespace DRAVANIX.Client.ViewModels
     {
         public event EventHandler Close;
 
+        public bool StopNavigateToSelectNASView { get; set; }
+
         #region Property Definitions
 
         NASEnumDisplayEntity selectedTunnel2Type;

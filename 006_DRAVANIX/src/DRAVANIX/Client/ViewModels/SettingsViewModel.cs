@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Regions;
 using DRAVANIX.Client.Base;
@@ -23,7 +23,7 @@ using DRAVANIX.Client.Manager.Contracts;
 using DRAVANIX.Client.Shared.Resources;
 using DRAVANIX.Core;
 using DRAVANIX.Core.Logger;
-using DRAVANIX.Client.Shared.Utility;
+using DRAVANIX.Core.Common;
 
 namespace DRAVANIX.Client.ViewModels
 {

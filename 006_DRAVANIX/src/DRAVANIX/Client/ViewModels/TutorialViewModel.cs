@@ -1,5 +1,6 @@
 using Prism.Commands;
 using Prism.Regions;
+using Unity;
 using DRAVANIX.Client.Base;
 using DRAVANIX.Client.Constants;
 using DRAVANIX.Client.EventAggregator;
@@ -8,7 +9,6 @@ using DRAVANIX.Client.Shared.Resources;
 using DRAVANIX.Client.ViewModels;
 using DRAVANIX.Client.Views;
 using DRAVANIX.Core;
-using DRAVANIX.Logging;
 using System;
 using System.Windows;
 
@@ -110,6 +110,7 @@ namespace DRAVANIX.Client.ViewModels
         void SkipTutorialCommandExecute()
         {
             CNStatement fp = new CNStatement();
+            fp.DataContext = Container.Resolve<CNStatementViewModel>();
             // ShowDialog blocks, so the first run is marked done and navigation starts only after
             // the statement dialog closes.
             fp.ShowDialog();

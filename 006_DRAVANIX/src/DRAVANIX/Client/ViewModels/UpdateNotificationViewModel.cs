@@ -7,11 +7,9 @@ using DRAVANIX.Client.Helpers;
 using DRAVANIX.Client.Manager.Contracts;
 using DRAVANIX.Client.Model;
 using DRAVANIX.Core;
-using DRAVANIX.Core.Logic;
 using DRAVANIX.Data;
 using System;
 using System.Windows;
-using DRAVANIX.Client.Base.Event;
 using DRAVANIX.Core.Constants;
 
 namespace DRAVANIX.Client.ViewModels

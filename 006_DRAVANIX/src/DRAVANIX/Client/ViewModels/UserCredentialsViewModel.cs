@@ -11,7 +11,6 @@ using System.Windows;
 using DRAVANIX.Client.Services;
 using System.Windows.Automation;
 using DRAVANIX.Client.Constants;
-using DRAVANIX.Client.Common;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
 

@@ -8,7 +8,6 @@ using DRAVANIX.Client.ViewModels;
 using System.Reflection;
 using DRAVANIX.Core;
 using System.Text.RegularExpressions;
-using DRAVANIX.Client.Shared.Utilities;
 using System.Net;
 using DRAVANIX.Client.Shared.Resources;
 using System.Windows.Media;

@@ -7,11 +7,10 @@ using LiveCharts;
 using LiveCharts.Events;
 using LiveCharts.Wpf;
 using DRAVANIX.Client.ViewModels;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using DRAVANIX.Client.EventAggregator;
 using DRAVANIX.Client.Model;
-using DRAVANIX.Client.Shared.Utilities;
 using LiveCharts.Defaults;
 namespace DRAVANIX.Client.Views
 {

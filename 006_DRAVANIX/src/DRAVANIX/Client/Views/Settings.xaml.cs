@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using DRAVANIX.Client.Constants;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using DRAVANIX.Client.Base;
 using System.Text.RegularExpressions;
 using System.Diagnostics;

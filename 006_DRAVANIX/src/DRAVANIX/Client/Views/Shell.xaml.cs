@@ -8,7 +8,7 @@ namespace DRAVANIX.Client.Views
     using System.Windows.Forms;
     using System.Xml;
 
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using Microsoft.Win32;
 
     using Prism.Events;

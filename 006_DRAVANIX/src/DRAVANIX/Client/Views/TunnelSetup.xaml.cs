@@ -41,7 +41,7 @@ namespace DRAVANIX.Client.Views
 				NASEnumDisplayEntity tunnel = (NASEnumDisplayEntity)ComboboxVPNProtocolType.SelectedItem;
 				if(tunnel.EnumValue == "QBelt_Client")
 				{
-					IDialogService dialogService = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IDialogService>();
+					IDialogService dialogService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDialogService>();
 					bool useQbelt = false;
 					// The decision relies on the callback having run before this call returns; if
 					// it has not, useQbelt stays false and the selection is reverted.

@@ -1,0 +1,71 @@
+using System;
+using System.Configuration;
+using System.Web;
+using DRAVANIX.Core;
+
+namespace DRAVANIX.Client.Helpers
+{
+    /// <summary>
+    /// Addresses of the cloud account sign-in the login view shows in its browser: the sign-in
+    /// page, the redirect that carries the tokens back in its fragment, and the token and account
+    /// lookups. appSettings LoginEndpoint(CN) and CloudEndpoint(CN) name the hosts of each region.
+    /// </summary>
+    public static class OAuthHelper
+    {
+        /// <summary>
+        /// The sign-in page redirects here; the login view stops that navigation and reads it.
+        /// </summary>
+        public static readonly string RedirectURI = ConfigurationManager.AppSettings["OAuthRedirectUri"] ?? "https://dravanix.localhost/oauth/callback";
+
+        private static string LoginBaseUri
+        {
+            get
+            {
+                string uri = DRAVANIXUserSettings.Default.SelectedRegion == 0
+                    ? ConfigurationManager.AppSettings["LoginEndpoint"] ?? "https://account.nascloud.example/"
+                    : ConfigurationManager.AppSettings["LoginEndpointCN"] ?? "https://account.nascloud-cn.example/";
+                return uri.TrimEnd('/');
+            }
+        }
+
+        private static string CloudBaseUri
+        {
+            get
+            {
+                string uri = DRAVANIXUserSettings.Default.SelectedRegion == 0
+                    ? ConfigurationManager.AppSettings["CloudEndpoint"] ?? "https://core.api.nascloud.example"
+                    : ConfigurationManager.AppSettings["CloudEndpointCN"] ?? "https://core.api.nascloud-cn.example";
+                return uri.TrimEnd('/');
+            }
+        }
+
+        public static Uri GetAuthenticationUri()
+        {
+            return new Uri(string.Format("{0}/oauth/authorize?response_type=token&client_id={1}&redirect_uri={2}",
+                LoginBaseUri, Uri.EscapeDataString(ConfigurationManager.AppSettings["ClientId"] ?? string.Empty), Uri.EscapeDataString(RedirectURI)));
+        }
+
+        public static Uri GetTokenInfoUri(string token)
+        {
+            return new Uri(string.Format("{0}/oauth/tokeninfo?access_token={1}", LoginBaseUri, Uri.EscapeDataString(token)));
+        }
+
+        public static Uri GetAccountInfoUri(string token)
+        {
+            return new Uri(string.Format("{0}/v1.1/user/me?access_token={1}", CloudBaseUri, Uri.EscapeDataString(token)));
+        }
+
+        /// <summary>
+        /// The access_token of a redirect fragment such as "access_token=a&amp;refresh_token=b".
+        /// </summary>
+        public static string GetTokenFromRedirectUri(string fragment)
+        {
+            return HttpUtility.ParseQueryString(fragment ?? string.Empty)["access_token"];
+        }
+
+        public static string GetRefreshTokenFromRedirectUri(string fragment)
+        {
+            return HttpUtility.ParseQueryString(fragment ?? string.Empty)["refresh_token"];
+        }
+    }
+}
