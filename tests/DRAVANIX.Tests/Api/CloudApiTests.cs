@@ -29,8 +29,7 @@ namespace DRAVANIX.Tests.Api
         public CloudApiTests()
         {
             cloud.Accounts["ann@example.com"] = new CloudAccount { Password = "pw", FirstName = "Ann", LastName = "Lee" };
-            // No model name: the icon lookup behind a named model is a Windows-only native library.
-            cloud.Accounts["ann@example.com"].Devices.Add(new CloudDevice { DeviceId = "d1", DeviceName = "nas1", DomainName = "nas1.cloud.example", ExternalPort = 18080, InternalPort = 8080, PackageEnabled = true, EnabledServices = { "QBelt" } });
+            cloud.Accounts["ann@example.com"].Devices.Add(new CloudDevice { DeviceId = "d1", DeviceName = "nas1", Model = "TS-453D", DomainName = "nas1.cloud.example", ExternalPort = 18080, InternalPort = 8080, PackageEnabled = true, EnabledServices = { "QBelt" } });
             cloud.Locations["203.0.113.9"] = Tuple.Create("Netherlands", "NL", 52.37, 4.89);
             cloud.Start(new Uri(ConfigurationManager.AppSettings["CloudEndpoint"]).Port);
             var restClient = new RestClient(Logger.Instance);
