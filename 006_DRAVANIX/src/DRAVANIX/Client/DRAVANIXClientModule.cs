@@ -41,6 +41,8 @@ namespace DRAVANIX.Client
             RegisterView<LiveSpeedGraph, LiveSpeedGraphViewModel>(ViewNames.LiveSpeedGraph);
             RegisterView<StaticSpeedGraph, StaticSpeedGraphViewModel>(ViewNames.StaticSpeedGraphView);
             RegisterView<ScrollableView, ScrollableViewModel>(typeof(ScrollableView).Name);
+            RegisterView<Dashboard, DashboardViewModel>(ViewNames.Dashboard);
+            RegisterView<ConnectToNetwork, ConnectToNetworkViewModel>(ViewNames.ConnectToNetworkView);
             RegisterView<TunnelSetup, TunnelSetupViewModel>(ViewNames.TunnelSetup);
             RegisterView<SelectTier2TunnelType, SelectTier2TunnelTypeViewModel>(ViewNames.SelectTier2TunnelTypeView);
 
