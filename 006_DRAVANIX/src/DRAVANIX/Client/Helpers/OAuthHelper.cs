@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Web;
 using DRAVANIX.Core;
 
 namespace DRAVANIX.Client.Helpers
@@ -60,12 +59,26 @@ namespace DRAVANIX.Client.Helpers
         /// </summary>
         public static string GetTokenFromRedirectUri(string fragment)
         {
-            return HttpUtility.ParseQueryString(fragment ?? string.Empty)["access_token"];
+            return GetFragmentValue(fragment, "access_token");
         }
 
         public static string GetRefreshTokenFromRedirectUri(string fragment)
         {
-            return HttpUtility.ParseQueryString(fragment ?? string.Empty)["refresh_token"];
+            return GetFragmentValue(fragment, "refresh_token");
+        }
+
+        private static string GetFragmentValue(string fragment, string name)
+        {
+            foreach (string pair in (fragment ?? string.Empty).Split('&'))
+            {
+                int separator = pair.IndexOf('=');
+                if (separator > 0 && pair.Substring(0, separator) == name)
+                {
+                    return Uri.UnescapeDataString(pair.Substring(separator + 1));
+                }
+            }
+
+            return null;
         }
     }
 }
