@@ -40,7 +40,6 @@ namespace DRAVANIX.Client
             RegisterView<ConnectionLog, ConnectionLogViewModel>(ViewNames.ConnectionLogView);
             RegisterView<LiveSpeedGraph, LiveSpeedGraphViewModel>(ViewNames.LiveSpeedGraph);
             RegisterView<StaticSpeedGraph, StaticSpeedGraphViewModel>(ViewNames.StaticSpeedGraphView);
-            RegisterView<ScrollableView, ScrollableViewModel>(typeof(ScrollableView).Name);
             RegisterView<Dashboard, DashboardViewModel>(ViewNames.Dashboard);
             RegisterView<ConnectToNetwork, ConnectToNetworkViewModel>(ViewNames.ConnectToNetworkView);
             RegisterView<TunnelSetup, TunnelSetupViewModel>(ViewNames.TunnelSetup);

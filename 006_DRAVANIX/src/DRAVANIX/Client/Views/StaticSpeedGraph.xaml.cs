@@ -13,6 +13,8 @@ namespace DRAVANIX.Client.Views
         {
             // Builds the layout; the download and upload paths exist only after this call.
             InitializeComponent();
+            // The history chart has its own view model, which the graph's events fill.
+            ScrollableGraph.DataContext = CommonServiceLocator.ServiceLocator.Current.GetInstance<ViewModels.ScrollableViewModel>();
         }
         #endregion
     }
