@@ -693,7 +693,7 @@ namespace DRAVANIX.Client.ViewModels
 
         private async Task<List<NASEntryModel>> GetMyZENRATECCloudNASEntries(QIDModel qid)
         {
-            List<NASEntryModel> nasEntriesForQID = await savedNASManager.GetMyZENRATECCloudNASEntries(qid.AccessToken);
+            List<NASEntryModel> nasEntriesForQID = await savedNASManager.GetMyZENRATECCloudNASEntries(qid.AccessToken, 0, 100);
             if (nasEntriesForQID != null && nasEntriesForQID.Any())
             {
                 // A single entry flagged with an invalid token means the access token expired. The
@@ -706,7 +706,7 @@ namespace DRAVANIX.Client.ViewModels
                     qid.RefreshToken = newTokens.Item2;
                     qid.AccessToken = newTokens.Item1;
                     savedNASManager.SaveZENRATECCloudProfileToDB(qid);
-                    nasEntriesForQID = await savedNASManager.GetMyZENRATECCloudNASEntries(qid.AccessToken);
+                    nasEntriesForQID = await savedNASManager.GetMyZENRATECCloudNASEntries(qid.AccessToken, 0, 100);
 
                 }
 
