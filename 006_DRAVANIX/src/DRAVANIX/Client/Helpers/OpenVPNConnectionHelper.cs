@@ -448,7 +448,7 @@ namespace DRAVANIX.Client.Helpers
         {
             currentStatus = OpenVPNStatus.OpenVPN_Status_Disconnecting;
             StopWatchdog();
-            if (!connectionProcess.HasExited)
+            if (connectionProcess != null && !connectionProcess.HasExited)
             {
                 IntPtr handle = connectionProcess.MainWindowHandle;
                 int processId;
