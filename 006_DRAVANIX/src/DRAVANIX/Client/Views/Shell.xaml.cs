@@ -77,6 +77,7 @@ namespace DRAVANIX.Client.Views
             this.savedNASEntryManager = savedNASEntryManager;
             this.CreateNotifiyIcon();
             bool bdatabaseInitLoaded = savedNASEntryManager.CheckDBVersion();
+            DRAVANIX.Core.Common.NASIconHelper.InitialNASIconHelper();
 
             //Register events for NotifyIcon bindings
             IEventAggregator eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
