@@ -58,7 +58,7 @@ namespace NasDevice
         public string RedirectTo;
 
         public string PackageName = "DRAVANIX";
-        /// <summary>missing, complete (after install); enabled separately.</summary>
+        /// <summary>missing, complete (after install); enabled by the install or by enable.</summary>
         public string PackageStatus = "missing";
         public bool PackageEnabled;
         public string PackageVersion = "2.1.0";
@@ -201,7 +201,9 @@ namespace NasDevice
                         return new object[] { new XElement("authPassed", 0) };
                     if (q["apply"] == "install")
                     {
+                        // The device enables a package it installs (the client then asks no more).
                         PackageStatus = "complete";
+                        PackageEnabled = true;
                         return new object[] { passed, new XElement("result", 0) };
                     }
                     if (q["apply"] == "enable" && PackageStatus == "complete")

@@ -85,7 +85,8 @@ namespace DRAVANIX.Tests.Api
             Assert.True((await dashboard.InstallServiceOnNAS(sid, nas.BaseUri, "DRAVANIX")).IsInstalled);
             var status = await dashboard.GetIsServiceInstalledOnNAS(sid, nas.BaseUri, "DRAVANIX");
             Assert.Equal("COMPLETE", status.Status.ToUpper());
-            Assert.False(status.IsEnabled);
+            // NASSetup's install waits for the package to be installed and enabled.
+            Assert.True(status.IsEnabled);
             var enabled = await dashboard.EnableServiceOnNAS(sid, nas.BaseUri, "DRAVANIX", CancellationToken.None);
             Assert.True(enabled.IsEnabled && !enabled.IsServiceError);
             Assert.Equal("2.1.0", enabled.Version);
