@@ -360,23 +360,28 @@ namespace DRAVANIX.Client.Helpers
 
         /// <summary>
         /// Deletion runs on its own thread, presumably because it is often started from inside a
-        /// library callback.
+        /// library callback. It deletes the object of the session that ended, so a connect started
+        /// in the meantime keeps its own object and state.
         /// </summary>
         private static void DisposeNativeObject()
         {
-            Thread deleteNativeObjectThread = new Thread(DoDisposeNativeObject);
+            QthNativeWrapper endedObject = nativeObject;
+            Thread deleteNativeObjectThread = new Thread(() => DoDisposeNativeObject(endedObject));
             deleteNativeObjectThread.Start();
         }
 
-        private static void DoDisposeNativeObject()
+        private static void DoDisposeNativeObject(QthNativeWrapper endedObject)
         {
             try
             {
-                CurrentConnectionState = DashboardState.DISCONNECTED;
-                if (nativeObject != null)
+                if (nativeObject == endedObject)
                 {
-                    nativeObject.DeleteNative();
+                    CurrentConnectionState = DashboardState.DISCONNECTED;
                     nativeObject = null;
+                }
+                if (endedObject != null)
+                {
+                    endedObject.DeleteNative();
                 }
             }
             catch (Exception e)
