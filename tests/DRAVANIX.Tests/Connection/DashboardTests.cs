@@ -74,10 +74,8 @@ namespace DRAVANIX.Tests.Connection
             return manager;
         }
 
-        [Fact]
-        public async Task Dashboard_ConnectsVendorTunnelSignsInAndLogsConnectAndDisconnect()
+        private NASEntryModel SavedVendorTunnelNAS(ISavedNASEntryManager manager)
         {
-            var manager = NewManager();
             var saved = new NASEntryModel { Name = "Office NAS", IPAddress = "127.0.0.1", IsVPNEnabled = 1 };
             saved.NASEntryProperties.UserName = "admin";
             saved.NASEntryProperties.StaySignedIn = true;
@@ -87,21 +85,39 @@ namespace DRAVANIX.Tests.Connection
             var nas = manager.GetNASEntryForNameAndIPAddress("Office NAS", "127.0.0.1");
             nas.NASEntryProperties.LANPortUser = new Uri(nasDevice.BaseUri).Port;
             nas.VPNPort = ((IPEndPoint)vpnPort.LocalEndpoint).Port;
+            return nas;
+        }
 
-            var cache = new InMemoryCache();
+        private DashboardViewModel ConnectOnDashboard(ISavedNASEntryManager manager, NASEntryModel nas, ICache cache, out ApiWithSessionHandlingHelper sessionHelper)
+        {
             var dashboardManager = new DashboardManager(new NASCommunicationsManager(new RestClient(Logger.Instance), Logger.Instance));
-            var sessionHelper = new ApiWithSessionHandlingHelper(Logger.Instance, cache, dashboardManager, null);
+            sessionHelper = new ApiWithSessionHandlingHelper(Logger.Instance, cache, dashboardManager, null);
             var dashboard = new DashboardViewModel(Logger.Instance, cache, manager, dashboardManager, sessionHelper);
-
             var parameters = new NavigationParameters();
             parameters.Add(NavigationParamKeys.ConnectImmediatelySelected, true);
             parameters.Add(NavigationParamKeys.NASEntryToConnect, nas);
             dashboard.OnNavigatedTo(new NavigationContext(null, new Uri("Dashboard", UriKind.Relative), parameters));
+            return dashboard;
+        }
 
-            for (int i = 0; i < 100 && string.IsNullOrEmpty(cache.Get(CacheEntryKeys.SessionIDTier1) as string); i++)
+        private static async Task WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
             {
                 await Task.Delay(100);
             }
+        }
+
+        [Fact]
+        public async Task Dashboard_ConnectsVendorTunnelSignsInAndLogsConnectAndDisconnect()
+        {
+            var manager = NewManager();
+            var nas = SavedVendorTunnelNAS(manager);
+            var cache = new InMemoryCache();
+            ApiWithSessionHandlingHelper sessionHelper;
+            var dashboard = ConnectOnDashboard(manager, nas, cache, out sessionHelper);
+
+            await WaitFor(() => !string.IsNullOrEmpty(cache.Get(CacheEntryKeys.SessionIDTier1) as string));
             Assert.Equal(DashboardState.CONNECTED, dashboard.State);
             Assert.False(string.IsNullOrEmpty(cache.Get(CacheEntryKeys.SessionIDTier1) as string));
             Assert.Same(nas, sessionHelper.tier1NASEntry);
@@ -119,6 +135,29 @@ namespace DRAVANIX.Tests.Connection
             Assert.StartsWith("Connected to Office NAS", logs[1].Description);
             Assert.StartsWith("Disconnected from Office NAS", logs[2].Description);
             Assert.NotNull(logs[2].Duration);
+        }
+
+        [Fact]
+        public async Task Dashboard_TunnelDropIsLoggedAndRetriedAsTheSettingsSay()
+        {
+            var manager = NewManager();
+            var nas = SavedVendorTunnelNAS(manager);
+            var cache = new InMemoryCache();
+            var dashboard = ConnectOnDashboard(manager, nas, cache, out _);
+            await WaitFor(() => !string.IsNullOrEmpty(cache.Get(CacheEntryKeys.SessionIDTier1) as string));
+
+            // The NAS drops the tunnel; "retry when disconnected" is on by default, and the first
+            // back-off step reconnects after 3 s.
+            vpnPort.AcceptTcpClient().Close();
+            await WaitFor(() => dashboard.State == DashboardState.RETRYING_CONNECTION);
+            await WaitFor(() => dashboard.State == DashboardState.CONNECTED);
+            Assert.Equal(DashboardState.CONNECTED, dashboard.State);
+            await dashboard.DisconnectAsync();
+
+            var logs = NewManager().GetFilteredConnectionLogs(new ConnectionLogFilter { NasEntryName = "Office NAS", TimePeriod = TimeSpan.FromHours(1), ExcludeLiveLogs = true });
+            // Connecting, connected, lost, retrying, connecting, connected, disconnected.
+            Assert.Equal(new long[] { 1, 1, 3, 2, 1, 1, 1 }, logs.Select(log => log.Type.Value).ToArray());
+            Assert.StartsWith("Connection to Office NAS lost: disconnect", logs[2].Description);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace DRAVANIX.Tests.Connection
         }
 
         [Fact]
-        public async Task QTH_PeerDropWhileConnectedPublishesInterruption()
+        public async Task QTH_PeerDropWhileConnectedPublishesInterruption_AndReconnectKeepsItsSession()
         {
             var result = await QTHConnectionHelper.ConnectQTHProtocol(Parameters(Port));
             Assert.True(result.IsOperationSuccessful);
@@ -95,6 +95,10 @@ namespace DRAVANIX.Tests.Connection
             var interruption = Assert.Single(interruptions);
             Assert.Equal((int)QTH_ERRORCODE.E_DISCONNECT, interruption.Arg);
             Assert.False(interruption.IsOperationSuccessful);
+
+            // A reconnect right after the drop (as a retry does) keeps its own tunnel session.
+            Assert.True((await QTHConnectionHelper.ConnectQTHProtocol(Parameters(Port))).IsOperationSuccessful);
+            Assert.True((await QTHConnectionHelper.DisconnectQTH()).IsOperationSuccessful);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Threading;
 using System.Threading.Tasks;
 using Prism.Commands;
 using Prism.Events;
@@ -53,6 +54,7 @@ namespace DRAVANIX.Client.ViewModels
         private string connectedInterface = string.Empty;
         private string pendingInterface;
 
+        private readonly SynchronizationContext uiContext = SynchronizationContext.Current;
         private QTHRetryHelper retryHelper;
         private System.Timers.Timer connectionTimer;
         private DateTime connectedAt;
@@ -85,9 +87,11 @@ namespace DRAVANIX.Client.ViewModels
             ConnectToNetworkCommand = new DelegateCommand(ConnectToNetworkCommandExecute);
             SurroundingNASCommand = new DelegateCommand(SurroundingNASCommandExecute);
 
-            EventAggregator.GetEvent<QTHConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.PublisherThread);
-            EventAggregator.GetEvent<SystemConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.PublisherThread);
-            EventAggregator.GetEvent<OpenVPNConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.PublisherThread);
+            // The tunnels report drops on their own threads; the dashboard handles them, and its
+            // timer ticks, on the UI thread like everything else it does, one at a time.
+            EventAggregator.GetEvent<QTHConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.UIThread);
+            EventAggregator.GetEvent<SystemConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.UIThread);
+            EventAggregator.GetEvent<OpenVPNConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.UIThread);
             EventAggregator.GetEvent<SurroundingNASDisconnectedEvent>().Subscribe(UpdateSurroundingNAS, ThreadOption.PublisherThread);
             EventAggregator.GetEvent<SendSetOutgoingInterfaceRequest>().Subscribe(OnSetOutgoingInterfaceRequest, ThreadOption.PublisherThread);
             EventAggregator.GetEvent<SetOutgoingInterfaceResponse>().Subscribe(OnSetOutgoingInterfaceResponse, ThreadOption.PublisherThread);
@@ -714,7 +718,17 @@ namespace DRAVANIX.Client.ViewModels
             speedSumTx = speedSumRx = 0;
             ReadTunnelBytes(out lastBytesSent, out lastBytesReceived);
             connectionTimer = new System.Timers.Timer(1000);
-            connectionTimer.Elapsed += (sender, e) => OnConnectionTimer();
+            connectionTimer.Elapsed += (sender, e) =>
+            {
+                if (uiContext != null)
+                {
+                    uiContext.Post(state => OnConnectionTimer(), null);
+                }
+                else
+                {
+                    OnConnectionTimer();
+                }
+            };
             connectionTimer.Start();
         }
 
