@@ -152,6 +152,30 @@ namespace DRAVANIX.Tests.Data
             Assert.Equal(9000, saved.NASEntryProperties.LANPortUser);
         }
 
+        // Job 4, edit: NASSetup saves an edited entry with UpdateNASEntry(entry, country); no
+        // location service answers here, so the location comes back empty.
+        [Fact]
+        public async System.Threading.Tasks.Task UpdateNASEntry_EditSavesChangedAddressAndRefusesADuplicate()
+        {
+            var restClient = new DRAVANIX.Client.Services.Implementation.RestClient(Logger.Instance);
+            var manager = new SavedNASEntryManager(new UnitOfWork(new DBContext(), Logger.Instance), new DRAVANIX.Client.Services.Implementation.NASCommunicationsManager(restClient, Logger.Instance), null, null, Logger.Instance);
+            Assert.True(manager.CheckDBVersion());
+            manager.SaveSelectedNASEntry(Nas("NAS1", "10.0.0.1"));
+            manager.SaveSelectedNASEntry(Nas("NAS2", "10.0.0.2"));
+            var nas = manager.FetchSavedNASEntries().Single(n => n.Name == "NAS1");
+
+            nas.IPAddress = "10.0.0.9";
+            nas.NASEntryProperties.UserName = "operator";
+            Assert.True(await manager.UpdateNASEntry(nas, new UserCountryModel()));
+            var saved = NewManager().GetNASEntryFromId(nas.ID);
+            Assert.Equal(new[] { "10.0.0.9", "operator" }, new[] { saved.IPAddress, saved.NASEntryProperties.UserName });
+            Assert.Equal(1, saved.NASEntryProperties.IsUserOverriden);
+
+            nas.Name = "nas2";
+            nas.IPAddress = "10.0.0.2";
+            Assert.Null(await manager.UpdateNASEntry(nas, new UserCountryModel()));
+        }
+
         [Fact]
         public void RemoveNASDevice_RemovesEntryAndItsProperties()
         {
