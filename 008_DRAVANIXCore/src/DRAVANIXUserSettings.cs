@@ -76,7 +76,7 @@ namespace DRAVANIX.Core
         [UserScopedSetting, DefaultSettingValue("True")]
         public bool DoSaveConnectionLogsInitial { get => (bool)this[nameof(DoSaveConnectionLogsInitial)]; set => this[nameof(DoSaveConnectionLogsInitial)] = value; }
 
-        /// <summary>Seconds between connection retries, one of the choices on the settings screen.</summary>
+        /// <summary>Minutes a dropped connection is retried for, one of the choices on the settings screen.</summary>
         [UserScopedSetting, DefaultSettingValue("5")]
         public string SelectedConnectionRetryTime { get => (string)this[nameof(SelectedConnectionRetryTime)]; set => this[nameof(SelectedConnectionRetryTime)] = value; }
 
