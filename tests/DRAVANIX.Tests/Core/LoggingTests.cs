@@ -47,6 +47,33 @@ namespace DRAVANIX.Tests.Core
         }
 
         [Fact]
+        public void FullFileStartsTheNextOneAndOldFilesGoPastTheSizeBudget()
+        {
+            DRAVANIXUserSettings.Default.IsDebugLogEnabled = true;
+            var line = new string('x', 1000);
+            for (int i = 0; i < 26; i++)
+                Logger.Instance.LogError(line);
+            Logger.Instance.LogError("next file");
+
+            var files = LogFiles().OrderBy(f => f).ToArray();
+            Assert.Equal(2, files.Length);
+            Assert.EndsWith("-1.log", files[1]);
+            Assert.Contains("next file", File.ReadAllText(files[1]));
+
+            // 25 KB in all: the full first file is the oldest and goes.
+            DRAVANIXUserSettings.Default.MaximumLogFileSize = 25;
+            try
+            {
+                Logger.Instance.LogError("after pruning");
+            }
+            finally
+            {
+                DRAVANIXUserSettings.Default.MaximumLogFileSize = 1024;
+            }
+            Assert.EndsWith("-1.log", LogFiles().Single());
+        }
+
+        [Fact]
         public void FeedbackArchiveHoldsTheMergedLogs()
         {
             DRAVANIXUserSettings.Default.IsDebugLogEnabled = true;
