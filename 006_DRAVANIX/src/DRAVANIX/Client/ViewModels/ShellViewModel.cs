@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
@@ -176,13 +175,14 @@ namespace DRAVANIX.Client.ViewModels
 
         /// <summary>
         /// Item1 names the view; Item2 true only records that the view is now shown (the view
-        /// model navigated itself), false navigates the main region to it.
+        /// model navigated itself), false navigates the main region to it (Settings, as from its
+        /// menu, with the connection state it reads).
         /// </summary>
         private void OnNavigateToView(Tuple<string, bool> view)
         {
             if (!view.Item2)
             {
-                NavigateTo(view.Item1, null);
+                if (view.Item1 == ViewNames.SettingsView) SettingsMenuCommandExecute(null); else NavigateTo(view.Item1, null);
             }
             else
             {
@@ -231,7 +231,7 @@ namespace DRAVANIX.Client.ViewModels
             }
             else
             {
-                NASEntryModel nasEntry = savedNASEntryManager.FetchSavedNASEntries().FirstOrDefault(n => n.ID == nasId);
+                NASEntryModel nasEntry = savedNASEntryManager.GetNASEntryFromId(nasId);
                 if (nasEntry == null)
                 {
                     NavigateTo(ViewNames.SelectNASView, null);
