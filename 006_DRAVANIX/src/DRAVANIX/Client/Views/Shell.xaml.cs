@@ -75,8 +75,8 @@ namespace DRAVANIX.Client.Views
 
             this.InitializeComponent();
             this.savedNASEntryManager = savedNASEntryManager;
-            this.CreateNotifiyIcon();
             bool bdatabaseInitLoaded = savedNASEntryManager.CheckDBVersion();
+            this.CreateNotifiyIcon();
             DRAVANIX.Core.Common.NASIconHelper.InitialNASIconHelper();
 
             //Register events for NotifyIcon bindings
