@@ -10,6 +10,8 @@ using CommonServiceLocator;
 using Prism.Events;
 using DRAVANIX.Client.EventAggregator;
 using DRAVANIX.Client.Helpers;
+using DRAVANIX.Client.Model;
+using DRAVANIX.Core;
 
 namespace DRAVANIX.Client
 {
@@ -56,6 +58,10 @@ namespace DRAVANIX.Client
             CultureInfo.DefaultThreadCurrentUICulture = culture;
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
+
+            // The log age the settings keep, and the region the NAS entries suggest names for.
+            DRAVANIXLogManager.DeleteLogsForParticularDays(DRAVANIXUserSettings.Default.KeepLogsForDays);
+            NASEntryModel.SelectedRegion = DRAVANIXUserSettings.Default.SelectedRegion;
 
             new Bootstrapper().Run();
         }
