@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using Prism.Modularity;
 using Prism.Regions;
 using Unity;
