@@ -620,7 +620,7 @@ namespace DRAVANIX.Client.ViewModels
             if (this.IsValidationSuccessful())
             {
                 int maxLogDays;
-                if (int.TryParse(LogFileSizeModel.KeepLogsForDays, out maxLogDays))
+                if (int.TryParse(KeepLogsForDays, out maxLogDays))
                 {
                     DRAVANIXUserSettings.Default.KeepLogsForDays = (maxLogDays);
                 }
