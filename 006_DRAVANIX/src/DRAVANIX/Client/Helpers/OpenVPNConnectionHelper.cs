@@ -360,7 +360,7 @@ namespace DRAVANIX.Client.Helpers
 
             //clean working dir after connection established
             //remove username/password file
-            string authFile = connectionProcess.StartInfo.WorkingDirectory + @"\" + Entry.AuthFile;
+            string authFile = Path.GetDirectoryName(Entry.ConfigFilePath) + @"\" + Entry.AuthFile;
             // Removed whether the attempt succeeded or failed; the process is expected to have
             // read it by now.
             if(File.Exists(authFile))
@@ -472,7 +472,11 @@ namespace DRAVANIX.Client.Helpers
             {
                 cancellationTokenVPN.Cancel();
                 StopWatchdog();
-                StopProgram(connectionProcess);
+                // The process is handed off first: StopProgram closes it, and the connect that
+                // resumes must find no process rather than a closed one.
+                Process process = connectionProcess;
+                connectionProcess = null;
+                StopProgram(process);
                 return true;
             }
 
@@ -569,7 +573,8 @@ namespace DRAVANIX.Client.Helpers
         private static void FailureAfterConnected(string opvpnOutput)
         {
             currentStatus = OpenVPNStatus.OpenVPN_Status_Disconnect;
-            DisconnectVPN(false) ;
+            // Off the output reader thread: StopProgram's WaitForExit waits for this reader.
+            Task.Run(() => DisconnectVPN(false));
             Logger.LogInfo("VPN Disconnected by:{0}", opvpnOutput);
             EventAggregator.GetEvent<OpenVPNConnectionInterruptedEvent>().Publish(new QTHConnectionReturnType()
             {
