@@ -46,7 +46,6 @@ namespace DRAVANIX.Client.ViewModels
             DisableTunnelCommand = new DelegateCommand<NASEntryModel>(async tunnel => await SwitchTunnel(tunnel, false));
             DeleteTunnelCommand = new DelegateCommand<NASEntryModel>(DeleteTunnelCommandExecute);
             SwitchInterfaceCommand = new DelegateCommand<Tier1InterfaceModel>(SwitchInterfaceCommandExecute);
-            RefreshCommand = new DelegateCommand(async () => await LoadNetworks());
             BackCommand = new DelegateCommand(BackToDashboardViewCommandExecute);
             EventAggregator.GetEvent<SetOutgoingInterfaceResponse>().Subscribe(OnSetOutgoingInterfaceResponse, Prism.Events.ThreadOption.UIThread);
         }
@@ -60,7 +59,6 @@ namespace DRAVANIX.Client.ViewModels
         public DelegateCommand<NASEntryModel> DisableTunnelCommand { get; private set; }
         public DelegateCommand<NASEntryModel> DeleteTunnelCommand { get; private set; }
         public DelegateCommand<Tier1InterfaceModel> SwitchInterfaceCommand { get; private set; }
-        public DelegateCommand RefreshCommand { get; private set; }
         public DelegateCommand BackCommand { get; private set; }
 
         public ObservableCollection<NASEntryModel> Tunnels

@@ -429,7 +429,6 @@ namespace DRAVANIX.Client.ViewModels
         {
             apiWithSessionHandlingHelper.tier1NASEntry = nasEntry;
             string sessionId = string.Empty;
-            bool isAdmin = false;
             try
             {
                 var authResult = await dashboardManager.AuthenticateUser(new AuthenticationRequestEntity
@@ -441,7 +440,6 @@ namespace DRAVANIX.Client.ViewModels
                 if (authResult != null && authResult.ServiceOperationResult == ServiceOperationResult.Success && authResult.Data != null && authResult.Data.AuthenticationPassed == "1")
                 {
                     sessionId = authResult.Data.SessionId;
-                    isAdmin = authResult.Data.IsAdmin == "1";
                 }
             }
             catch (Exception ex)
@@ -449,7 +447,6 @@ namespace DRAVANIX.Client.ViewModels
                 Logger.LogError("Dashboard: sign-in to the connected NAS failed", ex);
             }
             Cache.Add(CacheEntryKeys.SessionIDTier1, sessionId);
-            Cache.Add(CacheEntryKeys.IsAdminTier1, isAdmin);
         }
 
         private async Task OnConnectFailed(int errorCode, bool isRetryAttempt)
@@ -591,7 +588,6 @@ namespace DRAVANIX.Client.ViewModels
         private void OnDisconnected(decimal duration)
         {
             Cache.Remove(CacheEntryKeys.SessionIDTier1);
-            Cache.Remove(CacheEntryKeys.IsAdminTier1);
             ConnectedTier1SurroundingNAS = null;
             ConnectedInterface = string.Empty;
             State = DashboardState.DISCONNECTED;
