@@ -3,11 +3,14 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using DRAVANIX.Client.APIHelper;
+using DRAVANIX.Client.Constants;
 using DRAVANIX.Client.Manager.Implementation;
 using DRAVANIX.Client.Model;
 using DRAVANIX.Client.Services.Contracts;
 using DRAVANIX.Client.Services.Entities;
 using DRAVANIX.Client.Services.Implementation;
+using DRAVANIX.Core.Cache;
 using DRAVANIX.Core.Common;
 using DRAVANIX.Core.Logger;
 using DRAVANIX.Core.ResponseModel;
@@ -179,6 +182,31 @@ namespace DRAVANIX.Tests.Api
 
             var retried = await tier2.FetchAvailableTunnels(await SignIn(), nas.BaseUri);
             Assert.Equal(ServiceOperationResult.Success, retried.ServiceOperationResult);
+        }
+
+        // Jobs 13 and 15 as ConnectToNetwork calls them: through ApiWithSessionHandlingHelper an
+        // expired session is signed in again with the connected NAS's saved sign-in, cached, and
+        // the tunnel call retried.
+        [Fact]
+        public async Task Job15_SessionHelperSignsInAgainAndRetriesTunnelCalls()
+        {
+            var tier1 = new NASEntryModel { Name = "Office NAS", IPAddress = "127.0.0.1" };
+            tier1.NASEntryProperties.UserName = "admin";
+            tier1.NASEntryProperties.Password = "s3cret".Base64Encode();
+            tier1.NASEntryProperties.LANPortUser = new Uri(nas.BaseUri).Port;
+            var cache = new InMemoryCache();
+            var helper = new ApiWithSessionHandlingHelper(Logger.Instance, cache, dashboard, tier2) { tier1NASEntry = tier1 };
+            var sid = await SignIn();
+            await helper.AddNewTunnel(Tunnel("Office A", 256), sid, nas.BaseUri);
+
+            nas.ExpireSessions();
+            var tunnels = await helper.FetchAvailableTunnels(sid, nas.BaseUri);
+            Assert.Equal("Office A", tunnels.Data.Single().Name);
+            var renewed = (string)cache.Get(CacheEntryKeys.SessionIDTier1);
+            Assert.False(string.IsNullOrEmpty(renewed) || renewed == sid);
+
+            nas.ExpireSessions();
+            Assert.Equal(1, (await helper.EnableTunnel("256", tunnels.Data[0].Index, renewed, nas.BaseUri)).Data.TunnelStatus);
         }
 
         // Faults the sign-in rests on: a wrong password, a wrong or exhausted 2-step code, an
