@@ -24,7 +24,7 @@ using Xunit;
 namespace DRAVANIX.Tests.Client
 {
     // Job 12: a recent NAS or Disconnect chosen in the tray menu reaches the Dashboard through the
-    // Shell's view model.
+    // Shell's view model; its log menu hands the NAS names of the connection log to the log screen.
     public class ShellTrayTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "dravanix-tray-" + Guid.NewGuid().ToString("N"));
@@ -72,6 +72,10 @@ namespace DRAVANIX.Tests.Client
             events.GetEvent<NavigateToDashboardEvent>().Publish(-1L);
             Assert.Equal(ViewNames.Dashboard, regions.Target);
             Assert.Equal(true, regions.Parameters[NavigationParamKeys.DisconnectNASDashboard]);
+
+            shell.ConnectionLogCommand.Execute();
+            Assert.Equal(ViewNames.ConnectionLogView, regions.Target);
+            Assert.Equal("All", ((Dictionary<long, List<string>>)regions.Parameters[NavigationParamKeys.ListNASForConnectionLogParam])[0].Single());
         }
 
         private class NavigationRecorder : IRegionManager

@@ -43,8 +43,8 @@ namespace DRAVANIX.Client.ViewModels
 
             CurrentConnectionCommand = new DelegateCommand(() => EventAggregator.GetEvent<NavigateToDashboardEvent>().Publish(0L));
             NASListCommand = new DelegateCommand(() => NavigateTo(ViewNames.SelectNASView, null));
-            ConnectionLogCommand = new DelegateCommand(() => NavigateTo(ViewNames.ConnectionLogView, null));
-            SpeedGraphCommand = new DelegateCommand(() => NavigateTo(ViewNames.StaticSpeedGraphView, null));
+            ConnectionLogCommand = new DelegateCommand(() => NavigateTo(ViewNames.ConnectionLogView, NASListForLogsParameters()));
+            SpeedGraphCommand = new DelegateCommand(() => NavigateTo(ViewNames.StaticSpeedGraphView, NASListForLogsParameters()));
             SettingsMenuCommand = new DelegateCommand<SettingsMenuItemType?>(SettingsMenuCommandExecute);
             AboutMenuCommand = new DelegateCommand<AboutMenuItemType?>(AboutMenuCommandExecute);
             BackCommand = new DelegateCommand(() => EventAggregator.GetEvent<PopViewStackEvent>().Publish(true));
@@ -317,6 +317,16 @@ namespace DRAVANIX.Client.ViewModels
             }
 
             NavigateTo(ViewNames.SettingsView, parameters);
+        }
+
+        /// <summary>
+        /// The log and speed-history screens list the NAS names found in the connection log.
+        /// </summary>
+        private NavigationParameters NASListForLogsParameters()
+        {
+            var parameters = new NavigationParameters();
+            parameters.Add(NavigationParamKeys.ListNASForConnectionLogParam, savedNASEntryManager.GetUniqueConnectionLogEntriesWithNASID());
+            return parameters;
         }
 
         private void AboutMenuCommandExecute(AboutMenuItemType? menuType)
