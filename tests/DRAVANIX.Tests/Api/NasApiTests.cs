@@ -167,21 +167,13 @@ namespace DRAVANIX.Tests.Api
                 Assert.Equal("1", (await dashboard.LoginWithSID(sid, host)).Data.AuthPassed);
                 Assert.True(await dashboard.LogoutWithSID(sid, host));
                 Assert.Equal("0", (await dashboard.LoginWithSID(sid, host)).Data.AuthPassed);
+
+                // An expired session on the connected NAS gives error 39, which the session helper
+                // answers by signing in again.
+                var expiredSid = await SignIn();
+                nas.ExpireSessions();
+                Assert.Equal(39, (await dashboard.GetSurroundingNASList(expiredSid, nas.BaseUri)).ErrorCode);
             }
-        }
-
-        [Fact]
-        public async Task Job15_ExpiredSessionGivesError39AndSucceedsAfterSigningInAgain()
-        {
-            var sid = await SignIn();
-            nas.ExpireSessions();
-            var expired = await tier2.FetchAvailableTunnels(sid, nas.BaseUri);
-            Assert.Equal(ServiceOperationResult.Failure, expired.ServiceOperationResult);
-            Assert.Equal(39, expired.ErrorCode);
-            Assert.Equal(39, (await dashboard.GetSurroundingNASList(sid, nas.BaseUri)).ErrorCode);
-
-            var retried = await tier2.FetchAvailableTunnels(await SignIn(), nas.BaseUri);
-            Assert.Equal(ServiceOperationResult.Success, retried.ServiceOperationResult);
         }
 
         // Jobs 13 and 15 as ConnectToNetwork calls them: through ApiWithSessionHandlingHelper an
