@@ -24,7 +24,8 @@ using Xunit;
 namespace DRAVANIX.Tests.Client
 {
     // Job 12: a recent NAS or Disconnect chosen in the tray menu reaches the Dashboard through the
-    // Shell's view model; its log menu hands the NAS names of the connection log to the log screen.
+    // Shell's view model, as does the start when the options ask for it; its log menu hands the NAS
+    // names of the connection log to the log screen.
     public class ShellTrayTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "dravanix-tray-" + Guid.NewGuid().ToString("N"));
@@ -72,6 +73,21 @@ namespace DRAVANIX.Tests.Client
             events.GetEvent<NavigateToDashboardEvent>().Publish(-1L);
             Assert.Equal(ViewNames.Dashboard, regions.Target);
             Assert.Equal(true, regions.Parameters[NavigationParamKeys.DisconnectNASDashboard]);
+
+            // A start with "connect when the app starts" connects the most recent NAS.
+            regions.Target = null;
+            shell.ConnectRecentNASIfSettingsSay(true);
+            Assert.Null(regions.Target);
+            DRAVANIX.Core.DRAVANIXUserSettings.Default.DoConnectWhenAppStarts = true;
+            try
+            {
+                shell.ConnectRecentNASIfSettingsSay(true);
+            }
+            finally
+            {
+                DRAVANIX.Core.DRAVANIXUserSettings.Default.DoConnectWhenAppStarts = false;
+            }
+            Assert.Equal("Cloud NAS", ((NASEntryModel)regions.Parameters[NavigationParamKeys.NASEntryToConnect]).Name);
 
             shell.ConnectionLogCommand.Execute();
             Assert.Equal(ViewNames.ConnectionLogView, regions.Target);

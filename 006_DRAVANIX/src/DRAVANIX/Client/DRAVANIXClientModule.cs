@@ -44,14 +44,19 @@ namespace DRAVANIX.Client
             RegisterView<TunnelSetup, TunnelSetupViewModel>(ViewNames.TunnelSetup);
             RegisterView<SelectTier2TunnelType, SelectTier2TunnelTypeViewModel>(ViewNames.SelectTier2TunnelTypeView);
 
+            var shellViewModel = container.Resolve<ShellViewModel>();
             var shell = Application.Current.MainWindow as Shell;
             if (shell != null)
             {
-                shell.DataContext = container.Resolve<ShellViewModel>();
+                shell.DataContext = shellViewModel;
             }
 
-            string firstView = DRAVANIXUserSettings.Default.InitializedFirstTime ? ViewNames.TutorialView : ViewNames.SelectNASView;
-            regionManager.RequestNavigate(RegionNames.MainRegion, new Uri(firstView, UriKind.Relative));
+            bool firstRun = DRAVANIXUserSettings.Default.InitializedFirstTime;
+            regionManager.RequestNavigate(RegionNames.MainRegion, new Uri(firstRun ? ViewNames.TutorialView : ViewNames.SelectNASView, UriKind.Relative));
+            if (!firstRun)
+            {
+                shellViewModel.ConnectRecentNASIfSettingsSay(true);
+            }
         }
 
         /// <summary>

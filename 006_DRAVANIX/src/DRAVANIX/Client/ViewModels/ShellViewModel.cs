@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
@@ -9,6 +11,7 @@ using Unity;
 using DRAVANIX.Client.Base;
 using DRAVANIX.Client.Constants;
 using DRAVANIX.Client.EventAggregator;
+using DRAVANIX.Client.Helpers;
 using DRAVANIX.Client.Manager.Contracts;
 using DRAVANIX.Client.Model;
 using DRAVANIX.Client.Shared.Resources;
@@ -63,6 +66,7 @@ namespace DRAVANIX.Client.ViewModels
             EventAggregator.GetEvent<QTHConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.UIThread);
             EventAggregator.GetEvent<SystemConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.UIThread);
             EventAggregator.GetEvent<OpenVPNConnectionInterruptedEvent>().Subscribe(OnConnectionInterrupted, ThreadOption.UIThread);
+            NetworkChange.NetworkAvailabilityChanged += (sender, e) => { if (e.IsAvailable) ConnectRecentNASIfSettingsSay(false); };
         }
 
         #region Commands
@@ -305,6 +309,24 @@ namespace DRAVANIX.Client.ViewModels
         {
             IsNASConnected = false;
             ConnectionStatusText = Enum.IsDefined(typeof(QTH_ERRORCODE), status.Arg) ? ((QTH_ERRORCODE)status.Arg).GetDescription().Trim() : string.Empty;
+        }
+
+        /// <summary>
+        /// Connects the most recently connected NAS where the connection options ask for it: at a
+        /// start by the logon task (DoConnectWhenSystemStarts), at any other start
+        /// (DoConnectWhenAppStarts), and when the network comes back while nothing is connected
+        /// (DoConnectWhenInternetConnection).
+        /// </summary>
+        public void ConnectRecentNASIfSettingsSay(bool atStart)
+        {
+            bool connect = atStart
+                ? (RegistryHelper.GetApplicationStartState() ? DRAVANIXUserSettings.Default.DoConnectWhenSystemStarts : DRAVANIXUserSettings.Default.DoConnectWhenAppStarts)
+                : DRAVANIXUserSettings.Default.DoConnectWhenInternetConnection && !IsNASConnected;
+            NASEntryModel recent = connect ? savedNASEntryManager.GetRecentlyConnectedNASList()?.FirstOrDefault() : null;
+            if (recent != null)
+            {
+                EventAggregator.GetEvent<NavigateToDashboardEvent>().Publish(recent.ID);
+            }
         }
 
         private void SettingsMenuCommandExecute(SettingsMenuItemType? menuType)
