@@ -50,7 +50,6 @@ namespace DRAVANIX.Client.ViewModels
             SpeedGraphCommand = new DelegateCommand(() => NavigateTo(ViewNames.StaticSpeedGraphView, NASListForLogsParameters()));
             SettingsMenuCommand = new DelegateCommand<SettingsMenuItemType?>(SettingsMenuCommandExecute);
             AboutMenuCommand = new DelegateCommand<AboutMenuItemType?>(AboutMenuCommandExecute);
-            BackCommand = new DelegateCommand(() => EventAggregator.GetEvent<PopViewStackEvent>().Publish(true));
 
             EventAggregator.GetEvent<NavigateToViewEvent>().Subscribe(OnNavigateToView, ThreadOption.UIThread);
             EventAggregator.GetEvent<PopViewStackEvent>().Subscribe(OnPopViewStack, ThreadOption.UIThread);
@@ -82,8 +81,6 @@ namespace DRAVANIX.Client.ViewModels
         public DelegateCommand<SettingsMenuItemType?> SettingsMenuCommand { get; private set; }
 
         public DelegateCommand<AboutMenuItemType?> AboutMenuCommand { get; private set; }
-
-        public DelegateCommand BackCommand { get; private set; }
 
         #endregion
 
