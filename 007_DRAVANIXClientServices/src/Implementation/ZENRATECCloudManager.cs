@@ -40,7 +40,7 @@ namespace DRAVANIX.Client.Services.Implementation
         /// Cloud API host of the selected region; appSettings CloudEndpoint and CloudEndpointCN
         /// override the built-in hosts.
         /// </summary>
-        private static string CloudBaseUri
+        public static string CloudBaseUri
         {
             get
             {

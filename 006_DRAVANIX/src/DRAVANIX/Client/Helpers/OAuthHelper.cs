@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using DRAVANIX.Client.Services.Implementation;
 using DRAVANIX.Core;
 
 namespace DRAVANIX.Client.Helpers
@@ -27,17 +28,6 @@ namespace DRAVANIX.Client.Helpers
             }
         }
 
-        private static string CloudBaseUri
-        {
-            get
-            {
-                string uri = DRAVANIXUserSettings.Default.SelectedRegion == 0
-                    ? ConfigurationManager.AppSettings["CloudEndpoint"] ?? "https://core.api.nascloud.example"
-                    : ConfigurationManager.AppSettings["CloudEndpointCN"] ?? "https://core.api.nascloud-cn.example";
-                return uri.TrimEnd('/');
-            }
-        }
-
         public static Uri GetAuthenticationUri()
         {
             return new Uri(string.Format("{0}/oauth/authorize?response_type=token&client_id={1}&redirect_uri={2}",
@@ -51,7 +41,7 @@ namespace DRAVANIX.Client.Helpers
 
         public static Uri GetAccountInfoUri(string token)
         {
-            return new Uri(string.Format("{0}/v1.1/user/me?access_token={1}", CloudBaseUri, Uri.EscapeDataString(token)));
+            return new Uri(string.Format("{0}/v1.1/user/me?access_token={1}", ZENRATECCloudManager.CloudBaseUri.TrimEnd('/'), Uri.EscapeDataString(token)));
         }
 
         /// <summary>
