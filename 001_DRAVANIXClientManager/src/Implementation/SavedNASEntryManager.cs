@@ -94,28 +94,32 @@ namespace DRAVANIX.Client.Manager.Implementation
         {
             try
             {
-                // This is an upsert keyed on QID1 equal to ZENRATECCloudID. An existing row only
-                // gets fresh tokens and CreatedAt; its other columns are kept.
-                var savedQID = UnitOfWork.GetRepository<QID>().GetAllEntities().FirstOrDefault(e => e.QID1 == modelToSave.ZENRATECCloudID);
-                if (savedQID != null)
+                // Accounts refreshed in parallel share this unit of work; the lock keeps their saves apart.
+                lock (syncRoot)
                 {
-                    // Refreshing CreatedAt moves this account to the top of GetAllLoggedInQIDs.
-                    savedQID.CreatedAt = DateTime.Now.Ticks;
-                    savedQID.AccessToken = modelToSave.AccessToken;
-                    savedQID.RefreshToken = modelToSave.RefreshToken;
-                }
-                else
-                {
-                    savedQID = Mapper.Map<QIDModel, QID>(modelToSave);
-                    savedQID.CreatedAt = DateTime.Now.Ticks;
-                    UnitOfWork.GetRepository<QID>().InsertEntity(savedQID);
-                }
+                    // This is an upsert keyed on QID1 equal to ZENRATECCloudID. An existing row only
+                    // gets fresh tokens and CreatedAt; its other columns are kept.
+                    var savedQID = UnitOfWork.GetRepository<QID>().GetAllEntities().FirstOrDefault(e => e.QID1 == modelToSave.ZENRATECCloudID);
+                    if (savedQID != null)
+                    {
+                        // Refreshing CreatedAt moves this account to the top of GetAllLoggedInQIDs.
+                        savedQID.CreatedAt = DateTime.Now.Ticks;
+                        savedQID.AccessToken = modelToSave.AccessToken;
+                        savedQID.RefreshToken = modelToSave.RefreshToken;
+                    }
+                    else
+                    {
+                        savedQID = Mapper.Map<QIDModel, QID>(modelToSave);
+                        savedQID.CreatedAt = DateTime.Now.Ticks;
+                        UnitOfWork.GetRepository<QID>().InsertEntity(savedQID);
+                    }
 
-                // Null is returned when the commit reports no changed rows, as well as on any
-                // exception.
-                if (UnitOfWork.Commit() > 0)
-                {
-                    return Mapper.Map<QID, QIDModel>(savedQID);
+                    // Null is returned when the commit reports no changed rows, as well as on any
+                    // exception.
+                    if (UnitOfWork.Commit() > 0)
+                    {
+                        return Mapper.Map<QID, QIDModel>(savedQID);
+                    }
                 }
             }
             catch (Exception ex)

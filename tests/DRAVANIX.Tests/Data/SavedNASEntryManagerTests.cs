@@ -2,6 +2,7 @@ using DRAVANIX.Client.Manager.Contracts;
 using DRAVANIX.Client.Manager.Implementation;
 using DRAVANIX.Client.Mapper;
 using DRAVANIX.Client.Model;
+using DRAVANIX.Core.Common;
 using DRAVANIX.Core.Constants;
 using DRAVANIX.Core.Logger;
 using DRAVANIX.Data;
@@ -220,6 +221,29 @@ namespace DRAVANIX.Tests.Data
             Assert.Equal(3, cloud1.IsVPNEnabled);
             Assert.Equal(9090, cloud1.NASEntryProperties.LANPort);
             Assert.Equal("a2", NewManager().GetAllLoggedInQIDs().Single().AccessToken);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SaveZENRATECCloudProfileToDB_TwoAccountsRefreshedTogetherBothKeepTheirTokens()
+        {
+            // SelectNAS refreshes every account at once, each saving on the one manager.
+            var manager = NewManager();
+            var accounts = new List<QIDModel> { SaveAccount(manager, "one@cloud"), SaveAccount(manager, "two@cloud") };
+            for (int round = 1; round <= 20; round++)
+            {
+                var saved = new System.Collections.Concurrent.ConcurrentBag<QIDModel>();
+                await accounts.ForEachAsync(4, qid => System.Threading.Tasks.Task.Run(() =>
+                {
+                    qid.AccessToken = qid.ZENRATECCloudID + "-a" + round;
+                    qid.RefreshToken = qid.ZENRATECCloudID + "-r" + round;
+                    saved.Add(manager.SaveZENRATECCloudProfileToDB(qid));
+                }));
+                Assert.DoesNotContain(null, saved);
+            }
+
+            var stored = NewManager().GetAllLoggedInQIDs();
+            Assert.Equal("one@cloud-r20", stored.Single(q => q.ZENRATECCloudID == "one@cloud").RefreshToken);
+            Assert.Equal("two@cloud-a20", stored.Single(q => q.ZENRATECCloudID == "two@cloud").AccessToken);
         }
 
         [Fact]
