@@ -505,6 +505,7 @@ namespace DRAVANIX.Client.ViewModels
             {
                 StatusText = string.Empty;
                 SendDisableBackButtonEvent(true);
+                SendDisableDRAVANIXMenuEvent(true);
                 await ShowMessageBoxOnUIThread(string.Format(Strings.Dashboard_ConnectionInterrupted, connectedNAS.Name));
             }
         }
@@ -549,6 +550,7 @@ namespace DRAVANIX.Client.ViewModels
             StatusText = string.Empty;
             WriteConnectionLog(ConnectionLogEntryType.Warning, timeUp ? "Retry time is over" : "Retry stopped");
             SendDisableBackButtonEvent(true);
+            SendDisableDRAVANIXMenuEvent(true);
         }
 
         public async Task DisconnectAsync()
