@@ -351,11 +351,11 @@ namespace DRAVANIX.Client.Helpers
             connectionProcess.BeginErrorReadLine();
             cancellationTokenVPN = new System.Threading.CancellationTokenSource();
             var token = cancellationTokenVPN.Token;
-            // Only the output parser sets this event, on success or on a recognised failure; with
-            // neither line, this wait has no timeout of its own.
+            // The output parser sets this event, on success or on a recognised failure, and
+            // CancelCurentOperation sets it on a cancel; it has no timeout of its own.
             waitSystemDialEvent.Reset();  // wait for the dial callback to be triggered to prove that the connection is timeout.
             // Cancelling the token stops this await only if the task has not begun running; once
-            // WaitOne is running, the cancel does not interrupt it.
+            // WaitOne is running, only the event set by CancelCurentOperation ends it.
             await Task.Run(() => { waitSystemDialEvent.WaitOne(); }, token);
 
             //clean working dir after connection established
@@ -477,6 +477,7 @@ namespace DRAVANIX.Client.Helpers
                 Process process = connectionProcess;
                 connectionProcess = null;
                 StopProgram(process);
+                waitSystemDialEvent.Set();
                 return true;
             }
 
