@@ -44,7 +44,7 @@ namespace DRAVANIX.Client.ViewModels
         {
             this.savedNASEntryManager = savedNASEntryManager;
 
-            CurrentConnectionCommand = new DelegateCommand(() => EventAggregator.GetEvent<NavigateToDashboardEvent>().Publish(0L));
+            CurrentConnectionCommand = new DelegateCommand(() => { if (IsNASConnected) NavigateTo(ViewNames.Dashboard, null); else EventAggregator.GetEvent<NavigateToDashboardEvent>().Publish(0L); });
             NASListCommand = new DelegateCommand(() => NavigateTo(ViewNames.SelectNASView, null));
             ConnectionLogCommand = new DelegateCommand(() => NavigateTo(ViewNames.ConnectionLogView, NASListForLogsParameters()));
             SpeedGraphCommand = new DelegateCommand(() => NavigateTo(ViewNames.StaticSpeedGraphView, NASListForLogsParameters()));
