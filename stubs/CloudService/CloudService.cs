@@ -122,8 +122,8 @@ namespace CloudService
             }
             else if (path == "/v1.1/utility/geo/search")
             {
-                // Without public_ip the caller's own address is looked up.
-                var ip = q["public_ip"] ?? context.Request.RemoteEndPoint.Address.ToString();
+                // Without public_ip, or with an empty one, the caller's own address is looked up.
+                var ip = string.IsNullOrEmpty(q["public_ip"]) ? context.Request.RemoteEndPoint.Address.ToString() : q["public_ip"];
                 Tuple<string, string, double, double> place;
                 if (Locations.TryGetValue(ip, out place))
                     Result(context, JObject.FromObject(new { public_ip = ip, country_name = place.Item1, country_code = place.Item2, latitude = place.Item3, longitude = place.Item4 }));

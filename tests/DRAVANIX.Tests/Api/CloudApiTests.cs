@@ -3,9 +3,17 @@ using System.Configuration;
 using System.Linq;
 using System.Threading.Tasks;
 using CloudService;
+using CommonServiceLocator;
+using DRAVANIX.Client.Constants;
+using DRAVANIX.Client.Model;
+using DRAVANIX.Client.ViewModels;
+using DRAVANIX.Core.Cache;
 using DRAVANIX.Client.Manager.Implementation;
 using DRAVANIX.Client.Services.Implementation;
 using DRAVANIX.Core.Logger;
+using Prism.Events;
+using Prism.Unity;
+using Unity;
 using Xunit;
 
 namespace DRAVANIX.Tests.Api
@@ -76,6 +84,23 @@ namespace DRAVANIX.Tests.Api
 
             Assert.True(await manager.LogoutQID(renewed.Item1));
             Assert.True((await manager.GetMyZENRATECCloudNASEntries(renewed.Item1, 0, 100)).Single().IsAccessTokenInvalid);
+        }
+
+        // Jobs 6 and 13 read this machine's location, which the Shell looks up and caches at start.
+        [Fact]
+        public async Task StartCachesThisMachinesLocationForTheSetupScreens()
+        {
+            var container = new UnityContainer();
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(container));
+            cloud.Locations["127.0.0.1"] = Tuple.Create("Netherlands", "NL", 52.37, 4.89);
+            var cache = new InMemoryCache();
+
+            await new ShellViewModel(manager, Logger.Instance, cache).CacheUserCountryInfo();
+
+            var location = cache.Get<UserCountryModel>(CacheEntryKeys.UserCountryInfo);
+            Assert.Equal("NL", location.CountryCode);
+            Assert.Equal(52.37m, location.Latitude);
         }
 
         // Faults: a used refresh token gives no tokens, an unknown address has no location, and a

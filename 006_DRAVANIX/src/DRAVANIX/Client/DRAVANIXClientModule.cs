@@ -53,6 +53,7 @@ namespace DRAVANIX.Client
 
             bool firstRun = DRAVANIXUserSettings.Default.InitializedFirstTime;
             regionManager.RequestNavigate(RegionNames.MainRegion, new Uri(firstRun ? ViewNames.TutorialView : ViewNames.SelectNASView, UriKind.Relative));
+            shellViewModel.CacheUserCountryInfo();
             if (!firstRun)
             {
                 shellViewModel.ConnectRecentNASIfSettingsSay(true);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
@@ -324,6 +325,16 @@ namespace DRAVANIX.Client.ViewModels
             {
                 EventAggregator.GetEvent<NavigateToDashboardEvent>().Publish(recent.ID);
             }
+        }
+
+        /// <summary>
+        /// Looks this machine's location up once (an empty address asks for the caller's public
+        /// address) and caches it for the NAS and tunnel setup screens.
+        /// </summary>
+        public async Task CacheUserCountryInfo()
+        {
+            var location = await savedNASEntryManager.GetCountryForNASIPAddress(string.Empty);
+            Cache.Add(CacheEntryKeys.UserCountryInfo, new UserCountryModel { CountryName = location.Item1, CountryCode = location.Item2, Latitude = (decimal)location.Item3, Longitude = (decimal)location.Item4 });
         }
 
         private void SettingsMenuCommandExecute(SettingsMenuItemType? menuType)
