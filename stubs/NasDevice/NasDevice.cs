@@ -334,8 +334,14 @@ namespace NasDevice
             tunnel["type"] = type;
             tunnel["profile"] = q["name"];
             tunnel["server_ip"] = q["host"];
-            foreach (var key in new[] { "user", "pass", "psk", "metadata", "auth", "enc", "mask", "port" })
+            foreach (var key in new[] { "user", "pass", "psk", "metadata" })
                 tunnel[key] = q[key];
+            // The numbers the tunnel holds, 0 where none was sent.
+            foreach (var key in new[] { "auth", "enc", "mask", "port" })
+            {
+                int number;
+                tunnel[key] = int.TryParse(q[key], out number) ? number : 0;
+            }
             foreach (var key in new[] { "share", "reconnect", "gateway" })
                 tunnel[key] = q[key] == "1";
             data = tunnel;

@@ -139,6 +139,17 @@ namespace DRAVANIX.Tests.Api
             Assert.Equal(ServiceOperationResult.Success, (await tier2.DeleteTunnel("256", edited.Index, sid, nas.BaseUri)).ServiceOperationResult);
             Assert.Equal(new[] { "Office B" }, (await tier2.FetchAvailableTunnels(sid, nas.BaseUri)).Data.Select(t => t.Name));
 
+            var ovpn = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(ovpn, "client\nproto udp\nremote vpn.example.net 1194\n");
+                Assert.True((await tier2.CreateOpenVPNConnection(sid, nas.BaseUri, ovpn, Tunnel("Imported", 1024))).Data > 0);
+            }
+            finally
+            {
+                File.Delete(ovpn);
+            }
+
             nas.ProviderUser = "vypr";
             nas.ProviderPassword = "vyprpass";
             nas.ProviderServers.Add(new ProviderServer { Hostname = "nl1.vpn.example", Name = "Netherlands", Latitude = 52.4, Longitude = 4.9 });
