@@ -3,18 +3,26 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using CommonServiceLocator;
+using DRAVANIX.Client;
 using DRAVANIX.Client.APIHelper;
+using DRAVANIX.Client.Base;
 using DRAVANIX.Client.Constants;
 using DRAVANIX.Client.Manager.Implementation;
 using DRAVANIX.Client.Model;
 using DRAVANIX.Client.Services.Contracts;
 using DRAVANIX.Client.Services.Entities;
 using DRAVANIX.Client.Services.Implementation;
+using DRAVANIX.Client.ViewModels;
 using DRAVANIX.Core.Cache;
 using DRAVANIX.Core.Common;
 using DRAVANIX.Core.Logger;
 using DRAVANIX.Core.ResponseModel;
 using NasDevice;
+using Prism.Events;
+using Prism.Regions;
+using Prism.Unity;
+using Unity;
 using Xunit;
 
 namespace DRAVANIX.Tests.Api
@@ -160,6 +168,60 @@ namespace DRAVANIX.Tests.Api
             var latency = await tier2.GetLatencyForVyprVPNServer(nas.BaseUri, sid, "127.0.0.1");
             Assert.Equal(ServiceOperationResult.Success, latency.ServiceOperationResult);
             Assert.True(long.Parse(latency.Data) >= -1);
+        }
+
+        // Job 13, Edit on a VyprVPN tunnel in ConnectToNetwork: the protocol dialog opens in its
+        // edit form with the tunnel's protocol and reconnect choice, and a changed choice is saved.
+        [Fact]
+        public async Task Job13_VyprVpnTunnelEditSavesTheReconnectChoice()
+        {
+            var sid = await SignIn();
+            Assert.Equal(ServiceOperationResult.Success, (await tier2.CreateAndConnectVyprVPN(sid, nas.BaseUri, "vypr", "vyprpass", "127.0.0.1", "1194", true, false, "52.4", "4.9", "NL")).ServiceOperationResult);
+            var dialogs = new ProtocolDialog();
+            var container = new UnityContainer();
+            container.RegisterInstance<IEventAggregator>(new EventAggregator());
+            container.RegisterInstance<IDialogService>(dialogs);
+            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocatorAdapter(container));
+            var cache = new InMemoryCache();
+            cache.Add(CacheEntryKeys.SessionIDTier1, sid);
+            var tier1 = new NASEntryModel { IPAddress = "127.0.0.1" };
+            tier1.NASEntryProperties.LANPortUser = new Uri(nas.BaseUri).Port;
+            var screen = new ConnectToNetworkViewModel(Logger.Instance, cache, new ApiWithSessionHandlingHelper(Logger.Instance, cache, dashboard, tier2));
+            var parameters = new NavigationParameters();
+            parameters.Add(NavigationParamKeys.Tier1NASEntry, tier1);
+            screen.OnNavigatedTo(new NavigationContext(null, new Uri("ConnectToNetwork", UriKind.Relative), parameters));
+            for (int i = 0; i < 50 && screen.Tunnels.Count == 0; i++) await Task.Delay(100);
+
+            screen.EditTunnelCommand.Execute(screen.Tunnels.Single());
+            for (int i = 0; i < 50 && !screen.Tunnels.Single().CanReconnect; i++) await Task.Delay(100);
+
+            Assert.True(dialogs.Shown.IsEditMode);
+            Assert.Equal(VyprVPNProtocol.PPTP, dialogs.Shown.Protocol);
+            Assert.True(screen.Tunnels.Single().CanReconnect);
+            Assert.Equal((long)VyprVPNProtocol.PPTP, screen.Tunnels.Single().NASEntryProperties.VPNType);
+        }
+
+        // Answers the VyprVPN protocol dialog by ticking "reconnect"; the tests open no other dialog.
+        private class ProtocolDialog : IDialogService
+        {
+            public SelectVyprVPNProtocolViewModel Shown;
+
+            public void ShowVyprVPNProtocolSelectionView(Action<IDialogViewModel> callback, bool isEditMode = false, VyprVPNProtocol protocol = VyprVPNProtocol.OpenVPN, bool isAutomaticallyReconnect = false)
+            {
+                Shown = new SelectVyprVPNProtocolViewModel { IsEditMode = isEditMode, Protocol = protocol, AutomaticallyReconnect = true };
+                callback(Shown);
+            }
+
+            public void ShowLoginViewAsDialog(Action<IDialogViewModel> callback, bool stopNavigateToSelectNASView = false, bool isLoginForRefreshToken = false) { throw new NotSupportedException(); }
+            public void ShowConfirmationBoxAsDialog(string messageToUser, string linkToUser, MessageBoxTypeOptions messageBoxType, Action<IDialogViewModel> callback, string title = null) { throw new NotSupportedException(); }
+            public void ShowConfirmationBoxAsDialog(string messageToUser, MessageBoxTypeOptions messageBoxType = MessageBoxTypeOptions.GenericMessage, Action<IDialogViewModel> callback = null, string title = null) { throw new NotSupportedException(messageToUser); }
+            public void ShowCredentialsViewAsDialog(Action<IDialogViewModel> callback, NASEntryModel selectedNASEntry, bool showInvalidCredentialsMessage = false, bool isRememberEnable = true, ActionType action = ActionType.Connect, string titleText = "") { throw new NotSupportedException(); }
+            public void ShowProtocolSelectionView(Action<IDialogViewModel> callback) { throw new NotSupportedException(); }
+            public void ShowInstallProgressView(Action<IDialogViewModel> callback, string hostAddress, string sessionId, string packageName) { throw new NotSupportedException(); }
+            public void Show2StepView(Action<IDialogViewModel> callback, string remoteIP, string username, string password, int lostphone, string securityQuestion, bool noMoreRetry, bool showRemember, string errorMessage) { throw new NotSupportedException(); }
+            public void ShowUserLoginView(Action<IDialogViewModel> callback, bool showInvalidCredentials = false, UserLoginMode userLoginMode = UserLoginMode.Default) { throw new NotSupportedException(); }
+            public void ShowSharedFolderSelectionView(Action<IDialogViewModel> callback, System.Collections.ObjectModel.ObservableCollection<SharedFolderModel> SharedFolders) { throw new NotSupportedException(); }
+            public void ShowUpdateNotification(string versionNumber, Action<IDialogViewModel> callback, bool notifyFromAutoChecking) { throw new NotSupportedException(); }
         }
 
         [Fact]

@@ -222,7 +222,7 @@ namespace DRAVANIX.Client.ViewModels
             }
         }
 
-        private void EditTunnelCommandExecute(NASEntryModel tunnel)
+        private async void EditTunnelCommandExecute(NASEntryModel tunnel)
         {
             if (tunnel == null)
             {
@@ -230,7 +230,64 @@ namespace DRAVANIX.Client.ViewModels
             }
             var tunnelType = tunnel.TunnelMetadata != null && Enum.IsDefined(typeof(Tier2TunnelType), tunnel.TunnelMetadata.tunnelType)
                              ? (Tier2TunnelType)tunnel.TunnelMetadata.tunnelType : Tier2TunnelType.OtherNAS;
+            if (tunnelType == Tier2TunnelType.VyprVPNNAS)
+            {
+                await EditVyprVPNTunnel(tunnel);
+                return;
+            }
             NavigateToTunnelSetup(tunnelType, TunnelSetupViewMode.EditTunnel, tunnel);
+        }
+
+        /// <summary>
+        /// A VyprVPN tunnel is edited in the protocol dialog: the same protocol saves the reconnect
+        /// choice on the tunnel; another protocol creates the tunnel anew with its server, sign-in
+        /// and location, and the old one is deleted once the new one stands.
+        /// </summary>
+        private async Task EditVyprVPNTunnel(NASEntryModel tunnel)
+        {
+            SelectVyprVPNProtocolViewModel choice = null;
+            Container.Resolve<IDialogService>().ShowVyprVPNProtocolSelectionView(callback => choice = (SelectVyprVPNProtocolViewModel)callback,
+                true, (VyprVPNProtocol)tunnel.NASEntryProperties.VPNType.Value, tunnel.CanReconnect);
+            if (choice == null || choice.SelectedProtocol == null)
+            {
+                return;
+            }
+
+            ResponseModel<NASEntryModel> response = null;
+            try
+            {
+                IsLoading = true;
+                var protocol = choice.SelectedProtocol.EnumValue.ToEnum<VyprVPNProtocol>();
+                if ((long)protocol == tunnel.NASEntryProperties.VPNType.Value)
+                {
+                    tunnel.CanReconnect = choice.AutomaticallyReconnect;
+                    response = await apiWithSessionHandlingHelper.EditTunnel(tunnel, SessionId, HostAddress);
+                }
+                else
+                {
+                    // A PPTP tunnel keeps the user name with the "|nan" suffix its creation added.
+                    response = await apiWithSessionHandlingHelper.CreateAndConnectVyprVPN(SessionId, HostAddress, tunnel.NASEntryProperties.UserName.Replace("|nan", string.Empty), tunnel.NASEntryProperties.Password,
+                        tunnel.IPAddress, DRAVANIXUserSettings.Default.VyprVPNPort.ToString(), protocol == VyprVPNProtocol.PPTP, choice.AutomaticallyReconnect,
+                        tunnel.TunnelMetadata.latitude, tunnel.TunnelMetadata.longitude, tunnel.TunnelMetadata.countryCode);
+                    if (response != null && response.ServiceOperationResult == ServiceOperationResult.Success)
+                    {
+                        await apiWithSessionHandlingHelper.DeleteTunnel(tunnel.NASEntryProperties.VPNType.Value.ToString(), tunnel.Index, SessionId, HostAddress);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError("ConnectToNetwork: editing the VyprVPN tunnel failed", ex);
+            }
+            finally
+            {
+                IsLoading = false;
+            }
+            if (response == null || response.ServiceOperationResult != ServiceOperationResult.Success)
+            {
+                await ShowMessageBoxOnUIThread(Strings.AddNetwork_ErrorMessage_EditTunnel);
+            }
+            await LoadNetworks();
         }
 
         private void NavigateToTunnelSetup(Tier2TunnelType tunnelType, TunnelSetupViewMode viewMode, NASEntryModel tunnel, NavigationParameters parameters = null)
