@@ -1,7 +1,8 @@
 // Stand-in for the vendor's cloud account and geolocation API (a sign-in service, not available
 // here). It signs users in on a plain page and redirects with tokens in the fragment, and answers
 // token info, account info, the device list and device packages for the tokens it issued,
-// refresh, sign-out, client-credential tokens, device search and the geolocation lookup.
+// refresh, sign-out, client-credential tokens, device search and the geolocation lookup. It also
+// serves the release file the update check reads, naming an installer it serves too.
 using Newtonsoft.Json.Linq;
 using Stubs.Hosting;
 using System;
@@ -38,12 +39,19 @@ namespace CloudService
         public Dictionary<string, string> RefreshTokens = new Dictionary<string, string>();
         /// <summary>Known places by IP address: country name, country code, latitude, longitude.</summary>
         public Dictionary<string, Tuple<string, string, double, double>> Locations = new Dictionary<string, Tuple<string, string, double, double>>();
+        /// <summary>The version and build number the release file offers.</summary>
+        public string ReleaseVersion = "99.0", ReleaseBuild = "0";
 
         public static void Main(string[] args)
         {
             var cloud = new CloudServiceServer();
             cloud.Accounts["user@example.com"] = new CloudAccount { Password = "password", FirstName = "Test", LastName = "User" };
             cloud.Locations["127.0.0.1"] = Tuple.Create("Local", "ZZ", 0d, 0d);
+            if (args.Length > 2)
+            {
+                cloud.ReleaseVersion = args[1];
+                cloud.ReleaseBuild = args[2];
+            }
             cloud.Start(args.Length > 0 ? int.Parse(args[0]) : 8443);
             Console.WriteLine("Cloud stand-in on " + cloud.BaseUri + " (user@example.com / password); Enter stops it.");
             Console.ReadLine();
@@ -79,6 +87,13 @@ namespace CloudService
                     else
                         Reply(context, 200, "text/html", "<html><body><form method=\"post\">" + (post ? "<p>Wrong e-mail or password.</p>" : "") +
                             "<input name=\"email\"/><input name=\"password\" type=\"password\"/><input type=\"hidden\" name=\"redirect_uri\" value=\"" + WebUtility.HtmlEncode(q["redirect_uri"]) + "\"/><button>Sign in</button></form></body></html>");
+                    return;
+                case "/SoftwareReleaseS.xml":
+                    Reply(context, 200, "text/xml", "<docRoot><utility><application><applicationName>com.zenratec.dravanix</applicationName><platform><platformName>Windows</platformName><software><version>" +
+                        ReleaseVersion + "</version><buildNumber>" + ReleaseBuild + "</buildNumber><downloadURL>" + BaseUri + "/DRAVANIXDeviceClient.exe</downloadURL></software></platform></application></utility></docRoot>");
+                    return;
+                case "/DRAVANIXDeviceClient.exe":
+                    Reply(context, 200, "application/octet-stream", "stand-in installer");
                     return;
                 case "/oauth/token":
                     Token(context, q);

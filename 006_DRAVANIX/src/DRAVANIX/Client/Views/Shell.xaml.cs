@@ -1,6 +1,7 @@
 namespace DRAVANIX.Client.Views
 {
     using System;
+    using System.Configuration;
     using System.Collections.Generic;
     using System.Drawing;
     using System.Linq;
@@ -687,8 +688,8 @@ namespace DRAVANIX.Client.Views
             string buildNumber = string.Empty;
             XmlDocument xDoc = new XmlDocument();
             xDoc.XmlResolver = null;
-            string strURLSofwareReleaseS = DRAVANIXUserSettings.Default.SelectedRegion == 0 ? "https://update.vendor.example/SoftwareReleaseS.xml":
-                "https://update-cn.vendor.example/SoftwareReleaseS.xml";
+            string strURLSofwareReleaseS = DRAVANIXUserSettings.Default.SelectedRegion == 0 ? ConfigurationManager.AppSettings["UpdateReleaseUrl"] ?? "https://update.vendor.example/SoftwareReleaseS.xml":
+                ConfigurationManager.AppSettings["UpdateReleaseUrlCN"] ?? "https://update-cn.vendor.example/SoftwareReleaseS.xml";
             xDoc.Load(strURLSofwareReleaseS);
 
             XmlNode utilityNode = xDoc.DocumentElement.SelectSingleNode("/docRoot/utility");
