@@ -25,7 +25,8 @@ namespace DRAVANIX.Tests.Client
 {
     // Job 12: a recent NAS or Disconnect chosen in the tray menu reaches the Dashboard through the
     // Shell's view model, as does the start when the options ask for it; its log menu hands the NAS
-    // names of the connection log to the log screen.
+    // names of the connection log to the log screen, and its current-connection button shows the
+    // connected NAS.
     public class ShellTrayTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "dravanix-tray-" + Guid.NewGuid().ToString("N"));
@@ -88,6 +89,14 @@ namespace DRAVANIX.Tests.Client
                 DRAVANIX.Core.DRAVANIXUserSettings.Default.DoConnectWhenAppStarts = false;
             }
             Assert.Equal("Cloud NAS", ((NASEntryModel)regions.Parameters[NavigationParamKeys.NASEntryToConnect]).Name);
+
+            // The current-connection button opens the list until a NAS is connected, then its Dashboard.
+            shell.CurrentConnectionCommand.Execute();
+            Assert.Equal(ViewNames.SelectNASView, regions.Target);
+            events.GetEvent<NASConnectedEvent>().Publish(new NASConnectedEventArgs { IsNASConnectedEvent = true });
+            shell.CurrentConnectionCommand.Execute();
+            Assert.Equal(ViewNames.Dashboard, regions.Target);
+            Assert.Empty(regions.Parameters);
 
             shell.ConnectionLogCommand.Execute();
             Assert.Equal(ViewNames.ConnectionLogView, regions.Target);
