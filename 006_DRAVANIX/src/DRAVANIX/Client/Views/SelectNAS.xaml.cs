@@ -42,6 +42,14 @@ namespace DRAVANIX.Client.Views
             PopupFilterAndSort.VerticalOffset = relativeMousePos.Y + 10;
         }
 
+        /// <summary>
+        /// However the filter popup closes, choices that were not applied are put back.
+        /// </summary>
+        private void PopupFilterAndSort_Closed(object sender, System.EventArgs e)
+        {
+            ((SelectNASViewModel)DataContext).FilterPopupClosedCommand.Execute();
+        }
+
         private void AddNasButton_Click(object sender, RoutedEventArgs e)
         {
             // A second click on Add closes the menu. Because StaysOpen is false, a click elsewhere
