@@ -725,12 +725,12 @@ namespace DRAVANIX.Client.ViewModels
         public override void OnNavigatedFrom(NavigationContext navigationContext)
         {
             // Leaving the page runs the same handler as switching tabs, so unsaved DNS edits on
-            // tab 1 are discarded.
+            // tab 2 are discarded.
             ExecuteTabControlSelectionChangedCommand();
         }
 
         /// <summary>
-        /// True stores the DNS choice. A manual choice with an empty address switches to tab 1 and
+        /// True stores the DNS choice. A manual choice with an empty address switches to tab 2 and
         /// shows the error instead of saving. False restores the stored DNS fields.
         /// </summary>
         public void SaveDNSSettingsBasedOnUserResponse(bool response)
@@ -740,7 +740,7 @@ namespace DRAVANIX.Client.ViewModels
             {
                 if (this.IsManualDNSSelected && string.IsNullOrEmpty(this.ManualDNSAddress))
                 {
-                    this.SelectedTabIndex = 1;
+                    this.SelectedTabIndex = 2;
                     this.RaisePropertyChanged("ManualDNSAddress");
                     ConfirmationMessage = string.Empty;
                     ShowValidationErrorMessage = true;
@@ -770,8 +770,8 @@ namespace DRAVANIX.Client.ViewModels
             {
                 case 0: //General settings tab
                     break;
-                case 1: // Connection settings tab
-                    // Leaving tab 1 with unsaved edits reverts only the DNS fields to their stored
+                case 2: // DNS settings tab
+                    // Leaving tab 2 with unsaved edits reverts only the DNS fields to their stored
                     // values. The other connection fields keep their edits.
                     if (this.IsChangeInConnection)
                     {
@@ -783,7 +783,7 @@ namespace DRAVANIX.Client.ViewModels
                         this.IsChangeInConnection = false;
                     }
                     break;
-                case 2: // Logging settings tab
+                case 3: // Logging settings tab
                     break;
             }
         }
