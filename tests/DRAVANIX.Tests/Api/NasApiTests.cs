@@ -177,6 +177,9 @@ namespace DRAVANIX.Tests.Api
         {
             var sid = await SignIn();
             Assert.Equal(ServiceOperationResult.Success, (await tier2.CreateAndConnectVyprVPN(sid, nas.BaseUri, "vypr", "vyprpass", "127.0.0.1", "1194", true, false, "52.4", "4.9", "NL")).ServiceOperationResult);
+            // The NAS holds it as an OpenVPN tunnel, as an OpenVPN create leaves it (that create
+            // reads the program's template beside the entry assembly, which the runner lacks).
+            nas.Tunnels.Single()["type"] = (int)VyprVPNProtocol.OpenVPN;
             var dialogs = new ProtocolDialog();
             var container = new UnityContainer();
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
@@ -196,19 +199,29 @@ namespace DRAVANIX.Tests.Api
             for (int i = 0; i < 50 && !screen.Tunnels.Single().CanReconnect; i++) await Task.Delay(100);
 
             Assert.True(dialogs.Shown.IsEditMode);
-            Assert.Equal(VyprVPNProtocol.PPTP, dialogs.Shown.Protocol);
+            Assert.Equal(VyprVPNProtocol.OpenVPN, dialogs.Shown.Protocol);
             Assert.True(screen.Tunnels.Single().CanReconnect);
-            Assert.Equal((long)VyprVPNProtocol.PPTP, screen.Tunnels.Single().NASEntryProperties.VPNType);
+            Assert.Equal((long)VyprVPNProtocol.OpenVPN, screen.Tunnels.Single().NASEntryProperties.VPNType);
+
+            // Another protocol: the tunnel is made again under its name with the new type.
+            var name = screen.Tunnels.Single().Name;
+            dialogs.Choose = VyprVPNProtocol.PPTP;
+            screen.EditTunnelCommand.Execute(screen.Tunnels.Single());
+            for (int i = 0; i < 50 && screen.Tunnels.All(t => t.NASEntryProperties.VPNType != (long)VyprVPNProtocol.PPTP); i++) await Task.Delay(100);
+            var remade = screen.Tunnels.Single();
+            Assert.Equal(name, remade.Name);
+            Assert.Equal((long)VyprVPNProtocol.PPTP, remade.NASEntryProperties.VPNType);
         }
 
-        // Answers the VyprVPN protocol dialog by ticking "reconnect"; the tests open no other dialog.
+        // Answers the VyprVPN protocol dialog by ticking "reconnect" (and choosing Choose, when set); the tests open no other dialog.
         private class ProtocolDialog : IDialogService
         {
             public SelectVyprVPNProtocolViewModel Shown;
+            public VyprVPNProtocol? Choose;
 
             public void ShowVyprVPNProtocolSelectionView(Action<IDialogViewModel> callback, bool isEditMode = false, VyprVPNProtocol protocol = VyprVPNProtocol.OpenVPN, bool isAutomaticallyReconnect = false)
             {
-                Shown = new SelectVyprVPNProtocolViewModel { IsEditMode = isEditMode, Protocol = protocol, AutomaticallyReconnect = true };
+                Shown = new SelectVyprVPNProtocolViewModel { IsEditMode = isEditMode, Protocol = Choose ?? protocol, AutomaticallyReconnect = true };
                 callback(Shown);
             }
 

@@ -240,8 +240,8 @@ namespace DRAVANIX.Client.ViewModels
 
         /// <summary>
         /// A VyprVPN tunnel is edited in the protocol dialog: the same protocol saves the reconnect
-        /// choice on the tunnel; another protocol creates the tunnel anew with its server, sign-in
-        /// and location, and the old one is deleted once the new one stands.
+        /// choice on the tunnel; for another protocol the old tunnel is deleted first (the new one
+        /// takes the same name), then created anew with its server, sign-in, reconnect choice and location.
         /// </summary>
         private async Task EditVyprVPNTunnel(NASEntryModel tunnel)
         {
@@ -265,13 +265,13 @@ namespace DRAVANIX.Client.ViewModels
                 }
                 else
                 {
-                    // A PPTP tunnel keeps the user name with the "|nan" suffix its creation added.
-                    response = await apiWithSessionHandlingHelper.CreateAndConnectVyprVPN(SessionId, HostAddress, tunnel.NASEntryProperties.UserName.Replace("|nan", string.Empty), tunnel.NASEntryProperties.Password,
-                        tunnel.IPAddress, DRAVANIXUserSettings.Default.VyprVPNPort.ToString(), protocol == VyprVPNProtocol.PPTP, choice.AutomaticallyReconnect,
-                        tunnel.TunnelMetadata.latitude, tunnel.TunnelMetadata.longitude, tunnel.TunnelMetadata.countryCode);
-                    if (response != null && response.ServiceOperationResult == ServiceOperationResult.Success)
+                    var deleted = await apiWithSessionHandlingHelper.DeleteTunnel(tunnel.NASEntryProperties.VPNType.Value.ToString(), tunnel.Index, SessionId, HostAddress);
+                    if (deleted != null && deleted.ServiceOperationResult == ServiceOperationResult.Success)
                     {
-                        await apiWithSessionHandlingHelper.DeleteTunnel(tunnel.NASEntryProperties.VPNType.Value.ToString(), tunnel.Index, SessionId, HostAddress);
+                        // A PPTP tunnel keeps the user name with the "|nan" suffix its creation added.
+                        response = await apiWithSessionHandlingHelper.CreateAndConnectVyprVPN(SessionId, HostAddress, tunnel.NASEntryProperties.UserName.Replace("|nan", string.Empty), tunnel.NASEntryProperties.Password,
+                            tunnel.IPAddress, DRAVANIXUserSettings.Default.VyprVPNPort.ToString(), protocol == VyprVPNProtocol.PPTP, choice.AutomaticallyReconnect,
+                            tunnel.TunnelMetadata.latitude, tunnel.TunnelMetadata.longitude, tunnel.TunnelMetadata.countryCode);
                     }
                 }
             }
