@@ -47,5 +47,8 @@ namespace LiveCharts.Wpf
             get { return (SeriesCollection)GetValue(SeriesProperty); }
             set { SetValue(SeriesProperty, value); }
         }
+
+        /// <summary>A click on a point; nothing is drawn here, so it is never raised.</summary>
+        public event LiveCharts.Events.DataClickHandler DataClick;
     }
 }
