@@ -193,10 +193,12 @@ namespace DRAVANIX.Tests.Api
             var parameters = new NavigationParameters();
             parameters.Add(NavigationParamKeys.Tier1NASEntry, tier1);
             screen.OnNavigatedTo(new NavigationContext(null, new Uri("ConnectToNetwork", UriKind.Relative), parameters));
-            for (int i = 0; i < 50 && screen.Tunnels.Count == 0; i++) await Task.Delay(100);
+            for (int i = 0; i < 50 && (screen.Tunnels.Count == 0 || screen.IsLoading); i++) await Task.Delay(100);
 
-            screen.EditTunnelCommand.Execute(screen.Tunnels.Single());
-            for (int i = 0; i < 50 && !screen.Tunnels.Single().CanReconnect; i++) await Task.Delay(100);
+            // The edit sets the choice on the shown model at once; wait for the list read back from the NAS.
+            var shown = screen.Tunnels;
+            screen.EditTunnelCommand.Execute(shown.Single());
+            for (int i = 0; i < 50 && (screen.Tunnels == shown || screen.IsLoading); i++) await Task.Delay(100);
 
             Assert.True(dialogs.Shown.IsEditMode);
             Assert.Equal(VyprVPNProtocol.OpenVPN, dialogs.Shown.Protocol);
@@ -207,7 +209,7 @@ namespace DRAVANIX.Tests.Api
             var name = screen.Tunnels.Single().Name;
             dialogs.Choose = VyprVPNProtocol.PPTP;
             screen.EditTunnelCommand.Execute(screen.Tunnels.Single());
-            for (int i = 0; i < 50 && screen.Tunnels.All(t => t.NASEntryProperties.VPNType != (long)VyprVPNProtocol.PPTP); i++) await Task.Delay(100);
+            for (int i = 0; i < 50 && (screen.Tunnels.All(t => t.NASEntryProperties.VPNType != (long)VyprVPNProtocol.PPTP) || screen.IsLoading); i++) await Task.Delay(100);
             var remade = screen.Tunnels.Single();
             Assert.Equal(name, remade.Name);
             Assert.Equal((long)VyprVPNProtocol.PPTP, remade.NASEntryProperties.VPNType);
