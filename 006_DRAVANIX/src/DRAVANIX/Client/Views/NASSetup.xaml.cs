@@ -189,6 +189,18 @@ namespace DRAVANIX.Client.Views
             }
         }
 
+        // A stored password is shown read-only: the first key or click (the show button's too)
+        // clears it, so it is never revealed and a new one is typed whole.
+        private void PasswordGrid_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            ((NASSetupViewModel)DataContext).PasswodKeyDownCommand.Execute(null);
+        }
+
+        private void PasswordGrid_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            ((NASSetupViewModel)DataContext).PasswodMouseDownCommand.Execute(null);
+        }
+
         /// <summary>
         /// Browse button click handler to open ovpn file selection
         /// </summary>

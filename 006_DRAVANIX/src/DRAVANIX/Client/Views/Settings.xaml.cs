@@ -103,6 +103,12 @@ namespace DRAVANIX.Client.Views
             }
         }
 
+        // A new region choice clears the last "saved" message.
+        private void RegionComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((SettingsViewModel)DataContext).RegionChangeMessageCommand.Execute(null);
+        }
+
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             // Adds the current UI culture name as the lang query value; the Hyperlink's own

@@ -148,6 +148,17 @@ namespace DRAVANIX.Client.Views
 				 }
 			 }
 		}
+		// A stored password is shown read-only: the first key or click (the show button's too)
+		// clears it, so it is never revealed and a new one is typed whole.
+		private void Password_PreviewKeyDown(object sender, KeyEventArgs e)
+		{
+			((TunnelSetupViewModel)this.DataContext).PasswordKeyDownCommand.Execute(null);
+		}
+
+		private void Password_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+		{
+			((TunnelSetupViewModel)this.DataContext).PasswordMouseDownCommand.Execute(null);
+		}
 		private void VyprVPN_ListView_TargetUpdated(object sender, DataTransferEventArgs e)
 		{
 			ScrollToTop();
