@@ -46,13 +46,19 @@ namespace DRAVANIX.Client.Manager.Implementation
             // this one request; a concurrent call through the same instance sees it too.
             nasCommunicationsManager.SetSSLValidationCallback(cb);
 
-            // If this await throws, the reset below is skipped and the callback stays installed
-            // for later requests.
-            var result = await nasCommunicationsManager.AuthenticateUser(authenticationEntity);
-
-            // Clears the callback after the request so later calls made through the same manager
-            // do not inherit it.
-            nasCommunicationsManager.SetSSLValidationCallback(null);
+            ResponseModel<NASAuthenticationModel> result;
+            try
+            {
+                // If this await throws, the reset below still runs, so the callback is not left
+                // installed for later requests.
+                result = await nasCommunicationsManager.AuthenticateUser(authenticationEntity);
+            }
+            finally
+            {
+                // Clears the callback after the request so later calls made through the same manager
+                // do not inherit it.
+                nasCommunicationsManager.SetSSLValidationCallback(null);
+            }
 
             return result;
         }
