@@ -208,9 +208,10 @@ namespace DRAVANIX.Client.Manager.Implementation
             {
                 foreach (var nasEntry in alreadySaved)
                 {
-                    // The saved counterpart is looked up by name and IP only, ignoring case. First
-                    // takes the earliest match in lstNASEntries.
-                    var existing = lstNASEntries.Where(item => item.Name.ToUpper() == nasEntry.Name.ToUpper() &&
+                    // The saved counterpart is looked up by account, and by name and IP ignoring
+                    // case. First takes the earliest match in lstNASEntries.
+                    var existing = lstNASEntries.Where(item => item.AssociatedQID == nasEntry.AssociatedQID &&
+                                                               item.Name.ToUpper() == nasEntry.Name.ToUpper() &&
                                                                item.IPAddress.ToUpper() == nasEntry.IPAddress.ToUpper()).First();
 
                     bool isUpdated = false;

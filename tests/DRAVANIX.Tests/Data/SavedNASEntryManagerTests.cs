@@ -209,6 +209,9 @@ namespace DRAVANIX.Tests.Data
             // Signing in again with the same account refreshes the tokens of the saved row.
             Assert.Equal(account.ID, manager.SaveZENRATECCloudProfileToDB(new QIDModel { ZENRATECCloudID = "user@cloud", AccessToken = "a2" }).ID);
 
+            // The same device saved earlier under another account keeps its own settings.
+            var other = SaveAccount(manager, "other@cloud");
+            Assert.NotNull(manager.SaveAllImportedNAS(new List<NASEntryModel> { Nas("Cloud1", "c1.example.com", other.ID) }));
             Assert.NotNull(manager.SaveAllImportedNAS(new List<NASEntryModel> { Nas("Cloud1", "c1.example.com", account.ID), Nas("Cloud2", "c2.example.com", account.ID) }));
             var again = Nas("Cloud1", "c1.example.com", account.ID);
             again.IsVPNEnabled = 3;
@@ -220,7 +223,8 @@ namespace DRAVANIX.Tests.Data
             var cloud1 = imported.Single(n => n.Name == "Cloud1");
             Assert.Equal(3, cloud1.IsVPNEnabled);
             Assert.Equal(9090, cloud1.NASEntryProperties.LANPort);
-            Assert.Equal("a2", NewManager().GetAllLoggedInQIDs().Single().AccessToken);
+            Assert.Equal(8080, NewManager().GetAllNASProfilesForQID(new List<long> { other.ID }).Single().NASEntryProperties.LANPort);
+            Assert.Equal("a2", NewManager().GetAllLoggedInQIDs().Single(q => q.ID == account.ID).AccessToken);
         }
 
         [Fact]
