@@ -150,7 +150,10 @@ namespace DRAVANIX.DataAccess.Base
                 // Find checks entities already tracked before querying the database, and yields
                 // null when no row has this key.
                 TEntity entityToDelete = DBSet.Find(id);
-                DeleteEntity(entityToDelete);
+                if (entityToDelete != null)
+                {
+                    DeleteEntity(entityToDelete);
+                }
             }
             catch(DbException dbException)
             {
