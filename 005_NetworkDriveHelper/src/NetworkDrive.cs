@@ -71,7 +71,7 @@ namespace NetworkDriveHelper
             RESOURCEDISPLAYTYPE_TREE = 0xa,
             RESOURCEDISPLAYTYPE_NDSCONTAINER = 0xb
         }
-        List<String> aData;
+        List<String> aData = new List<String>();
 
         private enum ErrorCodes : int
         {
@@ -131,9 +131,17 @@ namespace NetworkDriveHelper
 
             uint cEntries = 1;
 
+            // A resource with a remote name is enumerated as a container; otherwise the network root is used.
+            IntPtr pRsrcPtr = IntPtr.Zero;
+            if (pRsrc.sRemoteName != null)
+            {
+                pRsrcPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NETRESOURCE)));
+                Marshal.StructureToPtr(pRsrc, pRsrcPtr, false);
+            }
+
             // The enumeration always covers global-network disk resources with usage 0, whatever
             // scope and type are passed in.
-            iRet = WNetOpenEnum((int)ResourceScope.RESOURCE_GLOBALNET, (int)ResourceType.RESOURCETYPE_DISK, 0, IntPtr.Zero, out enumHandle);
+            iRet = WNetOpenEnum((int)ResourceScope.RESOURCE_GLOBALNET, (int)ResourceType.RESOURCETYPE_DISK, 0, pRsrcPtr, out enumHandle);
             if (iRet == (int)ErrorCodes.NO_ERROR)
             {
                 // We could enumerate all at onetime by passing in a large
@@ -148,16 +156,16 @@ namespace NetworkDriveHelper
                         {
                             IntPtr structPtr = IntPtr.Add(buffer, i * Marshal.SizeOf(typeof(NETRESOURCE)));
 
-                            NETRESOURCE pressource = Marshal.PtrToStructure<NETRESOURCE>(buffer);
+                            NETRESOURCE pressource = Marshal.PtrToStructure<NETRESOURCE>(structPtr);
 
-                            if (pRsrc.oDisplayType == (int)displayType)
+                            if (pressource.oDisplayType == (int)displayType)
                             {
-                                aData.Add(pRsrc.sRemoteName);
+                                aData.Add(pressource.sRemoteName);
                             }
 
-                            if ((pRsrc.oResourceUsage & (int)ResourceUsage.RESOURCEUSAGE_CONTAINER) == (int)ResourceUsage.RESOURCEUSAGE_CONTAINER)
+                            if ((pressource.oResourceUsage & (int)ResourceUsage.RESOURCEUSAGE_CONTAINER) == (int)ResourceUsage.RESOURCEUSAGE_CONTAINER)
                             {
-                                EnumerateServers(pRsrc, scope, type, usage, displayType);
+                                EnumerateServers(pressource, scope, type, usage, displayType);
                             }
                         }
                     }
@@ -176,6 +184,11 @@ namespace NetworkDriveHelper
 
             // Runs whether or not WNetOpenEnum succeeded, so the buffer is never leaked.
             Marshal.FreeHGlobal(buffer);
+            if (pRsrcPtr != IntPtr.Zero)
+            {
+                Marshal.DestroyStructure<NETRESOURCE>(pRsrcPtr);
+                Marshal.FreeHGlobal(pRsrcPtr);
+            }
         }
 
         // enumerates network resources
