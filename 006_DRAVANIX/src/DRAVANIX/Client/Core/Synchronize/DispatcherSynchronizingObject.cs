@@ -45,7 +45,8 @@ namespace DRAVANIX.Client.Core.Synchronize
                 if (dispatcherOperation != null)
                 {
                     // Blocks until the queued call has finished and returns its result.
-                    return dispatcherOperation.Wait();
+                    dispatcherOperation.Wait();
+                    return dispatcherOperation.Result;
                 }
             }
 
