@@ -181,6 +181,21 @@ namespace DRAVANIX.Tests.Connection
                 string[] lines = File.ReadAllLines(Path.Combine(folder, "Home.ovpn"));
                 Assert.True(Array.IndexOf(lines, "redirect-gateway def1") < Array.IndexOf(lines, "<ca>"));
                 Assert.Equal("</ca>", lines[lines.Length - 1]);
+
+                // A second save on the same object writes the renamed file.
+                config.VPNPort = 1194;
+                Assert.True(config.SaveConfig());
+                Assert.Equal(1194, new OpenVPNConfig(Path.Combine(folder, "Home.ovpn")).VPNPort);
+
+                // With a certificate file instead of an inline one, a path with a space stays
+                // quoted and an option turned on is added.
+                string lab = Path.Combine(folder, "Lab.ovpn");
+                File.WriteAllLines(lab, new[] { "client", "remote lab.example.com 1194", "ca \"C:\\My Certs\\ca.crt\"" });
+                var labConfig = new OpenVPNConfig(lab);
+                labConfig.IsCompress = true;
+                Assert.True(labConfig.SaveConfig());
+                Assert.Contains("ca \"C:\\My Certs\\ca.crt\"", File.ReadAllLines(lab));
+                Assert.True(new OpenVPNConfig(lab).IsCompress);
             }
             finally
             {

@@ -351,7 +351,7 @@ namespace DRAVANIX.Client.Helpers
                         if (string.IsNullOrEmpty(CAPath))
                             lines[index] = string.Format("{0} ca.crt", CONFIG_ITEM_CA);
                         else
-                            lines[index] = string.Format("{0} {1}", CONFIG_ITEM_CA, CAPath);
+                            lines[index] = CAPath.Contains(" ") ? string.Format("{0} \"{1}\"", CONFIG_ITEM_CA, CAPath) : string.Format("{0} {1}", CONFIG_ITEM_CA, CAPath);
                     }
                     else if (tokens[0] == CONFIG_ITEM_CIPHER)
                     {
@@ -380,17 +380,19 @@ namespace DRAVANIX.Client.Helpers
                         {
                             // Missing comp-lzo and redirect-gateway lines go just before the
                             // inline <ca> block, since options after it would sit outside the main
-                            // option list. With no inline certificate they are never added, so
-                            // turning either option on has no effect.
+                            // option list. With no inline certificate they are added at the end
+                            // of the file.
                             if (singleLine.Contains(CONFIG_ITEM_CA_TAG_START) && IsIntegratedCA)
                             {
                                 if (isNeedCompress)
                                 {
                                     sr.WriteLine(CONFIG_ITEM_COMP_LZO);
+                                    isNeedCompress = false;
                                 }
                                 if (isNeedRedirectG)
                                 {
                                     sr.WriteLine(string.Format("{0} def1", CONFIG_ITEM_PUSH_GATEWAY));
+                                    isNeedRedirectG = false;
                                 }
                                 // Blank separator line before the certificate block. Since lines
                                 // that were empty are skipped on write, the file does not gain one
@@ -399,6 +401,14 @@ namespace DRAVANIX.Client.Helpers
                             }
                             sr.WriteLine(singleLine);
                         }
+                    }
+                    if (isNeedCompress)
+                    {
+                        sr.WriteLine(CONFIG_ITEM_COMP_LZO);
+                    }
+                    if (isNeedRedirectG)
+                    {
+                        sr.WriteLine(string.Format("{0} def1", CONFIG_ITEM_PUSH_GATEWAY));
                     }
                 }
                 var directoryPath = Path.GetDirectoryName(configFilePath);
@@ -413,6 +423,7 @@ namespace DRAVANIX.Client.Helpers
                     {
                         var newConfigFilePath = string.Format("{0}\\{1}.ovpn", directoryPath, EntryName);
                         fileInfo.MoveTo(newConfigFilePath);
+                        configFilePath = newConfigFilePath;
                     }
                 }
             } catch(Exception) {
