@@ -117,6 +117,7 @@ namespace DRAVANIX.Client.Helpers
 
             CurrentConnectionState = DRAVANIX.Client.Constants.DashboardState.CONNECTING;
             isOperationSuccessful = false;
+            lastCallbackArgs = null;
             cancellationTokenVPN = new CancellationTokenSource();
             CancellationToken token = cancellationTokenVPN.Token;
             ProjectedIPAddress = string.Empty;
@@ -165,10 +166,12 @@ namespace DRAVANIX.Client.Helpers
                 }
                 else
                 {
-                    // This assumes at least one state callback has arrived. If the phonebook entry
-                    // could not be created, no callback came, and lastCallbackArgs may be null or
-                    // hold the error from an earlier dial.
-                    returnValue.Arg = lastCallbackArgs.ErrorCode;
+                    // The error code is reported only when a state callback arrived during this
+                    // connect. If the phonebook entry could not be created, no callback came.
+                    if (lastCallbackArgs != null)
+                    {
+                        returnValue.Arg = lastCallbackArgs.ErrorCode;
+                    }
                     returnValue.IsOperationSuccessful = false;
                     CurrentConnectionState = DRAVANIX.Client.Constants.DashboardState.DISCONNECTED;
                     var disconnectResult = await DisconnectVPN(true);
@@ -253,7 +256,7 @@ namespace DRAVANIX.Client.Helpers
             else if (CurrentConnectionState == DashboardState.CONNECTED)
             {
                 waitForCurrentOperation = false;
-                DashboardManagerInstance.DisconnectVPNConnection(vpnConnectionHandle);
+                await DisconnectVPN();
             }
             else
             {
