@@ -26,8 +26,8 @@ namespace DRAVANIX.Client.ViewModels
                 {
                     SetProperty(ref selectedRegion, value);
                     IsRegionChanged = true;
-                    // Also pushed to the shared static on NASEntryModel at once, before Save, so a
-                    // later Cancel does not undo it there.
+                    // Also pushed to the shared static on NASEntryModel at once, before Save; a
+                    // later Cancel puts the stored region back there.
                     NASEntryModel.SelectedRegion = value;
                 }
             }
@@ -64,11 +64,16 @@ namespace DRAVANIX.Client.ViewModels
         }
 
         /// <summary>
-        /// Cancel only closes the window; the chosen region stays in this view model and
-        /// NASEntryModel.
+        /// Cancel restores the stored region in this view model and NASEntryModel, then
+        /// closes the window.
         /// </summary>
         private async void ExecuteCancelRegionSettingsCommand(Window window)
         {
+            if (IsRegionChanged)
+            {
+                SelectedRegion = DRAVANIX.Core.DRAVANIXUserSettings.Default.SelectedRegion;
+                IsRegionChanged = false;
+            }
             if (window != null)
                 window.Close();
         }
