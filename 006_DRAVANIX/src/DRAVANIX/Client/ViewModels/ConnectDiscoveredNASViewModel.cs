@@ -414,12 +414,12 @@ namespace DRAVANIX.Client.ViewModels
                 else
                 {
                     // A rejected sign-in reopens the credential popup flagged as a failure; if the
-                    // user continues, ShowUserCredentialsPopupForAuthentication opens it once more
-                    // before retrying.
+                    // user continues, sign-in is retried with the credentials entered there.
                     bool canConnect = ShowUserCredentialsPopup(true);
                     if (canConnect)
                     {
-                        await ShowUserCredentialsPopupForAuthentication(true);
+                        IsLoading = true;
+                        await ProcessAuthenticateResult(await AuthenticateNASUser());
                     }
                 }
             }
