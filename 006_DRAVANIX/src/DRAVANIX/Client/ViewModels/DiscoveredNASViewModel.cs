@@ -117,6 +117,7 @@ namespace DRAVANIX.Client.ViewModels
             {
                 SetProperty(ref isNoNASFound, value);
                 RaisePropertyChanged(nameof(IsNextButtonEnabled));
+                RaisePropertyChanged(nameof(IsBackButtonEnabled));
             }
         }
 
@@ -315,16 +316,27 @@ namespace DRAVANIX.Client.ViewModels
                         ProgressText = string.Empty;
                     }
                 }
+                else
+                {
+                    IsRefreshButtonEnabled = true;
+                    IsLoading = false;
+                    ProgressText = string.Empty;
+                }
                 // This runs for every result, including errors and repeats, so bindings stay
                 // current while loading flips.
                 RaisePropertyChanged(nameof(IsNextButtonEnabled));
-                semaphore.Release();
+                RaisePropertyChanged(nameof(IsBackButtonEnabled));
             }
             catch (Exception)
             {
                 IsLoading = false;
                 IsRefreshButtonEnabled = true;
                 RaisePropertyChanged(nameof(IsNextButtonEnabled));
+                RaisePropertyChanged(nameof(IsBackButtonEnabled));
+            }
+            finally
+            {
+                semaphore.Release();
             }
         }
 
