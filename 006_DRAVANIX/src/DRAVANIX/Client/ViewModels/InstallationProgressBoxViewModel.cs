@@ -99,6 +99,8 @@ namespace DRAVANIX.Client.ViewModels
         /// </summary>
         async void CheckInstallStatus()
         {            
+            try
+            {
             int statusCheckIterationCount = 0;
             while (statusCheckIterationCount < 20)
             {
@@ -147,6 +149,11 @@ namespace DRAVANIX.Client.ViewModels
             {
                 await SetUserMessage(string.Format(Strings.Installation_Progress_Fail, PackageName));                    
                 InstallStatusCheckCompleted(false);                    
+            }
+            }
+            catch (Exception)
+            {
+                InstallStatusCheckCompleted(false);
             }
         }
 
