@@ -295,9 +295,9 @@ namespace DRAVANIX.Client.ViewModels
             if(downloadCollection.Count > 72)
             {
 
-                // Integer division counts only full pages: 216 values give 3 pages, so Next hides
-                // on page 3.
-                if(downloadCollection.Count/72 != slideCount)
+                // A partial last page counts as a page: 150 or 216 values give 3 pages, so Next
+                // hides on page 3.
+                if((downloadCollection.Count + 71)/72 > slideCount)
                 {
                     ShowNextSlideButton = System.Windows.Visibility.Visible;
                 }
