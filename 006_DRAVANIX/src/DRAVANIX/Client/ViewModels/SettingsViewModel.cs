@@ -109,7 +109,7 @@ namespace DRAVANIX.Client.ViewModels
         {
             get
             {
-                var fail = IsManualDNSSelected && (string.IsNullOrEmpty(ManualDNSAddress) || (!Regex.Match(ManualDNSAddress, IPADDRESSREGEX).Success));
+                var fail = IsManualDNSSelected && (string.IsNullOrEmpty(ManualDNSAddress) || (!Regex.Match(ManualDNSAddress, "^" + IPADDRESSREGEX + @"\z").Success));
                 if (!fail)
                 {
                     try
@@ -192,10 +192,11 @@ namespace DRAVANIX.Client.ViewModels
             get { return this.manualDNSAddress; }
             set
             {
+                var isAddressChanged = this.ManualDNSAddress != value;
                 this.SetProperty(ref this.manualDNSAddress, value, "ManualDNSAddress");
                 this.RaisePropertyChanged("IsDNSValidationFailed");
 
-                if (this.ManualDNSAddress != value)
+                if (isAddressChanged)
                 {
                     this.IsChangeInConnection = true;
                 }
@@ -730,15 +731,15 @@ namespace DRAVANIX.Client.ViewModels
         }
 
         /// <summary>
-        /// True stores the DNS choice. A manual choice with an empty address switches to tab 2 and
-        /// shows the error instead of saving. False restores the stored DNS fields.
+        /// True stores the DNS choice. A manual choice with an empty or invalid address switches to
+        /// tab 2 and shows the error instead of saving. False restores the stored DNS fields.
         /// </summary>
         public void SaveDNSSettingsBasedOnUserResponse(bool response)
         {
 
             if (response)
             {
-                if (this.IsManualDNSSelected && string.IsNullOrEmpty(this.ManualDNSAddress))
+                if (this.IsDNSValidationFailed)
                 {
                     this.SelectedTabIndex = 2;
                     this.RaisePropertyChanged("ManualDNSAddress");
@@ -981,8 +982,15 @@ namespace DRAVANIX.Client.ViewModels
                 
                 if (confirmation)
                 {
-                    // Confirming the prompt saves the pending DNS edits. Declining restores the
-                    // stored values. The page closes in both cases.
+                    // Confirming the prompt saves the pending DNS edits when the address is valid,
+                    // and otherwise shows the error and keeps the page open. Declining restores the
+                    // stored values and closes the page.
+                    if (this.IsDNSValidationFailed)
+                    {
+                        ConfirmationMessage = string.Empty;
+                        ShowValidationErrorMessage = true;
+                        return;
+                    }
                     DRAVANIXUserSettings.Default.IsManualDNSSelected = this.SelectManualDNS;
                     DRAVANIXUserSettings.Default.ManualDNSAssigned = this.ManualDNSAddress;
                     DRAVANIXUserSettings.Default.Save();
