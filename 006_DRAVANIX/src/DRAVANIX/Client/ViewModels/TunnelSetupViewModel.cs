@@ -1487,9 +1487,9 @@ namespace DRAVANIX.Client.ViewModels
             // 8 seconds of waiting before it gives up.
             while (index <= MAXRETRYCOUNTONCONNECTION)
             {
-                // Thread.Sleep blocks the calling thread for the whole interval. It is not an
-                // awaited delay, so nothing else runs on that thread until it returns.
-                Thread.Sleep(WAITINTERVAL);
+                // The interval is an awaited delay, so the calling thread stays free while it
+                // waits.
+                await Task.Delay(WAITINTERVAL);
                 index++;
 
                 var reFetchTunnelStatusUntillTunnelConnects = await iApiWithSessionHandlingHelper.EnableTunnel(tunnel.NASEntryProperties.VPNType.Value.ToString(),
