@@ -315,7 +315,8 @@ namespace DRAVANIX.Client.ViewModels
 					SendingEmail = true;
 					bool res = await dashboardManager.Send2StepEmergencyMail(remoteIP, username, encPassword);
 					SendingEmail = false;
-					MessageBox.Show(Strings.TwoStep_Send_Email_Done, Strings.TwoStep_Title, MessageBoxButton.OKCancel);
+					if (res)
+						MessageBox.Show(Strings.TwoStep_Send_Email_Done, Strings.TwoStep_Title, MessageBoxButton.OKCancel);
                 }
 			}
 			else if (anotherwayType == ANOTHERWAY_TYPE_QUESTION)
