@@ -586,6 +586,11 @@ namespace DRAVANIX.Client.Views
 
         void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            if (e.Cancelled || e.Error != null)
+            {
+                return;
+            }
+
             bool userResponse = false;
             IDialogService dialogService = ServiceLocator.Current.GetInstance<IDialogService>();
             dialogService.ShowConfirmationBoxAsDialog(
