@@ -56,7 +56,9 @@ namespace DRAVANIX.Client.Services.Helpers
                 // Null or empty values leave out the whole key=value pair, not just the value.
                 if (!string.IsNullOrEmpty(item.Value))
                 {
-                    sb.AppendFormat("{0}={1}&", item.Key, UrlEncode(item.Value));
+                    // Path encoding leaves "&", "=", "+" and "#" as they are, so they are escaped here to
+                    // keep the value whole. A "%" stays, because some values come already encoded.
+                    sb.AppendFormat("{0}={1}&", item.Key, UrlEncode(item.Value).Replace("&", "%26").Replace("=", "%3D").Replace("+", "%2B").Replace("#", "%23"));
                 }
             }
 

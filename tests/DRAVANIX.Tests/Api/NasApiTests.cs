@@ -165,6 +165,9 @@ namespace DRAVANIX.Tests.Api
             var servers = (await tier2.GetVyprVPNServers(nas.BaseUri, sid, "vypr", "vyprpass")).Data;
             Assert.Equal(new[] { "NL", "us" }, servers.VyprVPNServers.Select(s => s.CountryCode));
             Assert.Equal(1194, servers.Port[0][0]);
+            // A password holding "&" or "+" reaches the NAS whole.
+            nas.ProviderPassword = "vypr&pass+1";
+            Assert.Equal(ServiceOperationResult.Success, (await tier2.GetVyprVPNServers(nas.BaseUri, sid, "vypr", "vypr&pass+1")).ServiceOperationResult);
             var latency = await tier2.GetLatencyForVyprVPNServer(nas.BaseUri, sid, "127.0.0.1");
             Assert.Equal(ServiceOperationResult.Success, latency.ServiceOperationResult);
             Assert.True(long.Parse(latency.Data) >= -1);
