@@ -605,7 +605,7 @@ namespace DRAVANIX.Client.Services.Implementation
                 string requestURI = "dravanix/provider/goldenfrog?" + URIHelper.EncodeRequestParameters(parameters);
 
                 ResponseModel<VyprVPNServerListResponseEntity> vyprVPNServerListResponse = await restClient.Execute<VyprVPNServerListResponseEntity>(baseURI, requestURI, validation_callback).ConfigureAwait(false);
-                // When no body is parsed, no branch assigns response, so the method returns null.
+                // When no body is parsed, the method returns Failure.
                 // The upload, import, ping and interface calls share this shape.
                 if (vyprVPNServerListResponse.Data != null)
                 {
@@ -638,6 +638,14 @@ namespace DRAVANIX.Client.Services.Implementation
                             };
                         }
                     }
+                }
+                else
+                {
+                    Logger.LogError(ERROR_MESSAGE_VYPRVPNSERVERS + baseURI);
+                    response = new ResponseModel<VyprVPNModel>()
+                    {
+                        ServiceOperationResult = ServiceOperationResult.Failure
+                    };
                 }
             }
             catch (ServiceAccessException)
@@ -712,6 +720,14 @@ namespace DRAVANIX.Client.Services.Implementation
                             };
                         }
                     }
+                }
+                else
+                {
+                    Logger.LogError(ERROR_MESSAGE_UPLOADFILEFORVYPRVPNFAILED + baseURI);
+                    response = new ResponseModel<OpenVPNSettingsResponseEntity>()
+                    {
+                        ServiceOperationResult = ServiceOperationResult.Failure
+                    };
                 }
             }
             catch (ServiceAccessException)
@@ -805,6 +821,14 @@ namespace DRAVANIX.Client.Services.Implementation
                         }
                     }
                 }
+                else
+                {
+                    Logger.LogError(ERROR_MESSAGE_VYPRVPNPROFILECREATIONFAILED + baseURI);
+                    response = new ResponseModel<OpenVPNClientResponseEntity>()
+                    {
+                        ServiceOperationResult = ServiceOperationResult.Failure
+                    };
+                }
             }
             catch (ServiceAccessException)
             {
@@ -875,6 +899,14 @@ namespace DRAVANIX.Client.Services.Implementation
                             };
                         }
                     }                    
+                }
+                else
+                {
+                    Logger.LogError(ERROR_MESSAGE_VYPRVPNSERVERS + hostAddress);
+                    response = new ResponseModel<string>()
+                    {
+                        ServiceOperationResult = ServiceOperationResult.Failure
+                    };
                 }
             }
             catch (ServiceAccessException)
