@@ -45,13 +45,13 @@ namespace DRAVANIX.Core.Cache
         public void Add<T>(string key, T value, TimeSpan slidingExpiration)
         {
             CacheItemPolicy cacheItemPolicy = new CacheItemPolicy();
-            // Used only for new keys; an existing key is replaced through the indexer without this
+            // Used for new keys and for existing keys alike; an existing key is replaced with this
             // sliding expiration.
             cacheItemPolicy.SlidingExpiration = slidingExpiration;
 
             if (MemoryCache.Default[key] != null)
             {
-                MemoryCache.Default[key] = value;
+                MemoryCache.Default.Set(key, value, cacheItemPolicy, null);
             }
             else
             {
