@@ -3,6 +3,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
     using System;
     using System.Net;
     using System.Runtime.InteropServices;
+    using System.Text;
     using DRAVANIX.Protocol.Core.Common;
     using DRAVANIX.Protocol.Core.Constants;
     using DRAVANIX.Protocol.Implementation.VPNConnection.Native;
@@ -421,12 +422,11 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
             {
                 try
                 {
-                    // The 512-character zero buffer is filled by the native call, and the text is
-                    // cut at the first null character.
-                    string error = new string('\0', 512);
-                    if (SafeNativeMethods.Instance.GetErrorString(errorCode, error, error.Length) == 0)
+                    // The 512-character buffer is filled by the native call.
+                    StringBuilder error = new StringBuilder(512);
+                    if (SafeNativeMethods.Instance.GetErrorString(errorCode, error, error.Capacity) == 0)
                     {
-                        errorString = error.Substring(0, error.IndexOf('\0'));
+                        errorString = error.ToString();
                     }
                 }
                 catch (EntryPointNotFoundException)

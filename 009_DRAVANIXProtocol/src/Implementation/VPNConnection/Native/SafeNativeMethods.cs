@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 using DRAVANIX.Protocol.Core.Common;
 using DRAVANIX.Protocol.Core.Constants;
 using static DRAVANIX.Protocol.Implementation.VPNConnection.Native.NativeEnums;
@@ -32,7 +33,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection.Native
             RasNotifierType dwNotifierType, Delegate lpvNotifier, out VPNConnectionHandle lphRasConn);
 
         [DllImport("rasapi32.dll", CharSet = CharSet.Unicode)]
-        private static extern int RasGetErrorString(int uErrorValue, [In, Out] string lpszErrorString, int cBufSize);
+        private static extern int RasGetErrorString(int uErrorValue, [Out] StringBuilder lpszErrorString, int cBufSize);
 
         [DllImport("rasapi32.dll")]
         private static extern int RasHangUp(VPNConnectionHandle hRasConn);
@@ -88,7 +89,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection.Native
             return result;
         }
 
-        public int GetErrorString(int errorCode, string result, int bufferSize)
+        public int GetErrorString(int errorCode, StringBuilder result, int bufferSize)
         {
             return RasGetErrorString(errorCode, result, bufferSize);
         }
