@@ -360,16 +360,17 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
                 }
                 while (closeAllReferences && result == 0);
 
-                // Code 6 (invalid handle) is treated as failure here, but inside the polling loop
-                // below it is taken as proof that the connection is gone.
-                if (result == 6)
+                // Code 6 (invalid handle) is treated as failure here unless every reference was
+                // being released, and inside the polling loop below it is taken as proof that the
+                // connection is gone.
+                if (result == 6 && !closeAllReferences)
                 {
                     return false;
                 }
 
                 // Besides zero, 668 is also accepted because it means the connection is already
                 // gone.
-                if (result != 0 && result != 668)
+                if (result != 0 && result != 668 && result != 6)
                 {
                     return false;
                 }
