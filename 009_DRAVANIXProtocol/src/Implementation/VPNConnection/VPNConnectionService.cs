@@ -219,9 +219,13 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
                             this.connectionHandle = PhoneBookDialer.Instance.DialVPN(PhoneBookPath,
                                 dialParams, dialExtensions, callback, eapfFlag);
                         }
+                        else
+                        {
+                            IsBusy = false;
+                        }
                     }
-                    catch (MissingMemberException) { }
-                    catch (Exception) { }
+                    catch (MissingMemberException) { IsBusy = false; }
+                    catch (Exception) { IsBusy = false; }
                 }
             }
             return this.connectionHandle;
@@ -383,7 +387,15 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
                             subEntryId, handle, state.ToString(), errorCode, errorString, extendedErrorCode);
 
                         // Fires a VPNConnectionStateChanged event.
-                        OnConnectionStateChanged(VPNConnectionStatusEventArgs);
+                        Monitor.Exit(lockSync);
+                        try
+                        {
+                            OnConnectionStateChanged(VPNConnectionStatusEventArgs);
+                        }
+                        finally
+                        {
+                            Monitor.Enter(lockSync);
+                        }
 
                         // AbortDialer must run before PostCompleted, because PostCompleted clears
                         // the connectionHandle that AbortDialer hangs up.
@@ -460,6 +472,10 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
                         new VPNDialCompletedEventArgs(this.connectionHandle, exception, cancelled, timedOut, connected, null));
                     this.asyncOperation = null;
                     this.connectionHandle = null;
+                    if (this.connectionTimer != null)
+                    {
+                        this.connectionTimer.Dispose();
+                    }
                     this.connectionTimer = null;
                 }
             }
