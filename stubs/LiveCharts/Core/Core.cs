@@ -1,5 +1,5 @@
 // Stand-in for the LiveCharts chart library (not served here): the core types that the library files
-// in 006_DRAVANIX/src/LiveCharts and the client name. Values collections really hold and report their
+// in DRAVANIX.Client/src/LiveCharts and the client name. Values collections really hold and report their
 // values; the drawing parts are not rendered here.
 using System;
 using System.Collections.Generic;
