@@ -52,14 +52,14 @@ namespace DRAVANIX.Tests.Api
         }
 
         [Fact]
-        public async Task Job7_TokenInfoAndAccountInfoOfASignedInAccount()
+        public async Task TokenInfoAndAccountInfoOfASignedInAccount()
         {
             Assert.Equal("ann@example.com", await manager.GetZENRATECCloudTokenInfo(cloud.BaseUri + "/oauth/tokeninfo?access_token=" + tokens.Item1));
             Assert.Equal(Tuple.Create("Ann", "Lee"), await manager.GetZENRATECCloudAccountInfo(cloud.BaseUri + "/v1.1/user/me?access_token=" + tokens.Item1));
         }
 
         [Fact]
-        public async Task Job8_DeviceListWithVpnStatusAndLocation()
+        public async Task DeviceListWithVpnStatusAndLocation()
         {
             var device = (await manager.GetMyZENRATECCloudNASEntries(tokens.Item1, 0, 100)).Single();
             Assert.Equal("nas1", device.Name);
@@ -75,7 +75,7 @@ namespace DRAVANIX.Tests.Api
         }
 
         [Fact]
-        public async Task Job9_RefreshedTokenReplacesTheOldOneAndSignOutEndsIt()
+        public async Task RefreshedTokenReplacesTheOldOneAndSignOutEndsIt()
         {
             var renewed = await manager.RefreshZENRATECCloudAccountToken(tokens.Item2);
             Assert.NotEqual(tokens.Item1, renewed.Item1);

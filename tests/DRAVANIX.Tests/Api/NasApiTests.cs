@@ -79,7 +79,7 @@ namespace DRAVANIX.Tests.Api
         }
 
         [Fact]
-        public async Task Job4_SignInWithTwoStepThenInstallAndEnableServiceGrantPrivilegeEnableVpnServerAndDownloadProfile()
+        public async Task SignInWithTwoStepThenInstallAndEnableServiceGrantPrivilegeEnableVpnServerAndDownloadProfile()
         {
             nas.Accounts["admin"].TwoStepCode = "123456";
             var first = await dashboard.AuthenticateUser(Credentials("admin", "s3cret"), null, true);
@@ -127,7 +127,7 @@ namespace DRAVANIX.Tests.Api
         }
 
         [Fact]
-        public async Task Job13_TunnelsAddListEditEnableDisableDeleteAndVyprVpnServersWithLatency()
+        public async Task TunnelsAddListEditEnableDisableDeleteAndVyprVpnServersWithLatency()
         {
             var sid = await SignIn();
             var pptp = await tier2.AddNewTunnel(Tunnel("Office A", 256), sid, nas.BaseUri);
@@ -173,10 +173,10 @@ namespace DRAVANIX.Tests.Api
             Assert.True(long.Parse(latency.Data) >= -1);
         }
 
-        // Job 13, Edit on a VyprVPN tunnel in ConnectToNetwork: the protocol dialog opens in its
+        // Edit on a VyprVPN tunnel in ConnectToNetwork: the protocol dialog opens in its
         // edit form with the tunnel's protocol and reconnect choice, and a changed choice is saved.
         [Fact]
-        public async Task Job13_VyprVpnTunnelEditSavesTheReconnectChoice()
+        public async Task VyprVpnTunnelEditSavesTheReconnectChoice()
         {
             var sid = await SignIn();
             Assert.Equal(ServiceOperationResult.Success, (await tier2.CreateAndConnectVyprVPN(sid, nas.BaseUri, "vypr", "vyprpass", "127.0.0.1", "1194", true, false, "52.4", "4.9", "NL")).ServiceOperationResult);
@@ -243,7 +243,7 @@ namespace DRAVANIX.Tests.Api
         }
 
         [Fact]
-        public async Task Job14_SurroundingNasListedSignedInAndLoggedOut()
+        public async Task SurroundingNasListedSignedInAndLoggedOut()
         {
             using (var neighbour = new NeighbourNas())
             {
@@ -271,7 +271,7 @@ namespace DRAVANIX.Tests.Api
         // expired session is signed in again with the connected NAS's saved sign-in, cached, and
         // the tunnel call retried.
         [Fact]
-        public async Task Job15_SessionHelperSignsInAgainAndRetriesTunnelCalls()
+        public async Task SessionHelperSignsInAgainAndRetriesTunnelCalls()
         {
             var tier1 = new NASEntryModel { Name = "Office NAS", IPAddress = "127.0.0.1" };
             tier1.NASEntryProperties.UserName = "admin";

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DRAVANIX.Tests.Client
 {
-    // Job 18: the log age the settings keep; the client applies it at start.
+    // The log age the settings keep; the client applies it at start.
     public class SettingsLogAgeTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "dravanix-age-" + Guid.NewGuid().ToString("N"));

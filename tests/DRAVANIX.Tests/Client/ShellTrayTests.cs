@@ -23,7 +23,7 @@ using Xunit;
 
 namespace DRAVANIX.Tests.Client
 {
-    // Job 12: a recent NAS or Disconnect chosen in the tray menu reaches the Dashboard through the
+    // A recent NAS or Disconnect chosen in the tray menu reaches the Dashboard through the
     // Shell's view model, as does the start when the options ask for it; its log menu hands the NAS
     // names of the connection log to the log screen, and its current-connection button shows the
     // connected NAS.

@@ -28,7 +28,7 @@ using Xunit;
 
 namespace DRAVANIX.Tests.Connection
 {
-    // Job 11 as the program joins it: the Dashboard is navigated to with a saved vendor-tunnel NAS
+    // As the program joins it, the Dashboard is navigated to with a saved vendor-tunnel NAS
     // to connect now, connects it through the tunnel-library stand-in, opens the NAS session on the
     // NAS stand-in, disconnects, and its connection log comes back from GetFilteredConnectionLogs.
     public class DashboardTests : IDisposable

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace DRAVANIX.Tests.Connection
 {
-    // Job 11: the vendor tunnel through QTHConnectionHelper and the tunnel-library stand-in (which
+    // The vendor tunnel through QTHConnectionHelper and the tunnel-library stand-in (which
     // dials the NAS's VPN port on 127.0.0.1), the retry back-off, and the OpenVPN profile rewrite.
     public class TunnelHelperTests : IDisposable
     {

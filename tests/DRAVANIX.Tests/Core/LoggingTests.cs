@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DRAVANIX.Tests.Core
 {
-    // Job 22: the logger writes to the DebugLog folder beside the program while debug logging is on.
+    // The logger writes to the DebugLog folder beside the program while debug logging is on.
     public class LoggingTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "dravanix-log-" + Guid.NewGuid().ToString("N"));

@@ -153,7 +153,7 @@ namespace DRAVANIX.Tests.Data
             Assert.Equal(9000, saved.NASEntryProperties.LANPortUser);
         }
 
-        // Job 4, edit: NASSetup saves an edited entry with UpdateNASEntry(entry, country); no
+        // Edit: NASSetup saves an edited entry with UpdateNASEntry(entry, country); no
         // location service answers here, so the location comes back empty.
         [Fact]
         public async System.Threading.Tasks.Task UpdateNASEntry_EditSavesChangedAddressAndRefusesADuplicate()
