@@ -294,7 +294,7 @@ namespace DRAVANIX.Client.Model
                     case "IPAddress":
                         if (string.IsNullOrEmpty(IPAddress))
                             validationMessage = Strings.Domain_Empty;
-                        else if (!IsIPAddressIncorrect())
+                        else if (!IsIPAddressValid())
                         {
                             validationMessage = Strings.Domain_Invalid;
                         }
@@ -319,7 +319,7 @@ namespace DRAVANIX.Client.Model
             }
         }
 
-        private bool IsIPAddressIncorrect()
+        private bool IsIPAddressValid()
         {
             bool matchStatus = true;
             if (!IfIPAddressContainsAlphabets(IPAddress))

@@ -40,7 +40,7 @@ namespace DRAVANIX.Core
                 {
                     // The setting is treated as kilobytes. For example, a setting of 10 gives a
                     // total budget of 10240 bytes across all log files.
-                    int maxLogFileSizeInKB = DRAVANIXUserSettings.Default.MaximumLogFileSize * 1024;
+                    int maxLogFileSizeInBytes = DRAVANIXUserSettings.Default.MaximumLogFileSize * 1024;
                     string directoryPathOfExecutable = GetDirectoryLocation();
                     if (directoryPathOfExecutable != null)
                     {
@@ -58,7 +58,7 @@ namespace DRAVANIX.Core
                                 // file can itself be deleted when it alone exceeds the budget. The
                                 // FirstOrDefault below then returns null and a new file is
                                 // started.
-                                DeleteOldLogFile(filesInDirectory, maxLogFileSizeInKB);
+                                DeleteOldLogFile(filesInDirectory, maxLogFileSizeInBytes);
                                 DeleteInvalidFiles(filesInDirectory);
                                 CurrentLogFile = filesInDirectory.FirstOrDefault();
                                 if (CurrentLogFile != null && CurrentLogFile.CreationTime.Date.Equals(DateTime.Today))

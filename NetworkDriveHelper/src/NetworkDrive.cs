@@ -71,7 +71,7 @@ namespace NetworkDriveHelper
             RESOURCEDISPLAYTYPE_TREE = 0xa,
             RESOURCEDISPLAYTYPE_NDSCONTAINER = 0xb
         }
-        List<String> aData = new List<String>();
+        List<String> serverNames = new List<String>();
 
         private enum ErrorCodes : int
         {
@@ -160,7 +160,7 @@ namespace NetworkDriveHelper
 
                             if (pressource.oDisplayType == (int)displayType)
                             {
-                                aData.Add(pressource.sRemoteName);
+                                serverNames.Add(pressource.sRemoteName);
                             }
 
                             if ((pressource.oResourceUsage & (int)ResourceUsage.RESOURCEUSAGE_CONTAINER) == (int)ResourceUsage.RESOURCEUSAGE_CONTAINER)
@@ -239,7 +239,7 @@ namespace NetworkDriveHelper
             }
 
             ErrorCode lastError = ErrorCode.ERROR_SUCCESS;
-            bool bSuccess = false;
+            bool keepTrying = false;
             // At most 3 attempts in total for errors that are retried.
             int iRetries = 3;
             do
@@ -252,14 +252,14 @@ namespace NetworkDriveHelper
                     // Some non transient nerwork error that User needs to know
                     // so don't bother retrying
                     bool bRetry = true;
-                    // Credential errors end the loop on the first attempt, because bSuccess stays
+                    // Credential errors end the loop on the first attempt, because keepTrying stays
                     // false.
                     if (ret == (int)ErrorCode.ERROR_LOGON_FAILURE || ret == (int)ErrorCode.ERROR_INVALID_PASSWORD)
                     {
                         // Don't re-try - user needs to be told
                         lastError = (ErrorCode)ret;
                         bRetry = false;
-                        bSuccess = false;
+                        keepTrying = false;
 
                     }
                     else if (ret == (int)ErrorCode.ERROR_BAD_NETPATH || ret == (int)ErrorCode.ERROR_NETWORK_BUSY)
@@ -299,9 +299,8 @@ namespace NetworkDriveHelper
                         bRetry = true;
 
                     }
-                    // In this loop bSuccess means "try again", not "mapped". Attempts run with
-                    // iRetries at 3, 2 and 1; after the third failure it drops to 0 and the loop
-                    // ends with that error.
+                    // Attempts run with iRetries at 3, 2 and 1; after the third failure it drops to 0 and
+                    // the loop ends with that error.
                     if (bRetry == true)
                     {
                         // decrement retry counter and verify that
@@ -309,12 +308,12 @@ namespace NetworkDriveHelper
                         if (--iRetries > 0)
                         {
                             lastError = (ErrorCode)ret;
-                            bSuccess = true; // don't exit out of loop, we still have retries left.
+                            keepTrying = true; // don't exit out of loop, we still have retries left.
                         }
                         else
                         {
                             lastError = (ErrorCode)ret;
-                            bSuccess = false; // exit out of loop, out of retries.
+                            keepTrying = false; // exit out of loop, out of retries.
                         }
                     }
                 }
@@ -323,7 +322,7 @@ namespace NetworkDriveHelper
                     lastError = ErrorCode.ERROR_SUCCESS;
                 }
                 //// MapNetworkDrive returns a value other than 0 if there is an error
-            } while ((lastError != (int)ErrorCode.ERROR_SUCCESS) & (bSuccess == true));
+            } while ((lastError != (int)ErrorCode.ERROR_SUCCESS) & (keepTrying == true));
             return ((int)lastError);
 
         }

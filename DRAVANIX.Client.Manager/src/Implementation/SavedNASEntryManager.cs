@@ -489,7 +489,7 @@ namespace DRAVANIX.Client.Manager.Implementation
             var savedNASEntry = UnitOfWork.GetRepository<NASEntry>().GetAllEntities(true)
                                                     .FirstOrDefault(e => e.ID == nasEntry.ID);
             UnitOfWork.GetRepository<NASEntryProperty>().Refresh();
-            bool isNASTypeUpdated = (savedNASEntry.IPAddress != nasEntry.IPAddress);
+            bool isIPAddressChanged = (savedNASEntry.IPAddress != nasEntry.IPAddress);
             Tuple<string, string, double, double> userNASEntryLocation = new Tuple<string, string, double, double>(string.Empty, string.Empty, 0, 0);
             // Loopback, 10.x, 172.16 to 172.31 and 192.168.x addresses are looked up as a
             // discovered device with an empty address. Any other address is looked up directly.
@@ -505,7 +505,7 @@ namespace DRAVANIX.Client.Manager.Implementation
             }
 
             // A changed IP resets the icon to the unknown-device image.
-            if (isNASTypeUpdated)
+            if (isIPAddressChanged)
             {
                 nasEntry.IconPath = UNKNOWN_NAS_ICON_PATH;
             }
@@ -521,7 +521,7 @@ namespace DRAVANIX.Client.Manager.Implementation
             {
                 // IsUserOverriden is sticky. It stays 1 once set, and it becomes 1 whenever the IP
                 // changed. Otherwise it is 0, including when it was null.
-                nasEntry.NASEntryProperties.First().IsUserOverriden = ((nasEntry.NASEntryProperties.First().IsUserOverriden.HasValue && nasEntry.NASEntryProperties.First().IsUserOverriden.Value == 1) || isNASTypeUpdated ? 1 : 0);
+                nasEntry.NASEntryProperties.First().IsUserOverriden = ((nasEntry.NASEntryProperties.First().IsUserOverriden.HasValue && nasEntry.NASEntryProperties.First().IsUserOverriden.Value == 1) || isIPAddressChanged ? 1 : 0);
                 UnitOfWork.GetRepository<NASEntryProperty>().Update(nasEntry.NASEntryProperties.First());
                 UnitOfWork.GetRepository<NASEntry>().Update(nasEntry);
                 UnitOfWork.Commit();

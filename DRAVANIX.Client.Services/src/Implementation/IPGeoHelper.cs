@@ -93,16 +93,16 @@ namespace DRAVANIX.Client.Services.Implementation
       {
         // get refresh_token in registry
         string registryPath = String.Format(@"{0}\{1}\{2}", RegistryPathSW, RegistryPathZENRATEC, RegistryPathDRAVANIX);
-        RegistryKey rk1 = Registry.CurrentUser;
-        RegistryKey rk = rk1.OpenSubKey(registryPath);
-        if (rk == null)
+        RegistryKey currentUserKey = Registry.CurrentUser;
+        RegistryKey dravanixKey = currentUserKey.OpenSubKey(registryPath);
+        if (dravanixKey == null)
         {
           // Creates the key when absent so a later saveTokens can open it for writing.
-          rk = rk1.CreateSubKey(registryPath);
+          dravanixKey = currentUserKey.CreateSubKey(registryPath);
         }
-        if (rk != null)
+        if (dravanixKey != null)
         {
-          RefreshToken = EncodeToken((string)rk.GetValue(RegistryKeyRefreshToken), false);
+          RefreshToken = EncodeToken((string)dravanixKey.GetValue(RegistryKeyRefreshToken), false);
         }
       }
     }
@@ -112,12 +112,12 @@ namespace DRAVANIX.Client.Services.Implementation
       string registryPath = String.Format(@"{0}\{1}\{2}", RegistryPathSW, RegistryPathZENRATEC, RegistryPathDRAVANIX);
       // Opened writable; if the key does not exist nothing is saved and the tokens live only in
       // memory.
-      RegistryKey rk = Registry.CurrentUser.OpenSubKey(registryPath, true);
-      if (rk != null)
+      RegistryKey dravanixKey = Registry.CurrentUser.OpenSubKey(registryPath, true);
+      if (dravanixKey != null)
       {
         string accessTokenBase64 = EncodeToken(AccessToken, true);
-        rk.SetValue(RegistryKeyAccessToken, accessTokenBase64, RegistryValueKind.String);
-        rk.SetValue(RegistryKeyRefreshToken, EncodeToken(RefreshToken, true), RegistryValueKind.String);
+        dravanixKey.SetValue(RegistryKeyAccessToken, accessTokenBase64, RegistryValueKind.String);
+        dravanixKey.SetValue(RegistryKeyRefreshToken, EncodeToken(RefreshToken, true), RegistryValueKind.String);
       }
     }
 
@@ -132,16 +132,16 @@ namespace DRAVANIX.Client.Services.Implementation
       {
         // get access_token in registry
         string registryPath = String.Format(@"{0}\{1}\{2}", RegistryPathSW, RegistryPathZENRATEC, RegistryPathDRAVANIX);
-        RegistryKey rk1 = Registry.CurrentUser;
-        RegistryKey rk = rk1.OpenSubKey(registryPath);
-        if (rk == null)
+        RegistryKey currentUserKey = Registry.CurrentUser;
+        RegistryKey dravanixKey = currentUserKey.OpenSubKey(registryPath);
+        if (dravanixKey == null)
         {
-          rk = rk1.CreateSubKey(registryPath);
+          dravanixKey = currentUserKey.CreateSubKey(registryPath);
         }
-        if (rk != null)
+        if (dravanixKey != null)
         {
           // A missing registry value decodes to "", which forces a token request below.
-          AccessToken = EncodeToken((string)rk.GetValue(RegistryKeyAccessToken), false);
+          AccessToken = EncodeToken((string)dravanixKey.GetValue(RegistryKeyAccessToken), false);
         }
       }
 
@@ -151,11 +151,11 @@ namespace DRAVANIX.Client.Services.Implementation
         var baseUri = (DRAVANIXUserSettings.Default.SelectedRegion == 0) ? ConfigurationManager.AppSettings["LoginEndpoint"] : ConfigurationManager.AppSettings["LoginEndpointCN"];
         var requestUri = "oauth/token";
         var content = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>(grantTypeParamName, grantTypeClientCredentials), new KeyValuePair<string, string>(clientIdParamName, ConfigurationManager.AppSettings[clientIdKey]), new KeyValuePair<string, string>(clientSecretParamName, ConfigurationManager.AppSettings[clientSecretKey]) });
-        var content1 = await restClient.Execute<myQNAPcloudAuthTokenEntry>(content, baseUri, requestUri).ConfigureAwait(false);
-        if ((content1.ServiceOperationResult == ServiceOperationResult.Success) && (content1.Data != null))
+        var tokenResponse = await restClient.Execute<myQNAPcloudAuthTokenEntry>(content, baseUri, requestUri).ConfigureAwait(false);
+        if ((tokenResponse.ServiceOperationResult == ServiceOperationResult.Success) && (tokenResponse.Data != null))
         {
-          AccessToken = content1.Data.access_token;
-          RefreshToken = content1.Data.refresh_token;
+          AccessToken = tokenResponse.Data.access_token;
+          RefreshToken = tokenResponse.Data.refresh_token;
           saveTokens();
         }
       }
@@ -184,12 +184,12 @@ namespace DRAVANIX.Client.Services.Implementation
         }
         var content = new FormUrlEncodedContent(keyValues);
         var requestString = string.Format("{0}/{1}?{2}", baseUri, requestUri, content.ReadAsStringAsync().Result);
-        var content1 = await restClient.Execute<myQNAPcloudIPToCountryResponseEntity>(requestString, null).ConfigureAwait(false);
+        var geoResponse = await restClient.Execute<myQNAPcloudIPToCountryResponseEntity>(requestString, null).ConfigureAwait(false);
         // Retries only once, and only when the failed response still carries a body with the
         // invalid-token code.
-        if ((content1.ServiceOperationResult != ServiceOperationResult.Success) && (content1.Data != null))
+        if ((geoResponse.ServiceOperationResult != ServiceOperationResult.Success) && (geoResponse.Data != null))
         {
-          if(content1.Data.code == $@"{errcode_invalid_access_token}")
+          if(geoResponse.Data.code == $@"{errcode_invalid_access_token}")
           {
             // invalid access token, refresh again
             await getAccessToken(restClient, true);
@@ -203,18 +203,18 @@ namespace DRAVANIX.Client.Services.Implementation
             }
             content = new FormUrlEncodedContent(keyValues);
             requestString = string.Format("{0}/{1}?{2}", baseUri, requestUri, content.ReadAsStringAsync().Result);
-            content1 = await restClient.Execute<myQNAPcloudIPToCountryResponseEntity>(requestString, null).ConfigureAwait(false);
+            geoResponse = await restClient.Execute<myQNAPcloudIPToCountryResponseEntity>(requestString, null).ConfigureAwait(false);
           }
         }
         // set country name
-        if ((content1.ServiceOperationResult == ServiceOperationResult.Success) && content1.Data != null)
+        if ((geoResponse.ServiceOperationResult == ServiceOperationResult.Success) && geoResponse.Data != null)
         {
-          Tuple<string, string, double, double> geoInfo = new Tuple<string, string, double, double>(content1.Data.result.country_name ?? string.Empty, content1.Data.result.country_code, content1.Data.result.latitude, content1.Data.result.longitude);
+          Tuple<string, string, double, double> geoInfo = new Tuple<string, string, double, double>(geoResponse.Data.result.country_name ?? string.Empty, geoResponse.Data.result.country_code, geoResponse.Data.result.latitude, geoResponse.Data.result.longitude);
           // An empty ipAddress means the caller's own public IP was looked up, so it is remembered
           // for later NAS queries.
           if ((CurrentIP == "") && (ipAddress == ""))
           {
-            CurrentIP = content1.Data.result.public_ip;
+            CurrentIP = geoResponse.Data.result.public_ip;
           }
           return geoInfo;
         }

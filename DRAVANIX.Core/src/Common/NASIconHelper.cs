@@ -163,64 +163,64 @@ namespace DRAVANIX.Core.Common
 
             if (string.IsNullOrWhiteSpace(modelName))
                 return result;
-            string tmpName = modelName.ToLower();
+            string lowerModelName = modelName.ToLower();
             // Checked before all other prefixes and returns directly, so these names never reach
             // the q-series check.
-            if (tmpName.StartsWith("ipc-hsw") || tmpName.StartsWith("tank"))
+            if (lowerModelName.StartsWith("ipc-hsw") || lowerModelName.StartsWith("tank"))
             {
                 return "qbu_ic_iei_default.png";
             }
 
             // "tgb"/"qgenie" must be tested before "qb".
-            if (tmpName.StartsWith("tgb") || tmpName.StartsWith("qgenie"))
+            if (lowerModelName.StartsWith("tgb") || lowerModelName.StartsWith("qgenie"))
             {
                 result = "qbu_ic_qgenie.png";
             }
-            else if (tmpName.StartsWith("qb"))
+            else if (lowerModelName.StartsWith("qb"))
             {
                 result = "qbu_ic_qboat.png";
             }
-            else if (tmpName.StartsWith("vqts") || tmpName.StartsWith("ts-kvm"))
+            else if (lowerModelName.StartsWith("vqts") || lowerModelName.StartsWith("ts-kvm"))
             {
                 result = "ic_nas_0b_t6.png";
             }
-            else if (isESNAS(tmpName))
+            else if (isESNAS(lowerModelName))
             {
                 result = "qbu_ic_nas_4u.png";
             }
-            else if (tmpName.StartsWith("ts-251c") || tmpName.StartsWith("ts-212p"))
+            else if (lowerModelName.StartsWith("ts-251c") || lowerModelName.StartsWith("ts-212p"))
             {
                 return "qbu_ic_nas_2_212p.png";
             }
-            else if (tmpName.StartsWith("ts-112p"))
+            else if (lowerModelName.StartsWith("ts-112p"))
             {
                 return "qbu_ic_nas_1_112p.png";
             }
-            else if (tmpName.StartsWith("ts-128"))
+            else if (lowerModelName.StartsWith("ts-128"))
             {
                 return "qbu_ic_tas_1.png";
             }
-            else if (tmpName.StartsWith("ts-228"))
+            else if (lowerModelName.StartsWith("ts-228"))
             {
                 return "qbu_ic_tas_2.png";
             }
-            else if (tmpName == "d1")
+            else if (lowerModelName == "d1")
             {
                 return "qbu_ic_tas_1.png";
             }
-            else if (tmpName == "d2" || tmpName == "d2 pro")
+            else if (lowerModelName == "d2" || lowerModelName == "d2 pro")
             {
                 return "qbu_ic_nas_2.png";
             }
-            else if (tmpName == "d4" || tmpName == "d4 pro")
+            else if (lowerModelName == "d4" || lowerModelName == "d4 pro")
             {
                 return "qbu_ic_nas_4.png";
             }
-            else if (tmpName == "s2")
+            else if (lowerModelName == "s2")
             {
                 return "qbu_ic_nas_hs.png";
             }
-            else if (tmpName.StartsWith("tes-30a85u") || tmpName.StartsWith("tes-3085u"))
+            else if (lowerModelName.StartsWith("tes-30a85u") || lowerModelName.StartsWith("tes-3085u"))
             {
                 return "qbu_ic_nas_4u_ts_24.png";
             }
@@ -229,19 +229,19 @@ namespace DRAVANIX.Core.Common
                 // Generic form "series-bayfactor", e.g. "ts-453a" splits to "ts" and "453a". Split
                 // never returns null or an empty array, so the else branch below cannot be
                 // reached.
-                string[] split = tmpName.Split('-');
+                string[] split = lowerModelName.Split('-');
                 if (split != null && split.Length > 0)
                 {
-                    string sephamoreName = split[0];
-                    if (sephamoreName.StartsWith("is"))
+                    string seriesName = split[0];
+                    if (seriesName.StartsWith("is"))
                     {
                         result = "qbu_ic_nas_is.png";
                     }
-                    else if (sephamoreName.StartsWith("hs"))
+                    else if (seriesName.StartsWith("hs"))
                     {
                         result = "qbu_ic_nas_hs.png";
                     }
-                    else if (sephamoreName.StartsWith("tas"))
+                    else if (seriesName.StartsWith("tas"))
                     {
                         // "tas" names use the first digit of the second part. "tas-268" gives 2,
                         // which maps to the 2-bay picture; any other digit maps to the 1-bay
@@ -333,7 +333,7 @@ namespace DRAVANIX.Core.Common
                             {
                                 result = "qbu_ic_nas_unknown.png";
                             }
-                            else if (sephamoreName.StartsWith("ts") || sephamoreName.StartsWith("gs") || sephamoreName.StartsWith("cs") || sephamoreName.StartsWith("ss") || sephamoreName.StartsWith("tvs") || sephamoreName.StartsWith("tes"))
+                            else if (seriesName.StartsWith("ts") || seriesName.StartsWith("gs") || seriesName.StartsWith("cs") || seriesName.StartsWith("ss") || seriesName.StartsWith("tvs") || seriesName.StartsWith("tes"))
                             {
                                 int bayInt;
                                 int.TryParse(bayString, out bayInt);
@@ -423,7 +423,7 @@ namespace DRAVANIX.Core.Common
                                         result = "qbu_ic_nas_2479u.png";
                                     }
                                 }
-                                else if (bayInt % 100 == 73 && sephamoreName.StartsWith("tvs"))
+                                else if (bayInt % 100 == 73 && seriesName.StartsWith("tvs"))
                                 {
                                     if (bayBase == 4)
                                     {
@@ -529,7 +529,7 @@ namespace DRAVANIX.Core.Common
                                 }
 
                             }
-                            else if (sephamoreName.StartsWith("vs") || sephamoreName.StartsWith("tds"))
+                            else if (seriesName.StartsWith("vs") || seriesName.StartsWith("tds"))
                             {
                                 int bayInt;
                                 int.TryParse(bayString, out bayInt);
@@ -589,7 +589,7 @@ namespace DRAVANIX.Core.Common
                                     result = "qbu_ic_nas_10.png";
                                 }
                             }
-                            else if (sephamoreName.StartsWith("tbs"))
+                            else if (seriesName.StartsWith("tbs"))
                             {
                                 result = "qbu_ic_nas_tbs453a.png";
                             }
@@ -640,39 +640,39 @@ namespace DRAVANIX.Core.Common
             // still the unknown icon, and it does not run for branches that returned early.
             if (result == "qbu_ic_nas_unknown.png")
             {
-                string[] split = tmpName.Split('-');
+                string[] split = lowerModelName.Split('-');
                 if (split != null && split.Length > 0)
                 {
-                    string sephamoreName = split[0];
-                    if (sephamoreName.StartsWith("q600"))
+                    string seriesName = split[0];
+                    if (seriesName.StartsWith("q600"))
                     {
                         result = "qbu_ic_nas_1.png";
                     }
-                    else if (sephamoreName.StartsWith("q700"))
+                    else if (seriesName.StartsWith("q700"))
                     {
                         result = "qbu_ic_nas_2_212p.png";
                     }
-                    else if (sephamoreName.StartsWith("q703"))
+                    else if (seriesName.StartsWith("q703"))
                     {
                         result = "qbu_ic_nas_2.png";
                     }
-                    else if (sephamoreName.StartsWith("q800"))
+                    else if (seriesName.StartsWith("q800"))
                     {
                         result = "qbu_ic_nas_4.png";
                     }
-                    else if (sephamoreName.StartsWith("q802"))
+                    else if (seriesName.StartsWith("q802"))
                     {
                         result = "qbu_ic_nas_4.png";
                     }
-                    else if (sephamoreName.StartsWith("q902"))
+                    else if (seriesName.StartsWith("q902"))
                     {
                         result = "qbu_ic_nas_6.png";
                     }
-                    else if (sephamoreName.StartsWith("qe805"))
+                    else if (seriesName.StartsWith("qe805"))
                     {
                         result = "qbu_ic_nas_4.png";
                     }
-                    else if (sephamoreName.StartsWith("qr802"))
+                    else if (seriesName.StartsWith("qr802"))
                     {
                         result = "qbu_ic_nas_4u.png";
                     }

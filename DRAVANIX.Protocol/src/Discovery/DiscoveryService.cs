@@ -31,7 +31,7 @@ namespace DRAVANIX.Protocol.Discovery
         /// <remarks>Method to perform BroadCast on all network interfaces.</remarks>
         public void BroadcastMessage()
         {
-            List<IPAddress> netMasksValidAddress = new List<IPAddress>();
+            List<IPAddress> sourceAddresses = new List<IPAddress>();
             var interfaces = NetworkInterface.GetAllNetworkInterfaces();
 
             foreach (var netInterface in interfaces)
@@ -47,7 +47,7 @@ namespace DRAVANIX.Protocol.Discovery
                     {
                         foreach (var address in unicastIPAddressInformationCollection)
                         {
-                            netMasksValidAddress.Add(address.Address);
+                            sourceAddresses.Add(address.Address);
                         }
                     }
                 }
@@ -56,7 +56,7 @@ namespace DRAVANIX.Protocol.Discovery
             // The first send is left unbound so the system picks the interface, and then one send
             // is made from each collected address so that multi-homed hosts reach every subnet.
             BroadcastMessageInternal();
-            netMasksValidAddress.ForEach(address =>
+            sourceAddresses.ForEach(address =>
             {
                 // Port 0 lets the system choose the source port, so only the source address is
                 // fixed.

@@ -134,10 +134,10 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
             Marshal.StructureToPtr(entryInfo, arrPtr, true);
             try
             {
-                var result2 = UnsafeNativeMethods.Instance.CreateOrUpdatePhonebookEntry(
+                var setEntryResult = UnsafeNativeMethods.Instance.CreateOrUpdatePhonebookEntry(
                     phoneBook.PhoneBookpath, phoneBook.EntryName, arrPtr, arrSize, IntPtr.Zero, 0);
 
-                switch (result2)
+                switch (setEntryResult)
                 {
                     // Access denied (5) and invalid parameter (87) are grouped with the other
                     // nonzero codes and make the method return false.
@@ -338,7 +338,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
         /// <returns>Returns whether connection closes.</returns>
         public bool HangUp(VPNConnectionHandle connectionHandle, int pollingInterval, bool closeAllReferences)
         {
-            int elapsedTime = 0;
+            int pollCount = 0;
             if (connectionHandle == null)
             {
                 return true;
@@ -384,7 +384,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
 
                     // About every 101 polls the hang-up is sent again. At an interval of 50 ms
                     // that is roughly every 5 seconds. The loop has no overall limit.
-                    if (elapsedTime > 100)
+                    if (pollCount > 100)
                     {
                         result = SafeNativeMethods.Instance.HangUp(connectionHandle);
                         if (result == 6)
@@ -392,10 +392,10 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
                             return true;
                         }
 
-                        elapsedTime = 0;
+                        pollCount = 0;
                     }
 
-                    elapsedTime++;
+                    pollCount++;
                 }
 
                 // This fixed pause lets RAS finish tearing down before the handle is marked
