@@ -274,7 +274,7 @@ namespace NetworkDriveHelper
                         // and IPC$ used Thus we need to recover from a bit of self
                         // inflicted damage.
 
-                        int iRC = WNetCancelConnection(sNetworkPath, (int)0);
+                        int iRC = WNetCancelConnection(sNetworkPath, 0);
                         // Not-connected here means there is no session on the full share path, so
                         // the session on the server name alone is cancelled instead.
                         if (iRC == (int)ErrorCode.ERROR_NOT_CONNECTED)
@@ -292,7 +292,7 @@ namespace NetworkDriveHelper
 
                             // Now cancel the connection to a share (i.e. \\server)
                             // rather then a resource like \\server\share
-                            iRC = WNetCancelConnection(aStrings[0], (int)0);
+                            iRC = WNetCancelConnection(aStrings[0], 0);
                         }
                         // if error we should still have one more retry left in this
                         // loop before the loop gives up!
@@ -335,9 +335,9 @@ namespace NetworkDriveHelper
         {
             // disconnect drive
             if (bForceDisconnect)
-                return WNetCancelConnection2(sDriveLetter + ":", (uint)0, 1);
+                return WNetCancelConnection2(sDriveLetter + ":", 0, 1);
             else
-                return WNetCancelConnection2(sDriveLetter + ":", (uint)0, 0);
+                return WNetCancelConnection2(sDriveLetter + ":", 0, 0);
         }
         /// <summary>
         /// GetLogicalDrives returns entries like "Z:\" and the comparison is case-sensitive, so the
@@ -348,7 +348,7 @@ namespace NetworkDriveHelper
             string[] drives = Environment.GetLogicalDrives();
             for (int ln = 0; ln < drives.Length; ln++)
             {
-                if (sDriveLetter + ":\\" == drives[ln].ToString())
+                if (sDriveLetter + ":\\" == drives[ln])
                 {
                     return true;
                 }

@@ -1074,9 +1074,7 @@ namespace DRAVANIX.Client.Manager.Implementation
 
                 foreach (var item in quadrantLog)
                 {
-                    QuadrantLogModel quadgLogModel = new QuadrantLogModel();
-                    quadgLogModel = Mapper.Map<QuadrantLog, QuadrantLogModel>(item);
-                    quadrantLogEntries.Add(quadgLogModel);
+                    quadrantLogEntries.Add(Mapper.Map<QuadrantLog, QuadrantLogModel>(item));
                 }
             }
             catch (Exception ex)
@@ -1097,13 +1095,11 @@ namespace DRAVANIX.Client.Manager.Implementation
             {
                 // On failure this returns whatever was mapped so far, possibly an empty list,
                 // never null.
-                var SpeedLog = UnitOfWork.GetRepository<SpeedLog>().GetAllEntities(true).ToList();
+                var speedLogs = UnitOfWork.GetRepository<SpeedLog>().GetAllEntities(true).ToList();
 
-                foreach (var item in SpeedLog)
+                foreach (var item in speedLogs)
                 {
-                    SpeedLogModel speedgLogModel = new SpeedLogModel();
-                    speedgLogModel = Mapper.Map<SpeedLog, SpeedLogModel>(item);
-                    speedLogEntries.Add(speedgLogModel);
+                    speedLogEntries.Add(Mapper.Map<SpeedLog, SpeedLogModel>(item));
                 }
             }
             catch (Exception ex)

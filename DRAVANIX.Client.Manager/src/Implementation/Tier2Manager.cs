@@ -153,13 +153,11 @@ namespace DRAVANIX.Client.Manager.Implementation
                     // The first argument is the VPN type string for OpenVPN tunnels, while the
                     // PPTP path passes "256". Whatever EnableTunnel returns becomes this method's
                     // result.
-                    ResponseModel<NASEntryModel> vyprVPNResponse = await this.tier2CommunicationManager.EnableTunnel(
+                    newProfile = await this.tier2CommunicationManager.EnableTunnel(
                         "1024",
                         openVPNProfileCreate.Data.data.index.ToString(),
                         sid,
                         hostAddress);
-
-                    newProfile = vyprVPNResponse;
                 }
             } else if(vyprVPNSettings.ErrorCode == (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration) {
                 newProfile = new ResponseModel<NASEntryModel>() {ServiceOperationResult = ServiceOperationResult.Failure, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration};

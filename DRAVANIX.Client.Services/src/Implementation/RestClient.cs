@@ -272,15 +272,13 @@ namespace DRAVANIX.Client.Services.Implementation
                     {
                         case 1:
                             {
-                                var result = await client.GetAsync(requestUrl, token).ConfigureAwait(false);
-                                response = result;
+                                response = await client.GetAsync(requestUrl, token).ConfigureAwait(false);
                             }
                             break;
 
                         case 2:
                             {
-                                var result = await client.DeleteAsync(requestUrl);
-                                response = result;
+                                response = await client.DeleteAsync(requestUrl);
                             }
                             break;
                     }

@@ -73,7 +73,7 @@ namespace DRAVANIX.Client.Services.Implementation
                 {
                     var nasEntry = new NASEntryModel();
                     nasEntry.CloudDeviceId = r.device_id;
-                    ((Tier2Model)nasEntry).IconPath = NASIconHelper.GetDBImagePath(r.model_info.name, r.model_info.fw_model_name);
+                    nasEntry.IconPath = NASIconHelper.GetDBImagePath(r.model_info.name, r.model_info.fw_model_name);
                     nasEntry.IPAddress = r.domain_name;
                     nasEntry.Name = r.info.host_name;
                     nasEntry.NASEntryType = (long)NASEntryTypeEnum.ImportedFromQID;

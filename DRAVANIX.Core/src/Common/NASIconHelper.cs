@@ -246,7 +246,7 @@ namespace DRAVANIX.Core.Common
                         // "tas" names use the first digit of the second part. "tas-268" gives 2,
                         // which maps to the 2-bay picture; any other digit maps to the 1-bay
                         // picture.
-                        if (split.Length > 1 && split[1] != null && split[1].ToString() != "")
+                        if (split.Length > 1 && split[1] != null && split[1] != "")
                         {
 
                             // Substring(0, 1) is safe because the condition guarantees the second
@@ -273,7 +273,7 @@ namespace DRAVANIX.Core.Common
                         // Only the second hyphen part is inspected. Any third part, e.g. "-rp", is
                         // ignored.
                         string diskFactor = "";
-                        if (split.Length > 1 && split[1] != null && split[1].ToString() != "")
+                        if (split.Length > 1 && split[1] != null && split[1] != "")
                         {
                             diskFactor = split[1];
                             bool isDeskTop = false;
@@ -593,7 +593,7 @@ namespace DRAVANIX.Core.Common
                             {
                                 result = "qbu_ic_nas_tbs453a.png";
                             }
-                            else if (split.Length > 1 && split[1] != null && split[1].ToString() != "")
+                            else if (split.Length > 1 && split[1] != null && split[1] != "")
                             {
                                 int bayInt;
                                 int.TryParse(bayString, out bayInt);

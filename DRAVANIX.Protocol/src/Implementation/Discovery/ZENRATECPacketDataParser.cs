@@ -67,7 +67,7 @@ namespace DRAVANIX.Protocol.Implementation.Discovery
                 packetTagsMapping = GetTagData(receivedPacket);
                 nasEntry = GetDiscoveredDeviceDetail(packetTagsMapping);
                 nasEntry.MACAddress = macAddress;
-                ((Tier2Model)nasEntry).IconPath = String.Format(@"../../Resources/Images/NASIconImages/{0}", NASIconHelper.GetImagePath(nasEntry.ModelName, nasEntry.DisplayModelName));
+                nasEntry.IconPath = String.Format(@"../../Resources/Images/NASIconImages/{0}", NASIconHelper.GetImagePath(nasEntry.ModelName, nasEntry.DisplayModelName));
             }
 
             return nasEntry;

@@ -51,12 +51,10 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
         {
             get
             {
-                bool tmpIsBusy = false;
                 lock (lockSync)
                 {
-                    tmpIsBusy = isBusy;
+                    return isBusy;
                 }
-                return tmpIsBusy;
             }
             // Takes no lock itself; every writer already holds lockSync.
             private set
@@ -175,8 +173,6 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
                         // possibly null, is returned.
                         if (!string.IsNullOrEmpty(EntryName))
                         {
-                            RasDialFunc2 callback = null;
-                            callback = rasDialFunc2Callback;
                             // Captures the calling thread's synchronization context so
                             // DialVPNCompleted is later posted back to it.
                             this.asyncOperation = AsyncOperationManager.CreateOperation(null);
@@ -217,7 +213,7 @@ namespace DRAVANIX.Protocol.Implementation.VPNConnection
 
                             // VPN entry details.
                             this.connectionHandle = PhoneBookDialer.Instance.DialVPN(PhoneBookPath,
-                                dialParams, dialExtensions, callback, eapfFlag);
+                                dialParams, dialExtensions, rasDialFunc2Callback, eapfFlag);
                         }
                         else
                         {

@@ -511,7 +511,7 @@ namespace DRAVANIX.Client.ViewModels
                 {
                     // The selected entry is cast to Tier2Model in both tiers, so the passed entry
                     // must be of that type.
-                    Tier1NASIconPath = ((Tier2Model)SelectedNASEntry).IconPath;
+                    Tier1NASIconPath = SelectedNASEntry.IconPath;
                     Tier1NASName = SelectedNASEntry.Name;
 
                     if (parameters.Any(p => p.Key == "NASIconParam"))
@@ -530,7 +530,7 @@ namespace DRAVANIX.Client.ViewModels
                 }
                 else
                 {
-                    Tier2NASIconPath = ((Tier2Model)SelectedNASEntry).IconPath;
+                    Tier2NASIconPath = SelectedNASEntry.IconPath;
                     Tier2NASName = SelectedNASEntry.Name;
 
                     // In a tier 2 connection, NASIconParam and NASNameParam are read without a
