@@ -630,8 +630,8 @@ namespace DRAVANIX.Client.Manager.Implementation
             {
                 UnitOfWork.GetRepository<NASEntry>().Refresh();
                 UnitOfWork.GetRepository<NASEntryProperty>().Refresh();
-                // Entries with NASEntryType 1 are left out of the saved list.
-                List<NASEntry> lstNASEntries = UnitOfWork.GetRepository<NASEntry>().GetAllEntities().Where(entry => entry.NASEntryType != 1).ToList();
+                // Entries imported from a cloud account are left out of the saved list.
+                List<NASEntry> lstNASEntries = UnitOfWork.GetRepository<NASEntry>().GetAllEntities().Where(entry => entry.NASEntryType != (long)NASEntryTypeEnum.ImportedFromQID).ToList();
                 // Entries whose navigation collection came back empty get their properties loaded
                 // explicitly by AssociatedNAS.
                 if (lstNASEntries.Any(n => n.NASEntryProperties.Count == 0))

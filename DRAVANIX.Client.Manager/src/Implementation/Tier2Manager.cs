@@ -3,6 +3,7 @@ using DRAVANIX.Client.Manager.Base;
 using DRAVANIX.Client.Manager.Contracts;
 using DRAVANIX.Client.Services.Contracts;
 using DRAVANIX.Client.Services.Entities;
+using DRAVANIX.Core.Constants;
 using DRAVANIX.Core.ResponseModel;
 using System;
 using System.Collections.Generic;
@@ -292,7 +293,7 @@ namespace DRAVANIX.Client.Manager.Implementation
             vyprVPNModel.NASEntryProperties.Password = vyprVPNPassword;
             vyprVPNModel.IPAddress = vyprVPNIPAddress;
             // The PPTP VPN type here must match the "256" string passed to EnableTunnel below.
-            vyprVPNModel.NASEntryProperties.VPNType = 256;
+            vyprVPNModel.NASEntryProperties.VPNType = (long)NASAPIConfigType.PPTPClient;
             vyprVPNModel.NASEntryProperties.Authentication = 2;
             vyprVPNModel.NASEntryProperties.Encryption = 2;
             vyprVPNModel.MaskLength = 24;

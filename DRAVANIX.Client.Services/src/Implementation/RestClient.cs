@@ -521,7 +521,7 @@ namespace DRAVANIX.Client.Services.Implementation
             try
             {
                 string stringToBeLogged = LogFormatGenerator.GetLogStringFromGetResponse(responseMessage, statusCode, baseUri, requestUrl);
-                if (statusCode == 200)
+                if (statusCode == (int)HttpStatusCode.OK)
                 {
                     loggerRestClient.LogDebug(stringToBeLogged);
                 }

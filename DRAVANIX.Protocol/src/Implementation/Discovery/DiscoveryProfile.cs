@@ -1,4 +1,5 @@
 using DRAVANIX.Protocol.Contracts.Discovery;
+using DRAVANIX.Protocol.Discovery;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -95,7 +96,7 @@ namespace DRAVANIX.Protocol.Implementation.Discovery
             byte[] broadcastData;
             byte[] preamble = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x43, 0x6C };
             ushort sequenceNumber = 0;
-            ushort commandID = 1;
+            ushort commandID = UDPConstants.FINDER_CMD_ACQUIRE_SERVER;
             ushort result = 0;
             ushort pad = 0;
 

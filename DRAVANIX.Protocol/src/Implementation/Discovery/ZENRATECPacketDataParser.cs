@@ -3,6 +3,7 @@ using DRAVANIX.Core.Common;
 using DRAVANIX.Protocol.Core.Common;
 using DRAVANIX.Protocol.Core.Constants;
 using DRAVANIX.Protocol.Contracts.Discovery;
+using DRAVANIX.Protocol.Discovery;
 using System;
 using System.Text;
 using System.IO;
@@ -59,7 +60,7 @@ namespace DRAVANIX.Protocol.Implementation.Discovery
                 macAddress = ParseAsMacAddress(receivedPacket);
 
                 SetPreambleData(receivedPacket);
-                if (this.commandID != 1)
+                if (this.commandID != UDPConstants.FINDER_CMD_ACQUIRE_SERVER)
                 {
                     return null;
                 }
@@ -132,7 +133,7 @@ namespace DRAVANIX.Protocol.Implementation.Discovery
                             packetTags.Add(tagID, tagData);
                         }
                     }
-                    else if (tagID == 202)
+                    else if (tagID == UDPConstants.TAG_EXTENSION)
                     {
                         GetTagExtensionData(tagData, packetTags);
                     }
