@@ -183,12 +183,12 @@ namespace DRAVANIX.Client.Helpers
             //name of the file 
             const string extension = ".log";
             // Must match LogFolderName, which ValidateAndLog uses to create the folder.
-            const string forwardSlash = "\\DebugLog\\dravanix-";
+            const string logFileNamePrefix = "\\DebugLog\\dravanix-";
             var dateToday = DateTime.Today.ToString("yyyy-MM-dd");
             var hypen = "-";
 
             ////create name of file path with current date debug name and count of logfile for that day
-            var logFilePath = directoryPathOfExecutable + forwardSlash + dateToday + hypen + countOfLogFile + extension;
+            var logFilePath = directoryPathOfExecutable + logFileNamePrefix + dateToday + hypen + countOfLogFile + extension;
 
             //create new file
             using (File.Create(logFilePath))

@@ -26,7 +26,7 @@ namespace DRAVANIX.Client.Helpers
         private const string CONFIG_ITEM_RENEG_SEC = "reneg-sec";
         private const string CONFIG_ITEM_CIPHER = "cipher";
         private const string CONFIG_ITEM_COMP_LZO = "comp-lzo";
-        private const string CONFIG_ITEM_PUSH_GATEWAY = "redirect-gateway";
+        private const string CONFIG_ITEM_REDIRECT_GATEWAY = "redirect-gateway";
         private const string CONFIG_ITEM_ROUTE_NOPULL = "route-noexec";
 
         private const string CONFIG_ITEM_CA_TAG_START = "<ca>";
@@ -280,7 +280,7 @@ namespace DRAVANIX.Client.Helpers
                 {
                     IsCompress = true;
                 }
-                else if (tokens[0] == CONFIG_ITEM_PUSH_GATEWAY)
+                else if (tokens[0] == CONFIG_ITEM_REDIRECT_GATEWAY)
                 {
                     RedirectGateway = true;
                 }
@@ -364,7 +364,7 @@ namespace DRAVANIX.Client.Helpers
                         else
                             isNeedCompress = false; 
                     }
-                    else if (tokens[0] == CONFIG_ITEM_PUSH_GATEWAY)
+                    else if (tokens[0] == CONFIG_ITEM_REDIRECT_GATEWAY)
                     {
                         if (!RedirectGateway)
                             lines[index] = string.Empty;
@@ -372,7 +372,7 @@ namespace DRAVANIX.Client.Helpers
                             isNeedRedirectG = false;
                     }
                 }
-                using (var sr = new StreamWriter(configFilePath))
+                using (var writer = new StreamWriter(configFilePath))
                 {
                     foreach (string singleLine in lines)
                     {
@@ -386,29 +386,29 @@ namespace DRAVANIX.Client.Helpers
                             {
                                 if (isNeedCompress)
                                 {
-                                    sr.WriteLine(CONFIG_ITEM_COMP_LZO);
+                                    writer.WriteLine(CONFIG_ITEM_COMP_LZO);
                                     isNeedCompress = false;
                                 }
                                 if (isNeedRedirectG)
                                 {
-                                    sr.WriteLine(string.Format("{0} def1", CONFIG_ITEM_PUSH_GATEWAY));
+                                    writer.WriteLine(string.Format("{0} def1", CONFIG_ITEM_REDIRECT_GATEWAY));
                                     isNeedRedirectG = false;
                                 }
                                 // Blank separator line before the certificate block. Since lines
                                 // that were empty are skipped on write, the file does not gain one
                                 // extra blank line each time it is saved.
-                                sr.WriteLine("");
+                                writer.WriteLine("");
                             }
-                            sr.WriteLine(singleLine);
+                            writer.WriteLine(singleLine);
                         }
                     }
                     if (isNeedCompress)
                     {
-                        sr.WriteLine(CONFIG_ITEM_COMP_LZO);
+                        writer.WriteLine(CONFIG_ITEM_COMP_LZO);
                     }
                     if (isNeedRedirectG)
                     {
-                        sr.WriteLine(string.Format("{0} def1", CONFIG_ITEM_PUSH_GATEWAY));
+                        writer.WriteLine(string.Format("{0} def1", CONFIG_ITEM_REDIRECT_GATEWAY));
                     }
                 }
                 var directoryPath = Path.GetDirectoryName(configFilePath);

@@ -341,8 +341,8 @@ namespace DRAVANIX.Client.Helpers
             connectionProcess.StartInfo.RedirectStandardError = true;
             connectionProcess.StartInfo.CreateNoWindow = true;
             connectionProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            connectionProcess.OutputDataReceived += dialer_SystemDialingCallback;
-            connectionProcess.ErrorDataReceived += dialer_SystemDialingCallback;
+            connectionProcess.OutputDataReceived += OpenVPNProcess_DataReceived;
+            connectionProcess.ErrorDataReceived += OpenVPNProcess_DataReceived;
             bool started = connectionProcess.Start();
             // Set before output reading begins, so the first lines reach the connecting-phase
             // parser rather than being dropped.
@@ -605,7 +605,7 @@ namespace DRAVANIX.Client.Helpers
         }
 
         [SuppressMessage("Microsoft.Usage", "CA2202")]
-        static void dialer_SystemDialingCallback(object sendingProcess, DataReceivedEventArgs outLine)
+        static void OpenVPNProcess_DataReceived(object sendingProcess, DataReceivedEventArgs outLine)
         {
             if (outLine.Data == null)
                 return;

@@ -23,7 +23,7 @@ namespace DRAVANIX.Client.Helpers
     class SystemConnectionHelper
     {
         static CancellationTokenSource cancellationTokenVPN;
-        internal static Manager.Contracts.IDashboardVPNManager DashboardManagerInstance
+        internal static Manager.Contracts.IDashboardVPNManager DashboardVPNManagerInstance
         {
             get
             {
@@ -72,7 +72,7 @@ namespace DRAVANIX.Client.Helpers
 
                 // The addresses are kept only when the lookup succeeds. Otherwise they stay empty,
                 // as ConnectSystemProtocol cleared them.
-                if (DashboardManagerInstance.GetProjectedIPAddress(vpnConnectionHandle, ref serverAddress, ref address))
+                if (DashboardVPNManagerInstance.GetProjectedIPAddress(vpnConnectionHandle, ref serverAddress, ref address))
                 {
                     ProjectedServerIPAddress = serverAddress;
                     ProjectedIPAddress = address;
@@ -126,13 +126,13 @@ namespace DRAVANIX.Client.Helpers
             // A watchdog left over from an earlier connection would otherwise report that old link
             // as dropped.
             StopWatchdog();
-            bool result = DashboardManagerInstance.CreateEntryInPhoneBook(entry);
+            bool result = DashboardVPNManagerInstance.CreateEntryInPhoneBook(entry);
             if (result)
             {
                 // The event is reset before dialing, so a completion signalled earlier cannot
                 // release this wait at once.
                 waitSystemDialEvent.Reset();
-                vpnConnectionHandle = DashboardManagerInstance.DialVPN(null, "ZENRATEC_DRAVANIX", entry.PhoneNumber, credential);
+                vpnConnectionHandle = DashboardVPNManagerInstance.DialVPN(null, "ZENRATEC_DRAVANIX", entry.PhoneNumber, credential);
                 await Task.Run(() =>
                 {
                     waitSystemDialEvent.WaitOne();
@@ -209,7 +209,7 @@ namespace DRAVANIX.Client.Helpers
 
                 await Task.Run(() =>
                 {
-                    isOperationSuccessful = DashboardManagerInstance.DisconnectVPNConnection(vpnConnectionHandle);
+                    isOperationSuccessful = DashboardVPNManagerInstance.DisconnectVPNConnection(vpnConnectionHandle);
                 }, token);
             }
 
@@ -261,7 +261,7 @@ namespace DRAVANIX.Client.Helpers
             else
             {
                 waitForCurrentOperation = false;
-                DashboardManagerInstance.DisconnectVPNConnection(vpnConnectionHandle);
+                DashboardVPNManagerInstance.DisconnectVPNConnection(vpnConnectionHandle);
             }
             return waitForCurrentOperation;  
         }
@@ -321,7 +321,7 @@ namespace DRAVANIX.Client.Helpers
                 if (exitWatchEvent.WaitOne(5000))
                     return;
 
-                if (!DashboardManagerInstance.IsVPNConnectionAlive(vpnConnectionHandle))
+                if (!DashboardVPNManagerInstance.IsVPNConnectionAlive(vpnConnectionHandle))
                 {
                     // The thread publishes the drop only once and then exits, so a new connect is
                     // needed to resume watching.

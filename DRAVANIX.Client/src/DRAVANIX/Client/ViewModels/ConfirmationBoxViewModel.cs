@@ -66,14 +66,14 @@ namespace DRAVANIX.Client.ViewModels
             {
                 // A null, empty or whitespace override falls back to the title derived from
                 // MessageBoxTypeOption. Any other value wins over that title.
-                return string.IsNullOrWhiteSpace(OverriddenTitle) ? FetchMessage() : OverriddenTitle;
+                return string.IsNullOrWhiteSpace(OverriddenTitle) ? GetDefaultTitle() : OverriddenTitle;
             }
         }
 
         /// <summary>
         /// Display a formatted message for the specified message box type.
         /// </summary>
-        private string FetchMessage()
+        private string GetDefaultTitle()
         {
             string returnValue = string.Empty;
             switch (MessageBoxTypeOption)

@@ -219,13 +219,13 @@ namespace DRAVANIX.Client.ViewModels
             {
                 // With a surrounding device already connected, the user must confirm before
                 // signing in to another one; canceling skips sign-in.
-                bool canRemove = true;
+                bool canConnect = true;
                 //Check if the Tier 1 NAS is already connected
                 if (!string.IsNullOrWhiteSpace(connectedTier1NASName))
                 {
-                    canRemove = await ShowMessageBoxOnUIThread(string.Format(Strings.Connect_SurroundingNAS_Warning, connectedTier1NASName, SelectedNASToConnect.Name), Constants.MessageBoxTypeOptions.GenericConfirmation);
+                    canConnect = await ShowMessageBoxOnUIThread(string.Format(Strings.Connect_SurroundingNAS_Warning, connectedTier1NASName, SelectedNASToConnect.Name), Constants.MessageBoxTypeOptions.GenericConfirmation);
                 }
-                if (canRemove)
+                if (canConnect)
                 {
                     try
                     {

@@ -212,8 +212,8 @@ namespace DRAVANIX.Client.ViewModels
             // Tells the user nothing was chosen instead of saving an empty set.
             if (selectedList.Any() == false)
             {
-                var confirmationBoxModel = Container.Resolve<IDialogService>();
-                confirmationBoxModel.ShowConfirmationBoxAsDialog(Strings.Import_NoNASSelected,
+                var dialogService = Container.Resolve<IDialogService>();
+                dialogService.ShowConfirmationBoxAsDialog(Strings.Import_NoNASSelected,
                     MessageBoxTypeOptions.GenericMessage, null);
                 return;
             }
@@ -253,8 +253,8 @@ namespace DRAVANIX.Client.ViewModels
                 {
                     var nasToUpdate = (NASEntryModel)qidToUpdate.Items.First();
                     //redirect to Updatevsignin to get the new qid credendials
-                    var confirmationModel = Container.Resolve<IDialogService>();
-                    confirmationModel.ShowLoginViewAsDialog(async callBack =>
+                    var dialogService = Container.Resolve<IDialogService>();
+                    dialogService.ShowLoginViewAsDialog(async callBack =>
                     {
                         // The callback runs after the dialog closes. A null SaveResult means the
                         // sign-in was cancelled or failed, and the list is left unchanged.
@@ -276,11 +276,11 @@ namespace DRAVANIX.Client.ViewModels
         {
             if (GenericHelper.IsConnectedToNetwork())
             {
-                var confirmationModel = Container.Resolve<IDialogService>();
+                var dialogService = Container.Resolve<IDialogService>();
                 // IsLoading is cleared as soon as the dialog call returns, so it does not cover
                 // the device fetch started inside the callback.
                 IsLoading = true;
-                confirmationModel.ShowLoginViewAsDialog(async callBack =>
+                dialogService.ShowLoginViewAsDialog(async callBack =>
                 {
                     var login = (LoginViewModel)callBack;
                     if (login.SaveResult != null)
@@ -304,8 +304,8 @@ namespace DRAVANIX.Client.ViewModels
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal,
                 new Action(() =>
                 {
-                    var confirmationModel = Container.Resolve<IDialogService>();
-                    confirmationModel.ShowConfirmationBoxAsDialog(Strings.SelectNAS_NetworkWarning_SignIn,
+                    var dialogService = Container.Resolve<IDialogService>();
+                    dialogService.ShowConfirmationBoxAsDialog(Strings.SelectNAS_NetworkWarning_SignIn,
                         MessageBoxTypeOptions.GenericMessage, null);
                 }));
         }
@@ -401,13 +401,13 @@ namespace DRAVANIX.Client.ViewModels
 
         private async Task GetCountryForNASIPAddress(NASEntryModel nas)
         {
-            var countryName = await savedNASManager.GetCountryForNASIPAddress(nas.IPAddress, false);
-            nas.Country = countryName.Item1;
-            nas.CountryCode = countryName.Item2;
+            var countryInfo = await savedNASManager.GetCountryForNASIPAddress(nas.IPAddress, false);
+            nas.Country = countryInfo.Item1;
+            nas.CountryCode = countryInfo.Item2;
             // The coordinates are cast to decimal. A null value in the tuple would throw here and
             // abort that device's lookup.
-            nas.Latitude = (decimal)countryName.Item3;
-            nas.Longitude = (decimal)countryName.Item4;
+            nas.Latitude = (decimal)countryInfo.Item3;
+            nas.Longitude = (decimal)countryInfo.Item4;
         }
         #endregion
     }

@@ -1178,7 +1178,7 @@ namespace DRAVANIX.Client.ViewModels
 					configPath = newConfigPath;
 				}
 
-				Helpers.OpenVPNConfig ovpnConfig2 = new Helpers.OpenVPNConfig(configPath);
+				Helpers.OpenVPNConfig profileConfig = new Helpers.OpenVPNConfig(configPath);
 				if (!string.IsNullOrEmpty(cafile))
 				{
 					FileInfo cafi = new FileInfo(cafile);
@@ -1186,11 +1186,11 @@ namespace DRAVANIX.Client.ViewModels
 					File.Copy(cafile, newCAPath, true);
 					// The config refers to the CA by file name only, so the CA must stay in the
 					// same folder as the .ovpn.
-					ovpnConfig2.CAPath = string.Format("{0}.ca", SelectedNASEntry.Name);
+					profileConfig.CAPath = string.Format("{0}.ca", SelectedNASEntry.Name);
 				}
-				ovpnConfig2.EntryName = SelectedNASEntry.Name;
-				ovpnConfig2.RemoteIP = selectedNASEntry.IPAddress;
-				ovpnConfig2.SaveConfig();
+				profileConfig.EntryName = SelectedNASEntry.Name;
+				profileConfig.RemoteIP = selectedNASEntry.IPAddress;
+				profileConfig.SaveConfig();
 
 				//delete old file if need
 				if (IsEditMode && SelectedNASEntry.Name != oldEntryName)
@@ -2107,7 +2107,7 @@ namespace DRAVANIX.Client.ViewModels
 			VpnEncrypts.Clear();
 			if (VpnEncrypts.Count == 0)
 			{
-				NASEnumDisplayEntity firstOne = null;
+				NASEnumDisplayEntity lastAdded = null;
 				foreach (var enumValue in EnumsHelper.GetEnumAndDescriptionValues(typeof(EncryptionLevel)))
 				{
 					if (hasEncrypt)
@@ -2133,9 +2133,9 @@ namespace DRAVANIX.Client.ViewModels
 
 					VpnEncrypts.Add(vpnEncrypt);
 
-					firstOne = vpnEncrypt;
+					lastAdded = vpnEncrypt;
 				}
-				SelectedEncrypt = firstOne;
+				SelectedEncrypt = lastAdded;
 			}
 			RaisePropertyChanged("VpnEncrypts");
 		}

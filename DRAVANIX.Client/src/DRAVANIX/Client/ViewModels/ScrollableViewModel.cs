@@ -406,7 +406,7 @@ namespace DRAVANIX.Client.ViewModels
                 // 1 = 3, the page covering indexes 144 to 215.
                 slideCount = (lastNonZeroIndex / 72)+1;
 
-                DownloadStaticGraphCollection = Checck(downloadGraphCollection, slideCount);
+                DownloadStaticGraphCollection = GetPageValues(downloadGraphCollection, slideCount);
                
                
                 // This moment is the right edge of the newest page. Later paging measures spans
@@ -449,7 +449,7 @@ namespace DRAVANIX.Client.ViewModels
                 slideCount = (lastNonZeroIndex / 72) + 1;
                 uploadCollection = graphCollection;
 
-                UploadStaticGraphCollection = Checck(graphCollection, slideCount);
+                UploadStaticGraphCollection = GetPageValues(graphCollection, slideCount);
 
                 UpdateVisibilityOfButtons();
 
@@ -463,7 +463,7 @@ namespace DRAVANIX.Client.ViewModels
             }
         }
 
-        private LiveCharts.ChartValues<double> Checck(LiveCharts.ChartValues<double> graphCollection, int slideCount)
+        private LiveCharts.ChartValues<double> GetPageValues(LiveCharts.ChartValues<double> graphCollection, int slideCount)
         {
 
             LiveCharts.ChartValues<double> chartValues = new LiveCharts.ChartValues<double>();

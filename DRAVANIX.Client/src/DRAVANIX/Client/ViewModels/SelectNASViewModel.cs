@@ -793,13 +793,13 @@ namespace DRAVANIX.Client.ViewModels
 
         private async Task GetCountryForNASIPAddress(NASEntryModel nas)
         {
-            var countryName = await savedNASManager.GetCountryForNASIPAddress(nas.IPAddress);
-            nas.Country = countryName.Item1;
-            nas.CountryCode = countryName.Item2;
+            var countryInfo = await savedNASManager.GetCountryForNASIPAddress(nas.IPAddress);
+            nas.Country = countryInfo.Item1;
+            nas.CountryCode = countryInfo.Item2;
             // Item3 and Item4 are latitude and longitude, converted from floating point to
             // decimal.
-            nas.Latitude = (decimal)countryName.Item3;
-            nas.Longitude = (decimal)countryName.Item4;
+            nas.Latitude = (decimal)countryInfo.Item3;
+            nas.Longitude = (decimal)countryInfo.Item4;
         }
 
         private void DefaultGatewayChangeCommandExecute(string gateway)
@@ -835,12 +835,12 @@ namespace DRAVANIX.Client.ViewModels
             if (ipAdressBytes.Length != subnetMaskBytes.Length)
                 throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
 
-            byte[] broadcastAddress = new byte[ipAdressBytes.Length];
-            for (int i = 0; i < broadcastAddress.Length; i++)
+            byte[] networkAddress = new byte[ipAdressBytes.Length];
+            for (int i = 0; i < networkAddress.Length; i++)
             {
-                broadcastAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
+                networkAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
             }
-            return new IPAddress(broadcastAddress);
+            return new IPAddress(networkAddress);
         }
 
         /// <summary>

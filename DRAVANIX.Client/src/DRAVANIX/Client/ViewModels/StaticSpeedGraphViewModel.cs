@@ -290,7 +290,7 @@ namespace DRAVANIX.Client.ViewModels
             try
             {
                 //Step1: Make list of quadrant log id
-                List<Int64> facilityIdList = new List<Int64>();
+                List<Int64> plottedQuadrantLogIds = new List<Int64>();
                 List<double> dataSeriesList = new List<double>();
                 List<double> dataSeriesDownloadList = new List<double>();
                 AverageDownloadDataSpeed = string.Empty;
@@ -319,10 +319,10 @@ namespace DRAVANIX.Client.ViewModels
                             foreach (var item in dataLogs)
                             {
                                 //checking whether same id has multiple speed logs, we iterate until list size because we want avg speed
-                                if (!facilityIdList.Contains((long)item))
+                                if (!plottedQuadrantLogIds.Contains((long)item))
                                 {
                                     isEmpty = false;
-                                    facilityIdList.Add((Int64)item);
+                                    plottedQuadrantLogIds.Add((Int64)item);
                                     //Adding averaga speed of that quadrant log in a collection
                                     dataSeriesList.Add((double)allQuadrantLogs.Where(x => x.Id == item).First().TxAvgSpeed);
                                     dataSeriesDownloadList.Add((double)allQuadrantLogs.Where(x => x.Id == item).First().RxAvgSpeed);

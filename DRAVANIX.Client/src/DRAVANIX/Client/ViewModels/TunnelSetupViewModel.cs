@@ -848,31 +848,31 @@ namespace DRAVANIX.Client.ViewModels
             var userCountry = (UserCountryModel)Cache.Get(Constants.CacheEntryKeys.UserCountryInfo);
 
             var userLocation = new GeoCoordinate((double)userCountry.Latitude, (double)userCountry.Longitude);
-            Dictionary<UserCountryModel, double> nasAndDistanceDictionary = new Dictionary<UserCountryModel, double>();
+            Dictionary<UserCountryModel, double> serverDistances = new Dictionary<UserCountryModel, double>();
 
             foreach (var vyprVPNserver in VyprVPNServers)
             {
                 var vyprVPNlocation = new GeoCoordinate((double)vyprVPNserver.Latitude, (double)vyprVPNserver.Longitude);
                 // GetDistanceTo returns metres between the coordinates, so servers are ranked by
                 // straight-line distance to the user, not by measured latency.
-                nasAndDistanceDictionary.Add(vyprVPNserver, userLocation.GetDistanceTo(vyprVPNlocation));
+                serverDistances.Add(vyprVPNserver, userLocation.GetDistanceTo(vyprVPNlocation));
             }
 
-            var nasListOrdered = (from nasEntry in nasAndDistanceDictionary
+            var nearestServer = (from nasEntry in serverDistances
                                   orderby nasEntry.Value ascending
                                   select nasEntry).First().Key;
 
             // The nearest server is skipped when it lies in the user's own country, and the second
             // nearest is taken instead. For example, with distances of 12 km (same country), 480
             // km and 900 km, the 480 km server is returned.
-            if (userCountry.CountryCode.ToLower().Equals(nasListOrdered.CountryCode.ToLower()))
+            if (userCountry.CountryCode.ToLower().Equals(nearestServer.CountryCode.ToLower()))
             {
                 // Precondition: VyprVPNServers needs at least two entries here, or ElementAt(1)
                 // throws.
-                nasListOrdered = (nasAndDistanceDictionary.OrderBy(pair => pair.Value)).ElementAt(1).Key;
+                nearestServer = (serverDistances.OrderBy(pair => pair.Value)).ElementAt(1).Key;
             }
 
-            return nasListOrdered;
+            return nearestServer;
         }
 
         private async Task FetchLatencyForVyprVPNServers()
@@ -1067,7 +1067,7 @@ namespace DRAVANIX.Client.ViewModels
             return ret;
         }
 
-        private async Task ParseAuthForOpenVPNClient(string tier2sid)
+        private async Task DownloadAndCreateZENRATECOpenVPNTunnel(string tier2sid)
         {
             var selectedVPN = SelectedVPNType.EnumValue.ToEnum<NASAPIConfigType>();
 
@@ -1118,7 +1118,7 @@ namespace DRAVANIX.Client.ViewModels
                     {
                         //below code downloads the openvpnfile from zenratec
                         string tier2sid = authenticateResult.Data.SessionId;
-                        await ParseAuthForOpenVPNClient(tier2sid);
+                        await DownloadAndCreateZENRATECOpenVPNTunnel(tier2sid);
                     }
                     else if (authenticateResult.Data.Need2StepVerification == "1")
                     {
@@ -1136,7 +1136,7 @@ namespace DRAVANIX.Client.ViewModels
                         if (authenticateResult.ServiceOperationResult == ServiceOperationResult.Success && authenticateResult.Data.AuthenticationPassed == "1")
                         {
                             string tier2sid = authenticateResult.Data.SessionId;
-                            await ParseAuthForOpenVPNClient(tier2sid);
+                            await DownloadAndCreateZENRATECOpenVPNTunnel(tier2sid);
                         }
                         else
                         {
@@ -1234,17 +1234,17 @@ namespace DRAVANIX.Client.ViewModels
                 ReplacePublicIPWithPrivateIPInOVPNFile(filePath);
             }
 
-            var newTunnelIndexOrAuthenticateResponse = await iApiWithSessionHandlingHelper.CreateOpenVPNConnection(Cache.Get(Constants.CacheEntryKeys.SessionIDTier1).ToString(),
+            var newTunnelIndexResponse = await iApiWithSessionHandlingHelper.CreateOpenVPNConnection(Cache.Get(Constants.CacheEntryKeys.SessionIDTier1).ToString(),
                                                                         GenericHelper.GetNASUriWithPortNumber(tier1NASEntry), filePath, SelectedTunnel);
 
-            if (newTunnelIndexOrAuthenticateResponse.ServiceOperationResult == ServiceOperationResult.Success
-                && newTunnelIndexOrAuthenticateResponse.Data != -1)
+            if (newTunnelIndexResponse.ServiceOperationResult == ServiceOperationResult.Success
+                && newTunnelIndexResponse.Data != -1)
             {
                 if (ConnectImmediatelySelected)
                 {
                     // Same as the non-ZENRATEC path: the index from the upload response is what
                     // EnableTunnel sends.
-                    SelectedTunnel.Index = newTunnelIndexOrAuthenticateResponse.Data.ToString();
+                    SelectedTunnel.Index = newTunnelIndexResponse.Data.ToString();
                     await ConnectIfConnectImmediatelySelected(SelectedTunnel);
                 }
                 else
@@ -1256,7 +1256,7 @@ namespace DRAVANIX.Client.ViewModels
             {
                 // Session timeouts show no message here. Every other failure shows the generic add
                 // error.
-                if (newTunnelIndexOrAuthenticateResponse.ErrorCode != (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
+                if (newTunnelIndexResponse.ErrorCode != (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
                 {
                     await ShowMessageBoxOnUIThread(Strings.AddNetwork_ErrorMessage_AddTunnel,
                                                    Constants.MessageBoxTypeOptions.GenericMessage);
@@ -1492,15 +1492,15 @@ namespace DRAVANIX.Client.ViewModels
                 await Task.Delay(WAITINTERVAL);
                 index++;
 
-                var reFetchTunnelStatusUntillTunnelConnects = await iApiWithSessionHandlingHelper.EnableTunnel(tunnel.NASEntryProperties.VPNType.Value.ToString(),
+                var enableTunnelResponse = await iApiWithSessionHandlingHelper.EnableTunnel(tunnel.NASEntryProperties.VPNType.Value.ToString(),
                                             tunnel.Index, Cache.Get(Constants.CacheEntryKeys.SessionIDTier1).ToString(),
                                             GenericHelper.GetNASUriWithPortNumber(tier1NASEntry));
 
-                if (reFetchTunnelStatusUntillTunnelConnects.ServiceOperationResult == ServiceOperationResult.Success)
+                if (enableTunnelResponse.ServiceOperationResult == ServiceOperationResult.Success)
                 {
                     // The tunnel is replaced by the latest response, so the final navigation and
                     // any further polls use the refreshed Index, VPNType and status.
-                    tunnel = reFetchTunnelStatusUntillTunnelConnects.Data;
+                    tunnel = enableTunnelResponse.Data;
 
                     if (tunnel.TunnelStatus == 1)
                     {
@@ -1513,7 +1513,7 @@ namespace DRAVANIX.Client.ViewModels
                     // A session-timeout response shows no message and does not stop the loop, so
                     // it counts as one used attempt. Any other failure shows the enable error and
                     // stops polling at once.
-                    if (reFetchTunnelStatusUntillTunnelConnects.ErrorCode != (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
+                    if (enableTunnelResponse.ErrorCode != (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
                     {
                         await ShowMessageBoxOnUIThread(Strings.AddNetwork_ErrorMessage_EnableTunnel,
                                                        Constants.MessageBoxTypeOptions.GenericMessage);

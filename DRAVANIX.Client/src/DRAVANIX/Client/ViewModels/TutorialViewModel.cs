@@ -109,11 +109,11 @@ namespace DRAVANIX.Client.ViewModels
 
         void SkipTutorialCommandExecute()
         {
-            CNStatement fp = new CNStatement();
-            fp.DataContext = Container.Resolve<CNStatementViewModel>();
+            CNStatement cnStatementWindow = new CNStatement();
+            cnStatementWindow.DataContext = Container.Resolve<CNStatementViewModel>();
             // ShowDialog blocks, so the first run is marked done and navigation starts only after
             // the statement dialog closes.
-            fp.ShowDialog();
+            cnStatementWindow.ShowDialog();
 
             // Save persists the cleared first-run flag in user settings.
             DRAVANIXUserSettings.Default.InitializedFirstTime = false;

@@ -143,8 +143,8 @@ namespace DRAVANIX.Client.Views
                     if (r.Result && DRAVANIXUserSettings.Default.EnableAutoCheckForUpdates)
                     {
                         CheckForUpdates(true);
-                        IEventAggregator eventAggregator2 = ServiceLocator.Current.GetInstance<IEventAggregator>();
-                        eventAggregator2.GetEvent<UpdateAutoVersionCheckingRequest>().Publish(false);
+                        IEventAggregator eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
+                        eventAggregator.GetEvent<UpdateAutoVersionCheckingRequest>().Publish(false);
                     }
                     isCheckforUpdateRunning = false;
                 }, scheduler);
@@ -512,8 +512,8 @@ namespace DRAVANIX.Client.Views
             
             if (!autoChecking)
             {
-                IEventAggregator eventAggregator2 = ServiceLocator.Current.GetInstance<IEventAggregator>();
-                eventAggregator2.GetEvent<UpdateAutoVersionCheckingRequest>().Publish(false);
+                IEventAggregator eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
+                eventAggregator.GetEvent<UpdateAutoVersionCheckingRequest>().Publish(false);
             }
         }
 

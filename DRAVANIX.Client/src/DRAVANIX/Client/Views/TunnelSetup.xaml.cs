@@ -38,8 +38,8 @@ namespace DRAVANIX.Client.Views
 			TunnelSetupViewModel viewModel = (TunnelSetupViewModel)this.DataContext; 
 			if (viewModel.IsViewInAddMode && ComboboxVPNProtocolType.SelectedItem != null)
 			{
-				NASEnumDisplayEntity tunnel = (NASEnumDisplayEntity)ComboboxVPNProtocolType.SelectedItem;
-				if(tunnel.EnumValue == "QBelt_Client")
+				NASEnumDisplayEntity selectedVPNType = (NASEnumDisplayEntity)ComboboxVPNProtocolType.SelectedItem;
+				if(selectedVPNType.EnumValue == "QBelt_Client")
 				{
 					IDialogService dialogService = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDialogService>();
 					bool useQbelt = false;
@@ -169,8 +169,8 @@ namespace DRAVANIX.Client.Views
 		/// </summary>
 		public void ScrollToTop()
 		{
-			var child = VisualTreeHelper.GetChildrenCount(vyprVPNListView);
-			if (child > 0)
+			var childCount = VisualTreeHelper.GetChildrenCount(vyprVPNListView);
+			if (childCount > 0)
 			{
 				var border = VisualTreeHelper.GetChild(vyprVPNListView, 0);
 				if (border is Decorator)
@@ -201,8 +201,8 @@ namespace DRAVANIX.Client.Views
 					}
 					else
 					{
-						NASEnumDisplayEntity tunnel = ((TunnelSetupViewModel)(this.DataContext)).SelectedVPNType;
-						if (tunnel.EnumValue == "QBelt_Client")
+						NASEnumDisplayEntity selectedVPNType = ((TunnelSetupViewModel)(this.DataContext)).SelectedVPNType;
+						if (selectedVPNType.EnumValue == "QBelt_Client")
 						{
 							if (txtDRAVANIXPort.Text == string.Empty)
 							{

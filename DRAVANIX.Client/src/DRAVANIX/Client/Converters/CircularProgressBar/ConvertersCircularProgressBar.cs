@@ -46,9 +46,9 @@ namespace DRAVANIX.Client.Converters.CircularProgressBar
             double hyp = aw / 2;
             // For example, width 100 at 25% is 90 degrees: cos 0 and sin 1 give (100, 50), the
             // middle of the right edge. Y is subtracted because screen Y grows downward.
-            double opp = Math.Cos(rad) * hyp;
-            double adj = Math.Sin(rad) * hyp;
-            return new Point(start.X + adj, start.Y - opp);
+            double dy = Math.Cos(rad) * hyp;
+            double dx = Math.Sin(rad) * hyp;
+            return new Point(start.X + dx, start.Y - dy);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
