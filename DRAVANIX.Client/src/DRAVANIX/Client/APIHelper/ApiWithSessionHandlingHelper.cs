@@ -71,7 +71,7 @@ namespace DRAVANIX.Client.APIHelper
 
             // Only this result with error code 39 leads to re-authentication. Any other failure is
             // returned as it is.
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 // All tunnel calls refresh the tier-1 session, whatever hostAddress points to.
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
@@ -97,7 +97,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.EditTunnel(tunnel, sid, hostAddress);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -119,7 +119,7 @@ namespace DRAVANIX.Client.APIHelper
             // this request or its retry.
             var response = await this.tier2Manager.EnableTunnel(vpnType, index, sid, GenericHelper.GetNASUriWithPortNumber(this.tier1NASEntry));
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -139,7 +139,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.DisableTunnel(vpnType, index, sid, hostAddress);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -159,7 +159,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.DeleteTunnel(vpnType, index, sid, hostAddress);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -179,7 +179,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.GetAllInterfaces(hostAddress, sid);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -199,7 +199,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.FetchAvailableTunnels(sid, hostAddress);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -219,7 +219,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.GetVyprVPNServers(hostAddress, sid, vyprVPNUsername, vyprVPNPassword);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -239,7 +239,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.CreateAndConnectVyprVPN(sid, hostAddress, vyprVPNUsername, vyprVPNPassword, vyprVPNIPAddress, vyprVPNPort, isProtocolPPTP, connectAutomatically, latitude, longitude, countryCode);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -266,7 +266,7 @@ namespace DRAVANIX.Client.APIHelper
         {
             var response = await this.tier2Manager.CreateOpenVPNConnection(sid, hostAddress, filePath, tunnel);
 
-            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == 39)
+            if (response.ServiceOperationResult == ServiceOperationResult.Failure && response.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 var authenticatedSessionId = await this.GetRefreshedSessionId(ConnectedNASTypeEnum.Tier1NAS);
 
@@ -288,7 +288,7 @@ namespace DRAVANIX.Client.APIHelper
         public async Task<ResponseModel<List<NASEntryModel>>> GetSurroundingNASList(string sid, string hostAddress, bool isTier1NAS = true)
         {
             var discoverResult = await this.dashboardManager.GetSurroundingNASList(sid, hostAddress);
-            if (discoverResult.ServiceOperationResult == ServiceOperationResult.Failure && discoverResult.ErrorCode == 39)
+            if (discoverResult.ServiceOperationResult == ServiceOperationResult.Failure && discoverResult.ErrorCode == (int)ErrorCodes.HTTP_ERROR_OK_SESSION_ID_TIMEOUT)
             {
                 // The default isTier1NAS value refreshes the tier-1 session. Passing false
                 // refreshes the tier-1 surrounding NAS, which always goes through the login view

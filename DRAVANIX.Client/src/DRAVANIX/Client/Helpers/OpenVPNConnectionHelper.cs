@@ -579,7 +579,7 @@ namespace DRAVANIX.Client.Helpers
             Logger.LogInfo("VPN Disconnected by:{0}", opvpnOutput);
             EventAggregator.GetEvent<OpenVPNConnectionInterruptedEvent>().Publish(new QTHConnectionReturnType()
             {
-                Arg = 28,
+                Arg = (int)QTH_ERRORCODE.E_DISCONNECT,
                 IsOperationSuccessful = false
             });
         }
@@ -660,7 +660,7 @@ namespace DRAVANIX.Client.Helpers
                     Logger.LogInfo("OpenVPN Watchdog: Disconnect Detected\n");
                     EventAggregator.GetEvent<OpenVPNConnectionInterruptedEvent>().Publish(new QTHConnectionReturnType()
                     {
-                        Arg = 28,
+                        Arg = (int)QTH_ERRORCODE.E_DISCONNECT,
                         IsOperationSuccessful = false
                     });
                     return;

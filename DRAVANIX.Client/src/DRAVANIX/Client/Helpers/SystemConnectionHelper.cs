@@ -325,7 +325,7 @@ namespace DRAVANIX.Client.Helpers
                 {
                     // The thread publishes the drop only once and then exits, so a new connect is
                     // needed to resume watching.
-                    EventAggregator.GetEvent<SystemConnectionInterruptedEvent>().Publish(new QTHConnectionReturnType() { Arg = 28, IsOperationSuccessful = false });
+                    EventAggregator.GetEvent<SystemConnectionInterruptedEvent>().Publish(new QTHConnectionReturnType() { Arg = (int)QTH_ERRORCODE.E_DISCONNECT, IsOperationSuccessful = false });
                     return;
                 }
             }

@@ -393,7 +393,7 @@ namespace DRAVANIX.Client.ViewModels
             {
                 // The selected entry is marked as type 0 before it is handed to the setup page in
                 // SaveDiscovered mode.
-                SelectedNASEntry.NASEntryType = 0;
+                SelectedNASEntry.NASEntryType = (long)DRAVANIX.Core.Constants.NASEntryTypeEnum.Discovered;
                 parameters.Add(NavigationParamKeys.SelectedNASEntry, SelectedNASEntry);
                 parameters.Add(NavigationParamKeys.NASSetupPageMode, NASSetupPageMode.SaveDiscovered);
                 // Listeners are told the source and target views before navigation starts.

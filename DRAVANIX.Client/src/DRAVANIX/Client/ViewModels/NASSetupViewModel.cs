@@ -1630,13 +1630,13 @@ namespace DRAVANIX.Client.ViewModels
 			{
 				// These VPNType codes match the labels shown. Any other code leaves the previous
 				// progress text.
-				if (SelectedNASEntry.NASEntryProperties.VPNType == 512)
+				if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.L2TP_IPSecClient)
 					ProgressText = string.Format(Strings.Dashboard_EnablingDRAVANIXServiceQPKG, "L2TP");
-				else if (SelectedNASEntry.NASEntryProperties.VPNType == 256)
+				else if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.PPTPClient)
 					ProgressText = string.Format(Strings.Dashboard_EnablingDRAVANIXServiceQPKG, "PPTP");
-				else if (SelectedNASEntry.NASEntryProperties.VPNType == 4096)
+				else if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.QBelt_Client)
 					ProgressText = string.Format(Strings.Dashboard_EnablingDRAVANIXServiceQPKG, "QBelt");
-				else if (SelectedNASEntry.NASEntryProperties.VPNType == 1024)
+				else if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.OpenVPN_Client)
 					ProgressText = string.Format(Strings.Dashboard_EnablingDRAVANIXServiceQPKG, "OpenVPN");
 
 				ThrowIfTaskCancelled(token);
@@ -1678,14 +1678,14 @@ namespace DRAVANIX.Client.ViewModels
 			// Maps the client's VPNType code to the device's server type: 4096 to 16, 256 to 1,
 			// 512 to 2, and 1024 to 4. Any other code gives 0.
 			int serverType = 0;
-			if (clientType == 4096)
-				serverType = 16;
-			else if (clientType == 256)
-				serverType = 1;
-			else if (clientType == 512)
-				serverType = 2;
-			else if (clientType == 1024)
-				serverType = 4;
+			if (clientType == (long)NASAPIConfigType.QBelt_Client)
+				serverType = (int)NASAPIConfigType.QBeltServer;
+			else if (clientType == (long)NASAPIConfigType.PPTPClient)
+				serverType = (int)NASAPIConfigType.PPTPServer;
+			else if (clientType == (long)NASAPIConfigType.L2TP_IPSecClient)
+				serverType = (int)NASAPIConfigType.L2TP_IPSecServer;
+			else if (clientType == (long)NASAPIConfigType.OpenVPN_Client)
+				serverType = (int)NASAPIConfigType.OpenVPNServer;
 
 			return serverType;
 		}
@@ -1833,13 +1833,13 @@ namespace DRAVANIX.Client.ViewModels
 					{
 
 						ThrowIfTaskCancelled(token);
-						if(SelectedNASEntry.NASEntryProperties.VPNType == 512)
+						if(SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.L2TP_IPSecClient)
 							ProgressText = string.Format(Strings.Dashboard_EnablingVPNServer, "L2TP");
-						else if (SelectedNASEntry.NASEntryProperties.VPNType == 256)
+						else if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.PPTPClient)
 							ProgressText = string.Format(Strings.Dashboard_EnablingVPNServer, "PPTP");
-						else if (SelectedNASEntry.NASEntryProperties.VPNType == 4096)
+						else if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.QBelt_Client)
 							ProgressText = string.Format(Strings.Dashboard_EnablingVPNServer, "QBelt");
-						else if (SelectedNASEntry.NASEntryProperties.VPNType == 1024)
+						else if (SelectedNASEntry.NASEntryProperties.VPNType == (long)NASAPIConfigType.OpenVPN_Client)
 							ProgressText = string.Format(Strings.Dashboard_EnablingVPNServer, "OpenVPN");
 
 						isVPNServerEnabled = await dashboardManager.EnableVPNServer(currentSid, GenericHelper.GetNASUriWithPortNumber(SelectedNASEntry, false), nVPNServerType);

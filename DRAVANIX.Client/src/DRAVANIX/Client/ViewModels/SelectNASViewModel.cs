@@ -139,13 +139,13 @@ namespace DRAVANIX.Client.ViewModels
             }
         }
 
-        public bool IsZENRATECCloudTabSelected => SelectedTabIndex == 1;
+        public bool IsZENRATECCloudTabSelected => SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab;
 
         public string FilterPopupButtonText
         {
             get
             {
-                return SelectedTabIndex == 1 ? Strings.SelectNAS_FilterTextSortandFilter : Strings.SelectNAS_FilterTextSort;
+                return SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab ? Strings.SelectNAS_FilterTextSortandFilter : Strings.SelectNAS_FilterTextSort;
             }
         }
 
@@ -220,7 +220,7 @@ namespace DRAVANIX.Client.ViewModels
             get
             {
                 // A null collection counts as empty.
-                return SelectedTabIndex == 1 ? (NASEntriesZENRATECCloud ?? new ObservableCollection<NASEntryModel>()).Any() : (NASEntriesSaved ?? new ObservableCollection<NASEntryModel>()).Any();
+                return SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab ? (NASEntriesZENRATECCloud ?? new ObservableCollection<NASEntryModel>()).Any() : (NASEntriesSaved ?? new ObservableCollection<NASEntryModel>()).Any();
             }
         }
 
@@ -238,7 +238,7 @@ namespace DRAVANIX.Client.ViewModels
         /// The cloud tab always reports results, so the no-result message only applies to the saved
         /// tab.
         /// </summary>
-        public bool IsAnySearchResultAvailable => SelectedTabIndex == 1 || (NASEntriesSaved ?? new ObservableCollection<NASEntryModel>()).Any();
+        public bool IsAnySearchResultAvailable => SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab || (NASEntriesSaved ?? new ObservableCollection<NASEntryModel>()).Any();
 
         public ObservableCollection<NASEnumDisplayEntity> SortNASDevicesOptions
         {
@@ -260,7 +260,7 @@ namespace DRAVANIX.Client.ViewModels
                 SetProperty(ref selectedTabIndex, value, nameof(SelectedTabIndex));
                 // The sort choice is swapped before the options are rebuilt, so the checked radio
                 // button matches the tab being shown.
-                selectedSortOption = SelectedTabIndex == 1 ? selectedSortOptionTabZENRATECCloud : selectedSortOptionTabSaved;
+                selectedSortOption = SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab ? selectedSortOptionTabZENRATECCloud : selectedSortOptionTabSaved;
                 SetNASDevicesDefaultSortOptions();
                 // Clearing the search also rebuilds the visible list for the new tab through the
                 // SearchText setter.
@@ -323,11 +323,11 @@ namespace DRAVANIX.Client.ViewModels
             GetAllNASProfilesForQID();
             if (param.Any((p) => p.Key == NavigationParamKeys.SelectedTabZENRATECCloud))
             {
-                SelectedTabIndex = 1;
+                SelectedTabIndex = (int)SelectedTab.MyZenratecCloudTab;
             }
             else if (param.Any((p) => p.Key == NavigationParamKeys.SelectedTabSaved))
             {
-                SelectedTabIndex = 0;
+                SelectedTabIndex = (int)SelectedTab.SavedProfilesTab;
             }
             bool navigateToDiscover = param.Any((p) => p.Key == NavigationParamKeys.NavigateToDiscoverDevices);
 
@@ -341,7 +341,7 @@ namespace DRAVANIX.Client.ViewModels
                 }
                 else if (NASEntriesZENRATECCloud != null && NASEntriesZENRATECCloud.Any())
                 {
-                    SelectedTabIndex = 1;
+                    SelectedTabIndex = (int)SelectedTab.MyZenratecCloudTab;
                 }
             }
             // Assigning SearchText reruns UpdateSearchResults, so the visible list is re-filtered
@@ -543,9 +543,9 @@ namespace DRAVANIX.Client.ViewModels
         {
             // On the cloud tab, type 999 is changed to 1 before the setup page mode is chosen.
             // This changes the selected entry itself.
-            if (SelectedTabIndex == 1 && (int)SelectedNASDevice.NASEntryType == 999)
+            if (SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab && (int)SelectedNASDevice.NASEntryType == (int)NASEntryTypeEnum.Default)
             {
-                SelectedNASDevice.NASEntryType = 1;
+                SelectedNASDevice.NASEntryType = (long)NASEntryTypeEnum.ImportedFromQID;
             }
             NavigationParameters param = new NavigationParameters();
             param.Add(NavigationParamKeys.SelectedNASEntry, SelectedNASDevice);
@@ -782,7 +782,7 @@ namespace DRAVANIX.Client.ViewModels
 
                 // The cloud tab is selected even when nothing came back. With no accounts signed
                 // in, the sign-in dialog is opened instead.
-                SelectedTabIndex = 1;
+                SelectedTabIndex = (int)SelectedTab.MyZenratecCloudTab;
                 IsLoading = false;
             }
             else
@@ -817,7 +817,7 @@ namespace DRAVANIX.Client.ViewModels
             // If parsing fails, the default enum value, 0, is stored as the sort option.
             bool result = Enum.TryParse(enumValue, out parsedEnumValue);
             selectedSortOption = parsedEnumValue;
-            if (SelectedTabIndex == 0)
+            if (SelectedTabIndex == (int)SelectedTab.SavedProfilesTab)
             {
                 selectedSortOptionTabSaved = parsedEnumValue;
             }
@@ -967,9 +967,9 @@ namespace DRAVANIX.Client.ViewModels
             {
                 // Latency sorting is offered only on the saved tab. A tab index other than 0 or 1
                 // yields an empty option list.
-                if (SelectedTabIndex == 1 && (kvp.Key == NASDevicesSortOptions.LatecyDescending.ToString() || kvp.Key == NASDevicesSortOptions.LatencyAscending.ToString()))
+                if (SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab && (kvp.Key == NASDevicesSortOptions.LatecyDescending.ToString() || kvp.Key == NASDevicesSortOptions.LatencyAscending.ToString()))
                     continue;
-                else if (SelectedTabIndex == 0 || SelectedTabIndex == 1)
+                else if (SelectedTabIndex == (int)SelectedTab.SavedProfilesTab || SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab)
                 {
                     SortNASDevicesOptions.Add(new NASEnumDisplayEntity
                     {
@@ -1074,7 +1074,7 @@ namespace DRAVANIX.Client.ViewModels
             List<NASEntryModel> collectionToFilter = new List<NASEntryModel>();
             filter = filter ?? string.Empty;
             IsLoading = true;
-            if (SelectedTabIndex == 0)
+            if (SelectedTabIndex == (int)SelectedTab.SavedProfilesTab)
             {
                 // The saved list is cleared before filtering. Matching ignores case by
                 // upper-casing both sides, and an empty or null filter matches every name.
@@ -1094,7 +1094,7 @@ namespace DRAVANIX.Client.ViewModels
         private void ApplyFilterOnCollection(List<NASEntryModel> collectionToFilter)
         {
             IsLoading = true;
-            if (SelectedTabIndex == 1)
+            if (SelectedTabIndex == (int)SelectedTab.MyZenratecCloudTab)
             {
                 // The account clause narrows the list only when grouping is on and at least one
                 // account is ticked; then only entries whose AssociatedQID is a ticked account

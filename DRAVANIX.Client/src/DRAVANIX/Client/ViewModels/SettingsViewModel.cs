@@ -706,7 +706,7 @@ namespace DRAVANIX.Client.ViewModels
             // Every setter above flags a change, so the flag is cleared only after the fields have
             // been reloaded from the stored settings.
             this.IsChangeInConnection = false;
-            SelectedTabIndex = 0;
+            SelectedTabIndex = (int)SettingsMenuItemType.Connection;
             NavigationParameters parameter = navigationContext.Parameters;
             var isConnectedParam = parameter["IsConnectedParam"];
             // A missing parameter is treated as not connected. When the parameter is present, it
@@ -741,7 +741,7 @@ namespace DRAVANIX.Client.ViewModels
             {
                 if (this.IsDNSValidationFailed)
                 {
-                    this.SelectedTabIndex = 2;
+                    this.SelectedTabIndex = (int)SettingsMenuItemType.DNS;
                     this.RaisePropertyChanged("ManualDNSAddress");
                     ConfirmationMessage = string.Empty;
                     ShowValidationErrorMessage = true;
@@ -769,9 +769,9 @@ namespace DRAVANIX.Client.ViewModels
             ShowValidationErrorMessage = false;
             switch (SelectedTabIndex)
             {
-                case 0: //General settings tab
+                case (int)SettingsMenuItemType.Connection: //General settings tab
                     break;
-                case 2: // DNS settings tab
+                case (int)SettingsMenuItemType.DNS: // DNS settings tab
                     // Leaving tab 2 with unsaved edits reverts only the DNS fields to their stored
                     // values. The other connection fields keep their edits.
                     if (this.IsChangeInConnection)
@@ -784,7 +784,7 @@ namespace DRAVANIX.Client.ViewModels
                         this.IsChangeInConnection = false;
                     }
                     break;
-                case 3: // Logging settings tab
+                case (int)SettingsMenuItemType.Logs: // Logging settings tab
                     break;
             }
         }

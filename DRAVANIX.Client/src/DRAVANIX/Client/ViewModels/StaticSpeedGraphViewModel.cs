@@ -381,18 +381,15 @@ namespace DRAVANIX.Client.ViewModels
             }
             else if (maxSpeed < (conversionFactorKBytes))
             {
-                double conversionFactor = 1024;
-                return Math.Round((maxSpeed / conversionFactor), 2) + KBPS; ;
+                return Math.Round((maxSpeed / conversionFactorBytes), 2) + KBPS;
             }
             else if (maxSpeed < (conversionFactorMBytes))
             {
-                double conversionFactor = Math.Pow(1024, 2);
-                return Math.Round((maxSpeed / conversionFactor), 2) + MBPS; ;
+                return Math.Round((maxSpeed / conversionFactorKBytes), 2) + MBPS;
             }
             else
             {
-                double conversionFactor = Math.Pow(1024, 3);
-                return Math.Round((maxSpeed / conversionFactor), 2) + GBPS; ;
+                return Math.Round((maxSpeed / conversionFactorMBytes), 2) + GBPS;
             }
         }
 

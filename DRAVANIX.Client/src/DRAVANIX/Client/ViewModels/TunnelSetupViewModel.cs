@@ -794,7 +794,7 @@ namespace DRAVANIX.Client.ViewModels
                             {
                                 // A status of 1 is treated as connected. Any other value starts
                                 // the polling in ReFetchStatusOnConnection before navigating back.
-                                if (addNewTunnelResponse.Data.TunnelStatus != 1)
+                                if (addNewTunnelResponse.Data.TunnelStatus != (int)TunnelStatus.Connected)
                                 {
                                     await ReFetchStatusOnConnection(addNewTunnelResponse.Data);
                                 }
@@ -1444,7 +1444,7 @@ namespace DRAVANIX.Client.ViewModels
                 {
                     // Same rule as the VyprVPN path: any status other than 1 starts polling before
                     // navigating back.
-                    if(enableTunnelResponse.Data.TunnelStatus != 1)
+                    if(enableTunnelResponse.Data.TunnelStatus != (int)TunnelStatus.Connected)
                     {
                         await ReFetchStatusOnConnection(enableTunnelResponse.Data);
                     }
@@ -1502,7 +1502,7 @@ namespace DRAVANIX.Client.ViewModels
                     // any further polls use the refreshed Index, VPNType and status.
                     tunnel = enableTunnelResponse.Data;
 
-                    if (tunnel.TunnelStatus == 1)
+                    if (tunnel.TunnelStatus == (int)TunnelStatus.Connected)
                     {
                         isConnectedSuccessfully = true;
                         break;
