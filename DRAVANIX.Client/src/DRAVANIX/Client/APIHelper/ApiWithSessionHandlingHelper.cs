@@ -81,8 +81,7 @@ namespace DRAVANIX.Client.APIHelper
                     // The retry goes back through this same method. If it also fails with code 39,
                     // another refresh and prompt follow, so the loop ends only when a call
                     // succeeds, fails differently, or no session id is obtained.
-                    response = await this.AddNewTunnel(tunnel, authenticatedSessionId, hostAddress);
-                    return response;
+                    return await this.AddNewTunnel(tunnel, authenticatedSessionId, hostAddress);
                 }
 
                 // No session id was obtained, for example because the user cancelled, so the
@@ -103,8 +102,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.EditTunnel(tunnel, authenticatedSessionId, hostAddress);
-                    return response;
+                    return await this.EditTunnel(tunnel, authenticatedSessionId, hostAddress);
                 }
 
                 return response;
@@ -125,8 +123,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.EnableTunnel(vpnType, index, authenticatedSessionId, GenericHelper.GetNASUriWithPortNumber(this.tier1NASEntry));
-                    return response;
+                    return await this.EnableTunnel(vpnType, index, authenticatedSessionId, GenericHelper.GetNASUriWithPortNumber(this.tier1NASEntry));
                 }
 
                 return response;
@@ -145,8 +142,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.DisableTunnel(vpnType, index, authenticatedSessionId, hostAddress);
-                    return response;
+                    return await this.DisableTunnel(vpnType, index, authenticatedSessionId, hostAddress);
                 }
 
                 return response;
@@ -165,8 +161,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.DeleteTunnel(vpnType, index, authenticatedSessionId, hostAddress);
-                    return response;
+                    return await this.DeleteTunnel(vpnType, index, authenticatedSessionId, hostAddress);
                 }
 
                 return response;
@@ -185,8 +180,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.GetAllInterfaces(hostAddress, authenticatedSessionId);
-                    return response;
+                    return await this.GetAllInterfaces(hostAddress, authenticatedSessionId);
                 }
 
                 return response;
@@ -205,8 +199,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.FetchAvailableTunnels(authenticatedSessionId, hostAddress);
-                    return response;
+                    return await this.FetchAvailableTunnels(authenticatedSessionId, hostAddress);
                 }
 
                 return response;
@@ -225,8 +218,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.GetVyprVPNServers(hostAddress, authenticatedSessionId, vyprVPNUsername, vyprVPNPassword);
-                    return response;
+                    return await this.GetVyprVPNServers(hostAddress, authenticatedSessionId, vyprVPNUsername, vyprVPNPassword);
                 }
 
                 return response;
@@ -245,8 +237,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.CreateAndConnectVyprVPN(authenticatedSessionId, hostAddress, vyprVPNUsername, vyprVPNPassword, vyprVPNIPAddress, vyprVPNPort, isProtocolPPTP, connectAutomatically, latitude, longitude, countryCode);
-                    return response;
+                    return await this.CreateAndConnectVyprVPN(authenticatedSessionId, hostAddress, vyprVPNUsername, vyprVPNPassword, vyprVPNIPAddress, vyprVPNPort, isProtocolPPTP, connectAutomatically, latitude, longitude, countryCode);
                 }
 
                 return response;
@@ -272,8 +263,7 @@ namespace DRAVANIX.Client.APIHelper
 
                 if (!string.IsNullOrWhiteSpace(authenticatedSessionId))
                 {
-                    response = await this.CreateOpenVPNConnection(authenticatedSessionId, hostAddress, filePath, tunnel);
-                    return response;
+                    return await this.CreateOpenVPNConnection(authenticatedSessionId, hostAddress, filePath, tunnel);
                 }
 
                 return response;
@@ -329,8 +319,7 @@ namespace DRAVANIX.Client.APIHelper
                 {
                     // This retries with the new id, so a new id that is rejected again starts
                     // another refresh.
-                    authenticateSIDResponse = await this.LoginWithSID(refreshedSessionId, hostAddress, nasType);
-                    return authenticateSIDResponse;
+                    return await this.LoginWithSID(refreshedSessionId, hostAddress, nasType);
                 }
 
                 return authenticateSIDResponse;
@@ -392,8 +381,7 @@ namespace DRAVANIX.Client.APIHelper
                     // The server answered but rejected the credentials, so the prompt opens again
                     // with the failure flag set. This repeats until the user passes or cancels,
                     // with no retry limit.
-                    var refreshedSessionId = await this.GetRefreshedSessionId(nasType, true);
-                    return refreshedSessionId;
+                    return await this.GetRefreshedSessionId(nasType, true);
                 }
                 else
                     return string.Empty;
@@ -456,17 +444,15 @@ namespace DRAVANIX.Client.APIHelper
 
         private async Task<ResponseModel<NASAuthenticationModel>> AuthenticateNAS(NASEntryModel nasEntry)
         {
-            var sessionId = string.Empty;
             // The password is sent as stored in the entry, which is the base64 form written by the
             // prompts. The user name and address come from the same entry.
-            var authenticateResult = await this.dashboardManager.AuthenticateUser(
+            return await this.dashboardManager.AuthenticateUser(
                            new AuthenticationRequestEntity
                            {
                                EnryptedPassword = nasEntry.NASEntryProperties.Password,
                                RemoteIP = GenericHelper.GetNASUriWithPortNumber(nasEntry),
                                UserName = nasEntry.NASEntryProperties.UserName
                            }, null);
-            return authenticateResult;
         }
 
         /// <summary>

@@ -137,7 +137,7 @@ namespace DRAVANIX.Client.Helpers
     {
         public object Source
         {
-            get { return (object)GetValue(SourceProperty); }
+            get { return GetValue(SourceProperty); }
             set { SetValue(SourceProperty, value); }
         }
 
@@ -158,7 +158,7 @@ namespace DRAVANIX.Client.Helpers
 
         public object Target
         {
-            get { return (object)GetValue(TargetProperty); }
+            get { return GetValue(TargetProperty); }
             set { SetValue(TargetProperty, value); }
         }
 

@@ -321,7 +321,6 @@ namespace DRAVANIX.Client.ViewModels
         {
             //To update the list each time new device is added
             var listToAppend = await savedNASManager.GetMyZENRATECCloudNASEntries(savedQID.AccessToken, 0, 100);
-            var result = listToAppend;
             //Delete previous entries and re-add them
             if (AllNASEntries.Any(a => a.AssociatedQID == savedQID.ID))
             {
@@ -348,13 +347,13 @@ namespace DRAVANIX.Client.ViewModels
                 }
             }
 
-            if (result != null && result.Any())
+            if (listToAppend != null && listToAppend.Any())
             {
                 // VPN status is requested one device at a time, in order. Devices with no
                 // CloudDeviceId keep whatever status the fetch returned.
-                for (var i = 0; i < result.Count; i++)
+                for (var i = 0; i < listToAppend.Count; i++)
                 {
-                    var r = result[i];
+                    var r = listToAppend[i];
                     if (!string.IsNullOrEmpty(r.CloudDeviceId))
                     {
                         var ret = await savedNASManager.GetDeviceVPNStatus(savedQID.AccessToken, r.CloudDeviceId);
@@ -365,15 +364,15 @@ namespace DRAVANIX.Client.ViewModels
 
                 // Ownership fields are stamped after the status lookups so that CanImport reflects
                 // the final IsVPNEnabled and IsQBeltEnabled values.
-                result.ForEach(r =>
+                listToAppend.ForEach(r =>
                 {
                     r.AssociatedQID = savedQID.ID;
                     r.ZENRATECCloudID = savedQID.ZENRATECCloudID;
                     r.NASEntryType = (long)NASEntryTypeEnum.ImportedFromQID;
                     r.CanImport = r.IsVPNEnabled > 0 || r.IsQBeltEnabled;
                 });
-                AllNASEntries.AddRange(result);
-                NASEntriesZENRATECCloud.AddRange(result);
+                AllNASEntries.AddRange(listToAppend);
+                NASEntriesZENRATECCloud.AddRange(listToAppend);
                 if (NASEntriesZENRATECCloud.Any())
                 {
                     // Looks up locations concurrently, with the degree set to twice the processor

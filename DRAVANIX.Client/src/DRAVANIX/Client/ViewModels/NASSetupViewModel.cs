@@ -392,7 +392,7 @@ namespace DRAVANIX.Client.ViewModels
 				SetProperty(ref selectedVPNProtocol, value);
 				if (value != null && SelectedNASEntry != null)
 				{
-					SelectedNASEntry.NASEntryProperties.VPNType = (long)(NASAPIConfigType)value.EnumValue.ToEnum<NASAPIConfigType>();
+					SelectedNASEntry.NASEntryProperties.VPNType = (long)value.EnumValue.ToEnum<NASAPIConfigType>();
 					// Username length limit per protocol: 127 for OPENVPN_QBELT, 64 for QBELT, and
 					// 255 otherwise.
 					if (value.EnumValue == NASAPIConfigType.OpenVPNClient.ToString())

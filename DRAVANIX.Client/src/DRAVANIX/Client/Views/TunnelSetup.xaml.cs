@@ -201,7 +201,7 @@ namespace DRAVANIX.Client.Views
 					}
 					else
 					{
-						NASEnumDisplayEntity selectedVPNType = ((TunnelSetupViewModel)(this.DataContext)).SelectedVPNType;
+						NASEnumDisplayEntity selectedVPNType = viewModel.SelectedVPNType;
 						if (selectedVPNType.EnumValue == "QBelt_Client")
 						{
 							if (txtDRAVANIXPort.Text == string.Empty)
