@@ -18,7 +18,7 @@ namespace DRAVANIX.Client.Services.Contracts
 
         Task<ResponseModel<V>> Execute<V>(string baseUri, string requestUrl,
                             RemoteCertificateValidationCallback pCallback = null,
-                            bool bDisableAutoRedirect = false, int httpAction = (int)Method.POST, int? timeOutMinutes = null, CancellationToken token = default(CancellationToken));
+                            bool bDisableAutoRedirect = false, int httpAction = 1, int? timeOutMinutes = null, CancellationToken token = default(CancellationToken));
 
         Task<ResponseModel<V>> Execute<V>(FormUrlEncodedContent formContent, string baseUri, string requestUrl);
 
