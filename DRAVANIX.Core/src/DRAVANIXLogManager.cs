@@ -194,7 +194,7 @@ namespace DRAVANIX.Core
 
             // The merged file sits inside the folder that gets zipped, so it is included in the
             // archive.
-            string fileToCopy = folderpathForMerge + "\\" + "FeedBack_" + GetCurrentDateTimeForDebugLogs() + ".log";
+            string mergedLogFilePath = folderpathForMerge + "\\" + "FeedBack_" + GetCurrentDateTimeForDebugLogs() + ".log";
             string zipPath = folderPath + "\\" + "FeedBack_" + GetCurrentDateTimeForDebugLogs() + ".zip";
 
             // to copy vpn logs from user profile folder
@@ -209,7 +209,7 @@ namespace DRAVANIX.Core
 
             // for merging logFiles
             List<FileInfo> fileInfoLog = GetFilesFromOfDirectory(LogFolderName);
-            using (var output = File.Create(fileToCopy))
+            using (var output = File.Create(mergedLogFilePath))
             {
                 foreach (var file in fileInfoLog)
                 {
@@ -267,10 +267,8 @@ namespace DRAVANIX.Core
 
         private static string GetCurrentDateTimeForDebugLogs()
         {
-            string dateTimeInTenSecondFormat;
             // Date only, which makes the names of feedback folders and archives per-day.
-            dateTimeInTenSecondFormat = DateTime.Now.ToString("yyyy-MM-dd");
-            return dateTimeInTenSecondFormat;
+            return DateTime.Now.ToString("yyyy-MM-dd");
         }
     }
 }

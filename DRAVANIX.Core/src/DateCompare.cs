@@ -11,16 +11,16 @@ namespace DRAVANIX.Core
         /// </summary>
         public static bool CompareTimeSpan(TimeSpan filterTime, string date)
         {
-            DateTime secondBoundaryTime = DateTime.MinValue;
+            DateTime parsedTime = DateTime.MinValue;
             if (!string.IsNullOrEmpty(date))
             {
                 // An empty or unparsable date stays DateTime.MinValue, so the method then returns
                 // false.
-                DateTime.TryParse(date, out secondBoundaryTime);
+                DateTime.TryParse(date, out parsedTime);
             }
 
-            var firstBoundaryTime = DateTime.Now.Subtract(filterTime);
-            return firstBoundaryTime < secondBoundaryTime;
+            var cutoffTime = DateTime.Now.Subtract(filterTime);
+            return cutoffTime < parsedTime;
 
         }
     }

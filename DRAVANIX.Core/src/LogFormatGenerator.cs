@@ -179,11 +179,9 @@ namespace DRAVANIX.Core
         /// <returns>String</returns>
         public static string GetCurrentDateTimeForDebugLogs()
         {
-            string dateTimeInTenSecondFormat;
             // Local time with four fractional-second digits, for example "2024-01-05
             // 13:07:42:1234". A colon, not a dot, separates the fraction.
-            dateTimeInTenSecondFormat = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:ffff");
-            return dateTimeInTenSecondFormat;
+            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:ffff");
         }
     }
 }
