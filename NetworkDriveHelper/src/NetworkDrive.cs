@@ -284,15 +284,15 @@ namespace NetworkDriveHelper
 
                             // Take the string (Net path) from position 2, skipping
                             // the \\ prefix in \\Server\Resource
-                            String aString = sNetworkPath.Substring(2);
-                            String[] aStrings;
+                            String serverAndShare = sNetworkPath.Substring(2);
+                            String[] pathParts;
 
-                            // aStrings[0] is the server part: "\\srv\share" gives "srv".
-                            aStrings = aString.Split(new[] { '\\' });
+                            // pathParts[0] is the server part: "\\srv\share" gives "srv".
+                            pathParts = serverAndShare.Split(new[] { '\\' });
 
                             // Now cancel the connection to a share (i.e. \\server)
                             // rather then a resource like \\server\share
-                            iRC = WNetCancelConnection(aStrings[0], 0);
+                            iRC = WNetCancelConnection(pathParts[0], 0);
                         }
                         // if error we should still have one more retry left in this
                         // loop before the loop gives up!

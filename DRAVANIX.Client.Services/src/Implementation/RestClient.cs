@@ -250,7 +250,7 @@ namespace DRAVANIX.Client.Services.Implementation
                     if (pCallback != null)
                         ServicePointManager.ServerCertificateValidationCallback = pCallback;
                     else
-                        ServicePointManager.ServerCertificateValidationCallback = (d, l, p, q) => { return true; };
+                        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => { return true; };
 
                     try
                     {

@@ -333,16 +333,16 @@ namespace DRAVANIX.DataAccess.Base
             List<object> keyValues = null;
 
             // Get the instance of the object
-            var myObject = entry.Entity;
+            var entity = entry.Entity;
 
             // Only properties carrying [Key] count. Keys set by naming convention or fluent
             // configuration are not seen, and the result is then null.
-            IEnumerable<PropertyInfo> _propertyInfo = myObject.GetType().GetProperties().Where(prop => Attribute.IsDefined(prop, typeof(KeyAttribute)));
+            IEnumerable<PropertyInfo> keyProperties = entity.GetType().GetProperties().Where(prop => Attribute.IsDefined(prop, typeof(KeyAttribute)));
             // Materialised once so that Any and Select below don't run the filter twice.
-            IList<PropertyInfo> propertyInfo = _propertyInfo as IList<PropertyInfo> ?? _propertyInfo.ToList();
+            IList<PropertyInfo> propertyInfo = keyProperties as IList<PropertyInfo> ?? keyProperties.ToList();
             if (propertyInfo.Any())
             {
-                keyValues = propertyInfo.Select(primaryKey => primaryKey.GetValue(myObject, null)).ToList();
+                keyValues = propertyInfo.Select(primaryKey => primaryKey.GetValue(entity, null)).ToList();
             }
             return keyValues;
         }
