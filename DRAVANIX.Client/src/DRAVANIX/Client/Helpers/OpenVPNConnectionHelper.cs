@@ -57,7 +57,7 @@ namespace DRAVANIX.Client.Helpers
             OpenVPN_Status_Disconnect=4
         }
         private static OpenVPNStatus currentStatus { get; set; }
-        static AutoResetEvent waitSystemDialEvent = new AutoResetEvent(false);
+        static AutoResetEvent connectWaitEvent = new AutoResetEvent(false);
         private static string openVPNExec = string.Empty;
 
 
@@ -353,10 +353,10 @@ namespace DRAVANIX.Client.Helpers
             var token = cancellationTokenVPN.Token;
             // The output parser sets this event, on success or on a recognised failure, and
             // CancelCurentOperation sets it on a cancel; it has no timeout of its own.
-            waitSystemDialEvent.Reset();  // wait for the dial callback to be triggered to prove that the connection is timeout.
+            connectWaitEvent.Reset();  // wait for the dial callback to be triggered to prove that the connection is timeout.
             // Cancelling the token stops this await only if the task has not begun running; once
             // WaitOne is running, only the event set by CancelCurentOperation ends it.
-            await Task.Run(() => { waitSystemDialEvent.WaitOne(); }, token);
+            await Task.Run(() => { connectWaitEvent.WaitOne(); }, token);
 
             //clean working dir after connection established
             //remove username/password file
@@ -477,7 +477,7 @@ namespace DRAVANIX.Client.Helpers
                 Process process = connectionProcess;
                 connectionProcess = null;
                 StopProgram(process);
-                waitSystemDialEvent.Set();
+                connectWaitEvent.Set();
                 return true;
             }
 
@@ -491,7 +491,7 @@ namespace DRAVANIX.Client.Helpers
         {
             Logger.LogInfo("VPN connection Error:{0}", errOutput);
             currentStatus = OpenVPNStatus.OpenVPN_Status_Disconnect;
-            waitSystemDialEvent.Set();
+            connectWaitEvent.Set();
         }
         private static void MonitorOpenVPNWhileConnecting(string opvpnOutput)
         {
@@ -500,7 +500,7 @@ namespace DRAVANIX.Client.Helpers
             if(opvpnOutput.IndexOf(OPENVPN_OUTPUT_CONNECTED)>0)
             {
                 currentStatus = OpenVPNStatus.OpenVPN_Status_Connected;
-                waitSystemDialEvent.Set();
+                connectWaitEvent.Set();
             }
             else if(opvpnOutput.IndexOf(OPENVPN_MSG_PROJECTION_INFORMATION)>0 || opvpnOutput.IndexOf(OPENVPN_MSG_PROJECTION_INFORMATION_WIN32) > 0)
             {
@@ -508,11 +508,11 @@ namespace DRAVANIX.Client.Helpers
                 if (proj > 0)
                 {
                     proj+= OPENVPN_MSG_PROJECTION_INFORMATION_FLAG.Length;
-                    string projectInfo = opvpnOutput.Substring(proj, 16);
-                    proj = projectInfo.LastIndexOf('/');
-                    string serverIP = projectInfo;
+                    string projectionInfo = opvpnOutput.Substring(proj, 16);
+                    proj = projectionInfo.LastIndexOf('/');
+                    string serverIP = projectionInfo;
                     if (proj > 0)
-                        serverIP = projectInfo.Substring(0, proj);
+                        serverIP = projectionInfo.Substring(0, proj);
                     proj =serverIP.LastIndexOf('.');
                     if(proj>0)
                         ProjectedServerIPAddress = string.Format("{0}.1", serverIP.Substring(0, proj)).Trim();

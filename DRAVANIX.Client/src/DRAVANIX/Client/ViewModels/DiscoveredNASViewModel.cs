@@ -349,7 +349,7 @@ namespace DRAVANIX.Client.ViewModels
             {
                 // Clearing the bound list drops the selection. It is remembered by MAC address and
                 // restored only if that device still passes the filter.
-                string currentSelect = this.SelectedNASEntry == null ? string.Empty : this.SelectedNASEntry.MACAddress;
+                string selectedMacAddress = this.SelectedNASEntry == null ? string.Empty : this.SelectedNASEntry.MACAddress;
                 if (!string.IsNullOrWhiteSpace(searchText))
                 {
                     IsLoading = true;
@@ -363,9 +363,9 @@ namespace DRAVANIX.Client.ViewModels
                     this.DiscoveredDevices.Clear();
                     this.DiscoveredDevices.AddRange(this.allDiscoveredDevices.OrderBy(nas => nas.Name));
                 }
-                if(!string.IsNullOrEmpty(currentSelect))
+                if(!string.IsNullOrEmpty(selectedMacAddress))
                 {
-                    var resumeSelection =  DiscoveredDevices.FirstOrDefault(entry => entry.MACAddress == currentSelect);
+                    var resumeSelection =  DiscoveredDevices.FirstOrDefault(entry => entry.MACAddress == selectedMacAddress);
                     if(resumeSelection != null)
                     {
                         SelectedNASEntry = resumeSelection;

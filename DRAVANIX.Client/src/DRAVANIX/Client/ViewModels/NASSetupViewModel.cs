@@ -1961,8 +1961,8 @@ namespace DRAVANIX.Client.ViewModels
 						bool isAdmin = authResult.Item3;
 
 						//do check dravanix and privilege first
-						bool getMoreSettings = await CheckDRAVANIXServiceInstalledAndEnabled(isAdmin, token);
-						if (getMoreSettings)
+						bool isServiceReady = await CheckDRAVANIXServiceInstalledAndEnabled(isAdmin, token);
+						if (isServiceReady)
 						{
 							if (isAdmin)
 							{

@@ -243,8 +243,8 @@ namespace DRAVANIX.Client.ViewModels
                     // The retention period must parse as an integer from 7 to 365 inclusive. For
                     // example, "6", "366" and "abc" all give the validation string.
                     case "KeepLogsForDays":
-                        int menuTypeValue;
-                        if (!int.TryParse(KeepLogsForDays, out menuTypeValue) || menuTypeValue < 7 || menuTypeValue > 365)
+                        int days;
+                        if (!int.TryParse(KeepLogsForDays, out days) || days < 7 || days > 365)
                         {
                             result = Strings.Settings_KeepLogsForDaysValidation;
                         }

@@ -301,7 +301,6 @@ namespace DRAVANIX.Client.ViewModels
                     //Step 2: Calculated iteration to show log as per 5 minute interval. to add as per time stamp
                     //Take actual 5 mins Timespan
                     TimeSpan fiveMinuteInterval = new TimeSpan(0, 5, 0);
-                    DateTime passingTime = actualTimeDuration;
                     //Suppose someone chose 30 mins then 30mins/5mins = 6 so this loop will execute 6 times to show log as per 5 mins interval
                     long numberOfFiveMinuteIterations = filterTime.Ticks / fiveMinuteInterval.Ticks;
                     //Now start the loop and check if any time between @actualTime and @actualTime + 5 mins then add in final list
