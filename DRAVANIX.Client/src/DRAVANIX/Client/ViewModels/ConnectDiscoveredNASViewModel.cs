@@ -415,12 +415,7 @@ namespace DRAVANIX.Client.ViewModels
                 {
                     // A rejected sign-in reopens the credential popup flagged as a failure; if the
                     // user continues, sign-in is retried with the credentials entered there.
-                    bool canConnect = ShowUserCredentialsPopup(true);
-                    if (canConnect)
-                    {
-                        IsLoading = true;
-                        await ProcessAuthenticateResult(await AuthenticateNASUser());
-                    }
+                    await ShowUserCredentialsPopupForAuthentication(true);
                 }
             }
             else
@@ -509,8 +504,6 @@ namespace DRAVANIX.Client.ViewModels
                 //Setting Tier1 and Tier2 NAS details
                 if (isTier1NASConnection)
                 {
-                    // The selected entry is cast to Tier2Model in both tiers, so the passed entry
-                    // must be of that type.
                     Tier1NASIconPath = SelectedNASEntry.IconPath;
                     Tier1NASName = SelectedNASEntry.Name;
 
