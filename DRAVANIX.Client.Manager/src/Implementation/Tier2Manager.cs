@@ -175,10 +175,9 @@ namespace DRAVANIX.Client.Manager.Implementation
             String filePath,
             NASEntryModel tunnel)
         {
-            // Stays -1 when the profile call succeeds with a non-success code, or fails with an
-            // error this method does not single out. Those outcomes are still reported as
-            // Successful with index -1, so callers must check Data rather than only the result
-            // flag.
+            // Stays -1 when the profile call succeeds with a non-success code; that outcome is
+            // still reported as Successful with index -1, so callers must check Data rather than
+            // only the result flag. A failed upload or profile call returns its own error code.
             Int32 newTunnelIndex = -1;
 
             ResponseModel<OpenVPNSettingsResponseEntity> openVPNSettings = await this.tier2CommunicationManager.UploadOpenVPNFile(
@@ -210,18 +209,17 @@ namespace DRAVANIX.Client.Manager.Implementation
                     {
                         newTunnelIndex = openVPNProfileCreate.Data.data.index;
                     }
-                } else if(openVPNProfileCreate.ServiceOperationResult == ServiceOperationResult.Failure && openVPNProfileCreate.ErrorCode == (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration)
+                } else if(openVPNProfileCreate.ServiceOperationResult == ServiceOperationResult.Failure)
                 {
-                    // Profile creation failed because of the OpenVPN process or its configuration.
-                    // The error is returned as a Failed response instead of the Successful, -1
-                    // result used for other failures.
-                    return new ResponseModel<Int32>() { Data = -1, ServiceOperationResult = ServiceOperationResult.Failure, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration };
+                    // Profile creation failed, for example because of the OpenVPN process or its
+                    // configuration, or an expired session. The error is returned as a Failed
+                    // response with the NAS's own code.
+                    return new ResponseModel<Int32>() { Data = -1, ServiceOperationResult = ServiceOperationResult.Failure, ErrorCode = openVPNProfileCreate.ErrorCode };
                 }
-            } else if(openVPNSettings.ServiceOperationResult == ServiceOperationResult.Failure && openVPNSettings.ErrorCode == (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration)
+            } else if(openVPNSettings.ServiceOperationResult == ServiceOperationResult.Failure)
             {
-                 // The upload failed for the same reason, so nothing was created and the failure
-                 // is reported directly.
-                 return new ResponseModel<Int32>() { Data = -1, ServiceOperationResult = ServiceOperationResult.Failure, ErrorCode = (int) CommonV1ResponseCodes.OpenVPN_Process_Or_Configuration };
+                 // The upload failed, so nothing was created and the failure is reported directly.
+                 return new ResponseModel<Int32>() { Data = -1, ServiceOperationResult = ServiceOperationResult.Failure, ErrorCode = openVPNSettings.ErrorCode };
             }
 
             return new ResponseModel<Int32>() {Data =  newTunnelIndex, ServiceOperationResult = ServiceOperationResult.Success, ErrorCode = (int) CommonV1ResponseCodes.Success };

@@ -85,7 +85,7 @@ namespace DRAVANIX.Client.Services.Implementation
                 var client = new RestSharp.RestClient(baseUri) ;
                 var request = new RestRequest(requestUrl, Method.POST);
                 request.AddFile("ovpn", filePath);
-                ServicePointManager.ServerCertificateValidationCallback += (sender, certificate, chain, errors) => { return true; };
+                client.RemoteCertificateValidationCallback = (sender, certificate, chain, errors) => { return true; };
                 IRestResponse response = await client.ExecuteTaskAsync(request);
 
                 // log response
@@ -126,6 +126,7 @@ namespace DRAVANIX.Client.Services.Implementation
                     await client.GetAsync(requestUrl).ContinueWith(
                              (requestTask) =>
                              {
+                                 response = requestTask.Result;
                                  if (File.Exists(filePath))
                                  {
                                      fileStream = new FileStream(filePath, FileMode.Truncate, FileAccess.Write, FileShare.None);
@@ -134,7 +135,6 @@ namespace DRAVANIX.Client.Services.Implementation
                                  {
                                      fileStream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
                                  }
-                                 response = requestTask.Result;
                                  switch (response.StatusCode)
                                  {
                                      case HttpStatusCode.BadRequest:
@@ -413,11 +413,11 @@ namespace DRAVANIX.Client.Services.Implementation
             {
                 // Handle Success
                 responseObj.ServiceOperationResult = ServiceOperationResult.Success;
-                if (response.Content.Headers.ContentType.MediaType == "text/xml")
+                if (response.Content.Headers.ContentType?.MediaType == "text/xml")
                 {
                     await ParseAsXML(responseObj, response);
                 }
-                else if (response.Content.Headers.ContentType.MediaType == "text/plain")
+                else if (response.Content.Headers.ContentType?.MediaType == "text/plain")
                 {
                     await ParseAsPlainText(responseObj, response);
                 }

@@ -119,6 +119,12 @@ namespace DRAVANIX.Tests.Api
             {
                 Assert.True((await dashboard.DownloadZENRATECOpenVPNFile(profile, nas.BaseUri, sid)).Data);
                 Assert.Contains("remote 127.0.0.1 1194", File.ReadAllText(profile));
+                // A download that cannot reach the NAS leaves the file as it was, and closed.
+                Assert.False((await dashboard.DownloadZENRATECOpenVPNFile(profile, "http://127.0.0.1:1", sid)).Data);
+                using (new FileStream(profile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                }
+                Assert.Contains("remote 127.0.0.1 1194", File.ReadAllText(profile));
             }
             finally
             {
@@ -151,7 +157,10 @@ namespace DRAVANIX.Tests.Api
             try
             {
                 File.WriteAllText(ovpn, "client\nproto udp\nremote vpn.example.net 1194\n");
+                // The upload trusts the NAS's certificate for itself, not for the whole process.
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
                 Assert.True((await tier2.CreateOpenVPNConnection(sid, nas.BaseUri, ovpn, Tunnel("Imported", 1024))).Data > 0);
+                Assert.Null(System.Net.ServicePointManager.ServerCertificateValidationCallback);
             }
             finally
             {
@@ -290,6 +299,20 @@ namespace DRAVANIX.Tests.Api
 
             nas.ExpireSessions();
             Assert.Equal(1, (await helper.EnableTunnel("256", tunnels.Data[0].Index, renewed, nas.BaseUri)).Data.TunnelStatus);
+
+            // An .ovpn import with an expired session is signed in again and retried too.
+            renewed = (string)cache.Get(CacheEntryKeys.SessionIDTier1);
+            nas.ExpireSessions();
+            var ovpn = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(ovpn, "client\nproto udp\nremote vpn.example.net 1194\n");
+                Assert.True((await helper.CreateOpenVPNConnection(renewed, nas.BaseUri, ovpn, Tunnel("Imported", 1024))).Data > 0);
+            }
+            finally
+            {
+                File.Delete(ovpn);
+            }
         }
 
         // Faults the sign-in rests on: a wrong password, a wrong or exhausted 2-step code, an
