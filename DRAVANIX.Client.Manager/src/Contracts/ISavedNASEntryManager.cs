@@ -21,7 +21,7 @@ namespace DRAVANIX.Client.Manager.Contracts
 
         List<NASEntryModel> SaveAllImportedNAS(List<NASEntryModel> devicesToImport);
 
-        List<NASEntryModel> GetAllNASProfilesForQID(List<long> associatedQIDs);
+        List<NASEntryModel> GetAllNASProfilesForQID(List<long> associatedQIDs, int retriesLeft = 10);
 
         bool RemoveNASDevice(long id);
 

@@ -269,7 +269,7 @@ namespace DRAVANIX.Client.Manager.Implementation
         /// </summary>
         /// <param name="associatedQIDs"></param>
         /// <returns></returns>
-        public List<NASEntryModel> GetAllNASProfilesForQID(List<long> associatedQIDs)
+        public List<NASEntryModel> GetAllNASProfilesForQID(List<long> associatedQIDs, int retriesLeft = 10)
         {
             try
             {
@@ -285,12 +285,12 @@ namespace DRAVANIX.Client.Manager.Implementation
             catch (Exception ex)
             {
                 // Only an exception carrying this HResult is retried, after a 100 ms pause, by
-                // calling this method again with the same QIDs. Any other failure is logged and
-                // yields an empty list, never null.
-                if (ex.HResult == -2146232004)
+                // calling this method again with the same QIDs, at most retriesLeft times. Any
+                // other failure, or the last one, is logged and yields an empty list, never null.
+                if (ex.HResult == -2146232004 && retriesLeft > 0)
                 {
                     System.Threading.Thread.Sleep(100);
-                    return GetAllNASProfilesForQID(associatedQIDs);
+                    return GetAllNASProfilesForQID(associatedQIDs, retriesLeft - 1);
                 }
                 logger.LogError("Exception when fetching NAS profiles for QID", ex);
                 return new List<NASEntryModel>();

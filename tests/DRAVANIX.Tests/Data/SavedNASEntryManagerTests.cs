@@ -4,6 +4,7 @@ using DRAVANIX.Client.Mapper;
 using DRAVANIX.Client.Model;
 using DRAVANIX.Core.Common;
 using DRAVANIX.Core.Constants;
+using DRAVANIX.Core.Contracts.Repository;
 using DRAVANIX.Core.Logger;
 using DRAVANIX.Data;
 using DRAVANIX.DataAccess.UnitOfWork;
@@ -102,6 +103,33 @@ namespace DRAVANIX.Tests.Data
             Assert.Equal(8080, saved[0].NASEntryProperties.LANPort);
             Assert.Equal(saved[0].ID, saved[0].NASEntryProperties.AssociatedNAS);
             Assert.Equal(saved[0].Name, manager.GetNASEntryForNameAndIPAddress("nas1", "10.0.0.1").Name);
+
+            // A database that stays locked is retried ten times, then the cloud NAS list is empty.
+            var locked = new LockedUnitOfWork();
+            Assert.Empty(new SavedNASEntryManager(locked, null, null, null, Logger.Instance).GetAllNASProfilesForQID(new List<long> { 1 }));
+            Assert.Equal(11, locked.Calls);
+        }
+
+        /// <summary>Raises EF's command failure on every call (a locked database); after 30 calls another error, so no run hangs.</summary>
+        private class LockedUnitOfWork : IUnitOfWork
+        {
+            public int Calls;
+
+            public int Commit()
+            {
+                return 0;
+            }
+
+            public IRepository<TEntity> GetRepository<TEntity>() where TEntity : class
+            {
+                if (++Calls > 30)
+                    throw new InvalidOperationException();
+                throw new System.Data.Entity.Core.EntityCommandExecutionException("database is locked");
+            }
+
+            public void Dispose()
+            {
+            }
         }
 
         [Fact]
