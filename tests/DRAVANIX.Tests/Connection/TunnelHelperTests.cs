@@ -136,6 +136,14 @@ namespace DRAVANIX.Tests.Connection
             retry.StopRetryTimer();
         }
 
+        // Before any OpenVPN connection the state is disconnected, and a cancel has nothing to stop.
+        [Fact]
+        public async Task OpenVPN_NoConnectionYet_IsDisconnectedAndCancelDoesNothing()
+        {
+            Assert.Equal(DashboardState.DISCONNECTED, OpenVPNConnectionHelper.CurrentConnectionState);
+            Assert.False(await OpenVPNConnectionHelper.CancelCurentOperation());
+        }
+
         [Fact]
         public void OpenVPNConfig_ReadsProfileAndRewritesItUnderTheNewName()
         {
@@ -196,6 +204,14 @@ namespace DRAVANIX.Tests.Connection
                 Assert.True(labConfig.SaveConfig());
                 Assert.Contains("ca \"C:\\My Certs\\ca.crt\"", File.ReadAllLines(lab));
                 Assert.True(new OpenVPNConfig(lab).IsCompress);
+
+                // A cipher and protocol the enums do not name load, and a save keeps them as written.
+                string gcm = Path.Combine(folder, "Gcm.ovpn");
+                File.WriteAllLines(gcm, new[] { "client", "proto tcp-client", "remote gcm.example.com 1194", "cipher AES-256-GCM" });
+                var gcmConfig = new OpenVPNConfig(gcm);
+                Assert.Equal("Gcm", gcmConfig.EntryName);
+                Assert.True(gcmConfig.SaveConfig());
+                Assert.Equal(new[] { "client", "proto tcp-client", "remote gcm.example.com 1194", "cipher AES-256-GCM" }, File.ReadAllLines(gcm));
             }
             finally
             {

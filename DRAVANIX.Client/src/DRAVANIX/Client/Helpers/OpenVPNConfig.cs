@@ -197,6 +197,15 @@ namespace DRAVANIX.Client.Helpers
             return value.ToString();
         }
 
+        /// <summary>
+        /// False only when the line names a value that no member of T describes, such as a GCM
+        /// cipher; such a line is neither read nor rewritten.
+        /// </summary>
+        private bool IsKnownValue<T>(string[] tokens)
+        {
+            return tokens.Count() < 2 || Enum.GetValues(typeof(T)).Cast<Enum>().Any(value => GetDescription(value) == tokens[1]);
+        }
+
         public enum ProtoTypes
         {
             [Description("udp")]
@@ -238,10 +247,10 @@ namespace DRAVANIX.Client.Helpers
                     // A failed TryParse sets the field to 0 and does not keep the earlier default.
                     int.TryParse(tokens[1], out scriptSecurity);
                 }
-                else if (tokens[0] == CONFIG_ITEM_PROTOCOL && tokens.Count() > 1)
+                else if (tokens[0] == CONFIG_ITEM_PROTOCOL && tokens.Count() > 1 && IsKnownValue<ProtoTypes>(tokens))
                 {
-                    // An unknown protocol or cipher value throws ArgumentException out of
-                    // ReadConfig, and so out of the constructor.
+                    // A protocol or cipher value the enums do not name is skipped here and kept
+                    // as written by SaveConfig.
                     Proto = GetValueFromDescription<ProtoTypes>(tokens[1]);
                 }
                 else if (tokens[0] == CONFIG_ITEM_REMOTE && tokens.Count() > 1)
@@ -272,7 +281,7 @@ namespace DRAVANIX.Client.Helpers
                 {
                     int.TryParse(tokens[1], out renegSeconds);
                 }
-                else if (tokens[0] == CONFIG_ITEM_CIPHER && tokens.Count() > 1)
+                else if (tokens[0] == CONFIG_ITEM_CIPHER && tokens.Count() > 1 && IsKnownValue<CiperTypes>(tokens))
                 {
                     Cipher = GetValueFromDescription<CiperTypes>(tokens[1]);
                 }
@@ -322,7 +331,7 @@ namespace DRAVANIX.Client.Helpers
                     {
                         lines[index] = string.Format("{0} {1}", CONFIG_ITEM_SCRIPT_SECURITY, scriptSecurity.ToString());
                     }
-                    else if (tokens[0] == CONFIG_ITEM_PROTOCOL)
+                    else if (tokens[0] == CONFIG_ITEM_PROTOCOL && IsKnownValue<ProtoTypes>(tokens))
                     {
                         lines[index] = string.Format("{0} {1}", CONFIG_ITEM_PROTOCOL, GetDescription(Proto));
                     }
@@ -353,7 +362,7 @@ namespace DRAVANIX.Client.Helpers
                         else
                             lines[index] = CAPath.Contains(" ") ? string.Format("{0} \"{1}\"", CONFIG_ITEM_CA, CAPath) : string.Format("{0} {1}", CONFIG_ITEM_CA, CAPath);
                     }
-                    else if (tokens[0] == CONFIG_ITEM_CIPHER)
+                    else if (tokens[0] == CONFIG_ITEM_CIPHER && IsKnownValue<CiperTypes>(tokens))
                     {
                         lines[index] = string.Format("{0} {1}", CONFIG_ITEM_CIPHER, GetDescription(Cipher));
                     }

@@ -56,7 +56,7 @@ namespace DRAVANIX.Client.Helpers
             OpenVPN_Status_Disconnecting=3,
             OpenVPN_Status_Disconnect=4
         }
-        private static OpenVPNStatus currentStatus { get; set; }
+        private static OpenVPNStatus currentStatus { get; set; } = OpenVPNStatus.OpenVPN_Status_Disconnect;
         static AutoResetEvent connectWaitEvent = new AutoResetEvent(false);
         private static string openVPNExec = string.Empty;
 
