@@ -680,7 +680,9 @@ namespace DRAVANIX.Client.ViewModels
 				}
 			}
 
-			// Starts with the no-encryption list; choosing an auth type below replaces it.
+			// Starts with the no-encryption list; choosing an auth type below replaces it. Both
+			// write their own choice to the entry, so the stored level is read first.
+			var storedEncryption = SelectedNASEntry.NASEntryProperties.Encryption;
 			UpdateEncrypts(false);
 
 			//Set selected entry for VPN Protocol
@@ -738,7 +740,7 @@ namespace DRAVANIX.Client.ViewModels
 					//Set selected entry for Encrypt
 					if (SelectedVPNProtocol.EnumValue == NASAPIConfigType.OpenVPN_Client.ToString())
 					{
-						var encryptType = ((EncryptionLevel)SelectedNASEntry.NASEntryProperties.Encryption).ToString();
+						var encryptType = ((EncryptionLevel)storedEncryption).ToString();
 						if (encryptType != string.Empty)
 						{
 							foreach (var item in VpnEncrypts)
@@ -2058,7 +2060,14 @@ namespace DRAVANIX.Client.ViewModels
 			}
 			else
 			{
-				await DoSaveNasEntry();
+				try
+				{
+					await DoSaveNasEntry();
+				}
+				catch (Exception ex)
+				{
+					Logger.LogError("Error while saving NAS profile", ex);
+				}
 			}
 		}
 
