@@ -245,7 +245,7 @@ namespace DRAVANIX.Client.Services.Implementation
                 response = await this.restClient.Execute<ZENRATECCloudDevicesResponseEntity>(baseUri, path).ConfigureAwait(false);
             }
             string domain_name = string.Empty;
-            if (response.ServiceOperationResult == ServiceOperationResult.Success && response.Data != null)
+            if (response.ServiceOperationResult == ServiceOperationResult.Success && response.Data != null && response.Data.result != null)
             {
                 // Each entry overwrites the previous values, so the last matching entry sets the
                 // domain and ports. Unlike the device list, the service names here must match
